@@ -1,0 +1,41 @@
+namespace Talrotro.OfficeTools.AppDataPersistence.AppDataPersistenceWebSvc {
+  using System.Diagnostics;
+  using System.Xml.Serialization;
+  using System;
+  using System.Web.Services.Protocols;
+  
+  
+  /// <remarks/>
+  [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Xml", "2.0.50727.832")]
+  [System.SerializableAttribute()]
+  [System.Diagnostics.DebuggerStepThroughAttribute()]
+  [System.ComponentModel.DesignerCategoryAttribute("code")]
+  [System.Xml.Serialization.XmlTypeAttribute(Namespace="http://talrotro.com/SmartClient/AppDataPersistence/2004/09/29")]
+  public partial class KeyDataPair {
+    
+    private string keyField;
+    
+    private byte[] dataField;
+    
+    /// <remarks/>
+    public string Key {
+      get {
+        return this.keyField;
+      }
+      set {
+        this.keyField = value;
+      }
+    }
+    
+    /// <remarks/>
+    [System.Xml.Serialization.XmlElementAttribute(DataType="base64Binary", IsNullable=true)]
+    public byte[] Data {
+      get {
+        return this.dataField;
+      }
+      set {
+        this.dataField = value;
+      }
+    }
+  }
+}

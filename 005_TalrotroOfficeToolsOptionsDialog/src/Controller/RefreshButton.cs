@@ -1,0 +1,76 @@
+using System;
+using System.Windows.Forms;
+using Talrotro.OfficeTools.DataModel;
+ 
+namespace Talrotro.OfficeTools.OptionsDialog.MarketData.Controller
+{
+    public partial class RefreshButton : UserControl
+    {
+        private FunctionsTabModel _model;
+
+        public RefreshButton()
+        {
+            InitializeComponent();
+        }
+
+        /// <summary>
+        /// Call this before any radio button changes, because the handlers write to _model, which
+        /// is null until set.
+        /// </summary>
+        public void SetModel(FunctionsTabModel model)
+        {
+            _model = model;
+            this.GetBusinessModel();
+        }
+
+        private void GetBusinessModel()
+        {
+            // A value outside these four cases leaves the current selection checked (range by
+            // default), while the model keeps its own value.
+            switch (_model.Refresh)
+            {
+                case RefreshSetting.range:
+                    _rangeRadioButton.Checked = true;
+                    break;
+                case RefreshSetting.sheet:
+                    _sheetRadioButton.Checked = true;
+                    break;
+                case RefreshSetting.book:
+                    _bookRadioButton.Checked = true;
+                    break;
+                case RefreshSetting.all:
+                    _allRadioButton.Checked = true;
+                    break;
+            }
+
+        }
+
+        private void _rangeRadioButton_CheckedChanged(object sender, EventArgs e)
+        {
+            // Checking another button in the panel unchecks this one, and this guard stops the
+            // unchecked button from overwriting the new setting.
+            if (_rangeRadioButton.Checked)
+                _model.Refresh = RefreshSetting.range;
+        }
+
+        private void _sheetRadioButton_CheckedChanged(object sender, EventArgs e)
+        {
+            if (_sheetRadioButton.Checked)
+                _model.Refresh = RefreshSetting.sheet;    
+        }
+
+        private void _bookRadioButton_CheckedChanged(object sender, EventArgs e)
+        {
+            if (_bookRadioButton.Checked)
+                _model.Refresh = RefreshSetting.book;
+        }
+
+        private void _allRadioButton_CheckedChanged(object sender, EventArgs e)
+        {
+            if (_allRadioButton.Checked)
+                _model.Refresh = RefreshSetting.all;
+        }
+
+ 
+    }
+}

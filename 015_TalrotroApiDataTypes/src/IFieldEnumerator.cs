@@ -1,0 +1,25 @@
+namespace Talrotro.Api.DataTypes
+{
+	/// <summary>
+	/// Iterates over a list of fields in a collection.
+	/// </summary>
+	public interface IFieldEnumerator
+	{
+		/// <summary>
+		/// Current item in sequence.
+		/// </summary>
+		Field Current { get; }
+
+		/// <summary>
+		/// Moves to the next item in sequence.  Invalidates <see cref="Current"/> if returns false.
+		/// Must call once before accessing <see cref="Current"/>.
+		/// </summary>
+		/// <returns>True if next item exists in sequence.  False if at end of sequence.</returns>
+		bool MoveNext();
+
+		/// <summary>
+		/// Resets the sequence back to the beginning.  Invalidates the sequence.
+		/// </summary>
+		void Reset();
+	}
+}

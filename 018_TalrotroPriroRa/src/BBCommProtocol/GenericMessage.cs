@@ -1,0 +1,19 @@
+using Talrotro.PriroRa.Util;
+
+
+namespace Talrotro.PriroRa.BBCommProtocol
+{
+	/// <summary>
+	/// Summary description for GenericMessage.
+	/// </summary>
+	public class GenericMessage : ShortHeaderMessage
+	{
+		/// <summary>
+		/// Adds nothing to ShortHeaderMessage; the non-public constructor lets the factory create
+		/// it through Activator.CreateInstance.
+		/// </summary>
+		internal GenericMessage() : base()
+		{
+		}
+	}
+}

@@ -1,0 +1,151 @@
+using System;
+
+namespace Talrotro.PriroRa.BBCommProtocol
+{
+	/// <summary>
+	/// Option types
+	/// </summary>
+	public enum OptionType: int
+	{
+		/// <summary>
+		/// Range bounds are inclusive and share values with real options. Start equals AddrPair, so
+		/// a value of 1 prints under either name.
+		/// </summary>
+		ProtocolOptionTypeStart		= 0x00000001,		// protocol option range start
+		ProtocolOptionAddrPair		= 0x00000001,		//local address pair
+		ProtocolOptionTimeout		= 0x00000002,		//time out option
+		ProtocolOptionServiceKey	= 0x00000003,		//service key option
+
+		ProtocolOptionTypeEnd		= 0x00000400,		// protocol option range end
+
+		// these are tail options
+		TailOptionTypeStart			= 0x00000401,		// Tail option range start
+		/// <summary>
+		/// Tail options take 0x401 through 0x800, directly after the protocol range's 0x400 end.
+		/// </summary>
+		TailOptionTypeEnd			= 0x00000800,		// Tail option range end
+
+		// and now for application voltail header options
+		AppVohdrOptionTypeStart				= 0x00000801,	//Application voltail header option range start
+		AppVohdrOptionTypeMiscValue			= 0x00000801,	//miscellaneous value....to be assigned at runtime
+		AppVohdrOptionTypeCpuserId1			= 0x00000802,
+		AppVohrMiscFlags					= 0x00000803,
+		/// <summary>
+		/// Values 0xC01 through 0x1000 fall in no named range.
+		/// </summary>
+		AppVohdrOptionTypeEnd				= 0x00000C00,
+
+        /// <summary>
+        /// Has no End member, so application options are open-ended upward from 0x1001.
+        /// </summary>
+        AppOptionTypeStart = 0x00001001
+		//For SetOption/GetOption
+	}
+
+	/// <summary>
+	/// Packet Type; actually services
+	/// </summary>
+	public enum PacketTypeCode: int
+	{
+		ClientRequest		= 950,
+		ConnectAsk			= 951,
+		ConnectAccept		= 952,
+		Disconnect			= 953,
+		ErrorCom			= 956,
+		ServerResponse		= 962,
+		TickData			= 965,
+		Heartbeat			= 984,
+		//Service control
+		ControlRequestMessage       = 1055,
+		//UPDN
+		DownstreamSessionMessage    = 1058,
+		UpstreamSessionMessage      = 1059,
+		UpstreamSessionDownMessage  = 1060,
+		ClientSessionLostMessage    = 1061,
+		Return2ServerSessionMessage = 1062,
+		Return2ClientSessionMessage = 1063,
+		UpstreamSessionUpMessage    = 1064,
+
+		ResolveRequest              = 1206,
+		ResolveResponse             = 1207,
+		SubscriptionRequest         = 1208,
+		SubscriptionResponse        = 1209,
+		DesubscriptionRequest       = 1210,
+		DesubscriptionResponse      = 1211, 
+		SubscriptionLost            = 1212, 
+		SubscriptionData            = 1213
+	}
+
+	/// <summary>
+	/// Available Service Codes for the 950 packet.
+	/// </summary>
+	public enum ServiceCode: int
+	{
+		ControlCCSRoute						= 1,
+		ControlCancelCommand				= 2,
+		ControlCancelRequest				= 3,
+		ControlCancelAck					= 4,
+		ServiceStatus						= 9,
+		/// <summary>
+		/// Shares value 3 with ControlCancelRequest, as TickDataReply shares 4 with
+		/// ControlCancelAck and HeartBeatReply shares 9 with ServiceStatus. A switch cannot list
+		/// both names, and ToString may give either.
+		/// </summary>
+		TimezoneRequest						= 3,
+		TickDataReply						= 4,
+		HeartBeatReply						= 9,
+		IntradayRequest						= 30,
+		StaticRequest						= 37,
+		HeaderRequest						= 39,
+		SubscriptionRequest					= 49,
+		InterdayRequest						= 61,
+		/// <summary>
+		/// The only negative code.
+		/// </summary>
+		HandshakeRequest					= -1,
+		TickMonitorVWAP						= 76,
+		StopMonitorVWAP						= 77,
+		SubscriptionData					= 78
+	}
+
+	/// <summary>
+	/// Used to specify the voltail encoding. This is now Client App Version?Encoding Ver
+	/// </summary>
+	public enum PayloadEncodingType : int
+	{ 
+		Raw = 0,
+		Xml = 1,	//XML with just 1 level
+		Ber = 2
+	}
+
+	public enum ClientReportRequestIDs : int
+	{
+		ReportNotificationAck				= 0,					// ACK
+		/// <summary>
+		/// One below int.MaxValue, while ReportVersionInfo is int.MaxValue itself.
+		/// </summary>
+		ReportAppSessIdInfo					= 0x7ffffffe,			// Applcation4 Session ID
+		ReportVersionInfo					= 0x7fffffff,			// Version Info
+	}
+
+	public enum AtomicSubscriptionResultCode : int
+	{
+		/// <summary>
+		/// Only zero means success; every other value is a failure reason.
+		/// </summary>
+		Success                         = 0,
+		ServiceNotAvailable             = 1,
+		UnknownSecurityIdentifier       = 2,
+		InvalidTopicString              = 3,
+		InvalidOverridesOrOptions       = 4,
+		InvalidUTS                      = 5,
+		RealtimeLimitsReached           = 6,
+		NotAuthorized                   = 7,
+		ServiceTimedOut                 = 8,
+		InvalidSubscription             = 9,
+		DelayedUser                     = 10,
+		InternalError                   = 11,
+		NotRealtimeSecurity             = 12,
+		InvalidRealtimeField            = 13,
+	}
+}

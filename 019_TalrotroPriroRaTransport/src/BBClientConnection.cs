@@ -6,6 +6,7 @@ using System.Threading;
 using Talrotro.PriroRa.Util;
 using Talrotro.PriroRa.BBCommProtocol;
 using Talrotro.PriroRa.Transport.Exceptions;
+using Talrotro.PriroRa.PriroRaProtocol;
 
 namespace Talrotro.PriroRa.Transport
 {
@@ -230,7 +231,7 @@ namespace Talrotro.PriroRa.Transport
 		#region Events handling
 		private void OnBBStateMachineError (Exception ex)
         {
-            GlobalPerfCounters.BBCommTransportConnectErrors++;
+            GlobalPerfCounters.PriroRaTransportConnectErrors++;
 
             Logger.WriteLineIf (System.Diagnostics.TraceLevel.Error, "ClientConnection: BBCOM Protocol Error: {0} {1} with {2}:{3}.",
                 ex.Message, ex.TargetSite, this.RemoteEndPoint.Address.ToString(), this.RemoteEndPoint.Port);
@@ -264,7 +265,7 @@ namespace Talrotro.PriroRa.Transport
             // receive acceptation of connection and notify class
             if (msg is ConnectAcceptMessage)
             {
-                GlobalPerfCounters.BBCommTransportSuccessConnects++;
+                GlobalPerfCounters.PriroRaTransportSuccessConnects++;
                 // Static, so the version from the most recent accept on any connection is what
                 // BBCommVersion reports on all of them.
                 _bbcommVersion = ((ConnectAcceptMessage)msg).BBCommVersion;
@@ -272,28 +273,26 @@ namespace Talrotro.PriroRa.Transport
                 return;
             }
             // we allow both replies with the callback style event and synchronous ones...
+            // A synchronous caller waiting for this reply is woken whether or not a handler is
+            // attached; with a handler, the reply goes to the waiting caller only.
+            SyncRequestObject req = (SyncRequestObject)_syncRequestMap[msg.CorrelationID];
+            if (null != req)
+            {
+                req.Reply = msg;
+                req.RequestEvent.Set ();
+            }
             if (MessageReady == null)
             {
                 // enqueue because there's no event handler...sucks, but no way else
                 _queReplies.Enqueue (msg);
-                // then check if we have a synch request waiting for this
-                SyncRequestObject req = (SyncRequestObject)_syncRequestMap[msg.CorrelationID];
-                // A synchronous caller is woken only when MessageReady is null. With a handler
-                // attached, replies never reach the sync map and SynchronousSendBBmessage waits
-                // until its timeout or until the connection closes.
-                if (null != req)
-                {
-                    req.Reply = msg;
-                    req.RequestEvent.Set ();
-                }
             }
-            else
+            else if (null == req)
             {
                 // if it is a session message..call in to the session manager
                 if (false == _sessionMgr.ProcessMessage (msg))
                 {
                     // Counts only messages not consumed by a session.
-                    GlobalPerfCounters.BBCommTransportMessageCount++;
+                    GlobalPerfCounters.PriroRaTransportMessageCount++;
 
                     // notify the other guys
                     if (MessageReady != null)
@@ -313,7 +312,7 @@ namespace Talrotro.PriroRa.Transport
 		/// </summary>
 		protected override void ConnectionClosedNotify () 
         {
-            GlobalPerfCounters.BBCommTransportDisconnects++;
+            GlobalPerfCounters.PriroRaTransportDisconnects++;
 
             lock(_bbComConnectedSync)
             {
@@ -514,11 +513,10 @@ namespace Talrotro.PriroRa.Transport
             // make sure we have a unique correlation key for matching up the message responses
             // to the object sending and waiting for it
             msg.CorrelationID = req.Id;
+            // record the outstanding request before sending, so a fast reply finds it
+            _syncRequestMap.Add (req.Id, req);
             // send message
             SendBBmessage (msg);
-
-            // now record that we have an outstanding request we're waiting for a reply from
-            _syncRequestMap.Add (req.Id, req);
             // infinite is -1
             if (timeout != -1)
             {

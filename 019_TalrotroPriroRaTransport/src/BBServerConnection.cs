@@ -3,6 +3,7 @@ using System.IO;
 
 using Talrotro.PriroRa.Util;
 using Talrotro.PriroRa.BBCommProtocol;
+using Talrotro.PriroRa.PriroRaProtocol;
 
 namespace Talrotro.PriroRa.Transport
 {

@@ -6,6 +6,7 @@ using System.Diagnostics;
 using Talrotro.PriroRa.BBCommProtocol;
 using Talrotro.PriroRa.BBCommProtocol.Exceptions;
 using Talrotro.PriroRa.Util;
+using Talrotro.PriroRa.PriroRaProtocol;
 
 namespace Talrotro.PriroRa.Transport {
 	/// <summary>

@@ -1,5 +1,6 @@
 using Talrotro.PriroRa.BBCommProtocol;
 using Talrotro.PriroRa.Transport.Exceptions;
+using Talrotro.PriroRa.PriroRaProtocol;
 
 namespace Talrotro.PriroRa.Transport {
 	/// <summary>

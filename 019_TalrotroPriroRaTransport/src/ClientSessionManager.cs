@@ -1,6 +1,7 @@
 using System.Collections;
 
 using Talrotro.PriroRa.BBCommProtocol;
+using Talrotro.PriroRa.PriroRaProtocol;
 
 namespace Talrotro.PriroRa.Transport {
 	/// <summary>

@@ -2,6 +2,7 @@ using System.Collections;
 
 using Talrotro.PriroRa.BBCommProtocol;
 using Talrotro.PriroRa.Transport.Exceptions;
+using Talrotro.PriroRa.PriroRaProtocol;
 
 namespace Talrotro.PriroRa.Transport {
 	/// <summary>

@@ -135,7 +135,7 @@ namespace Talrotro.PriroRa.Transport
 		/// </summary>
 		protected virtual bool Connect(bool clearSendQueue)
 		{
-			GlobalPerfCounters.BBCommTransportSocketConnects++;
+			GlobalPerfCounters.PriroRaTransportSocketConnects++;
 
 			Close(clearSendQueue);
 			_socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);

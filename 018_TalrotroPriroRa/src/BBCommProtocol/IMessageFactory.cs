@@ -1,5 +1,6 @@
 using Talrotro.PriroRa.BBCommProtocol.Exceptions;
 using Talrotro.PriroRa.Util;
+using Talrotro.PriroRa.PriroRaProtocol;
 
 namespace Talrotro.PriroRa.BBCommProtocol
 {

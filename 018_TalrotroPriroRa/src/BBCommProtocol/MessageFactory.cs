@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using Talrotro.PriroRa.Util;
+using Talrotro.PriroRa.PriroRaProtocol;
 
 
 namespace Talrotro.PriroRa.BBCommProtocol

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Collections;
 using Talrotro.PriroRa.Util;
+using Talrotro.PriroRa.PriroRaProtocol;
 
 namespace Talrotro.PriroRa.BBCommProtocol
 {
@@ -60,7 +61,7 @@ namespace Talrotro.PriroRa.BBCommProtocol
                     this.AddReplaceTail(userNumberTail);
 
                     NodeTail nodeIDTail = new NodeTail();
-                    nodeIDTail.NodeId = NodeId;
+                    nodeIDTail.NodeTailType = NodeId;
                     AddReplaceTail(nodeIDTail);
             }
 		}
@@ -90,13 +91,16 @@ namespace Talrotro.PriroRa.BBCommProtocol
 		}
 		
 		//Must fill in everything required for a valid message.  Should add tails.
-		//Supports only a single Write only.  After the Write call the message is no longer serializable.
+		//The message is restored after the write, so it can be written again (a resend).
 		public void WriteMessage(MemoryStream stream, Message msg)
 		{
-			// The header length and tail offset are saved so the message can be restored after
-			// writing; WriteMessage changes them only for this write.
+			// The header length, tail offset, body length and the message's own tails are saved so
+			// the message can be restored after writing; WriteMessage changes them only for this
+			// write.
 			int packetLength = msg.PacketLength;
 			int tailOffset = msg.TailOffset;
+			long bodyLength = msg.MessageBody.Length;
+			int ownTails = msg.Tails.Count;
 			msg.SerializeMessageBody();
 			msg.PacketLength += (int)msg.MessageBody.Length;
 
@@ -149,6 +153,16 @@ namespace Talrotro.PriroRa.BBCommProtocol
 			if(msg.Tails != null) msg.Tails.Serialize(writer);
 			msg.PacketLength = packetLength;			// Restore original packlen and tail offset
 			msg.TailOffset = tailOffset;
+			RestoreBodyAndTails(msg, bodyLength, ownTails);
+		}
+
+		/// <summary>
+		/// Drops what a write appended: the serialized body and the writer's shared tails.
+		/// </summary>
+		private static void RestoreBodyAndTails(Message msg, long bodyLength, int ownTails)
+		{
+			msg.MessageBody.SetLength(bodyLength);
+			msg.Tails.RemoveRange(ownTails, msg.Tails.Count - ownTails);
 		}
 
 		public void WriteV1Message(MemoryStream stream, Message baseMsg)
@@ -156,6 +170,9 @@ namespace Talrotro.PriroRa.BBCommProtocol
             V1Message msg = (V1Message)baseMsg;
 			int packetLength = msg.PacketLength;
 			int tailOffset = msg.TailOffset;
+			short prologLength = msg.PrologLength;
+			long bodyLength = msg.MessageBody.Length;
+			int ownTails = msg.Tails.Count;
 			msg.SerializeMessageBody();
 			msg.PacketLength += (int)msg.MessageBody.Length;
 
@@ -191,9 +208,9 @@ namespace Talrotro.PriroRa.BBCommProtocol
                 if (msg.Tails.TotalLengthInStream >= 4)
                     msg.PrologLength += Convert.ToInt16(msg.Tails.TotalLengthInStream / 4);
 
-                // Message options are added to both lengths; PrologLength takes the value
-                // unchanged as a word count.
-                msg.PacketLength += msg.TotalMessageOptionsWordLength;
+                // Message options are added to both lengths: PacketLength in bytes, PrologLength
+                // in words.
+                msg.PacketLength += msg.TotalMessageOptionsWordLength * 4;
                 msg.PrologLength += Convert.ToInt16(msg.TotalMessageOptionsWordLength);
                 
                 if (this.MacKey != null && macTail != null)
@@ -209,6 +226,8 @@ namespace Talrotro.PriroRa.BBCommProtocol
 			// Convert.ToUInt16 throws if the saved length is negative or above 65535.
 			msg.PacketLength = Convert.ToUInt16(packetLength);			// Restore original packlen and tail offset
 			msg.TailOffset = tailOffset;
+			msg.PrologLength = prologLength;
+			RestoreBodyAndTails(msg, bodyLength, ownTails);
 		}
 		
 		/// <summary>

@@ -1,4 +1,5 @@
 using Talrotro.PriroRa.Util;
+using Talrotro.PriroRa.PriroRaProtocol;
 
 namespace Talrotro.PriroRa.BBCommProtocol
 {

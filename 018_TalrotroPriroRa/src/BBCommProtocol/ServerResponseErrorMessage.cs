@@ -1,6 +1,5 @@
 using System;
 using Talrotro.PriroRa.Util;
-using Talrotro.PriroRa.InternalException;
 
 
 namespace Talrotro.PriroRa.BBCommProtocol

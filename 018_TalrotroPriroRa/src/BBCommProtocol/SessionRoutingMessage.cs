@@ -1,5 +1,6 @@
 using System;
 using Talrotro.PriroRa.Util;
+using Talrotro.PriroRa.PriroRaProtocol;
 
 
 namespace Talrotro.PriroRa.BBCommProtocol

@@ -4,6 +4,7 @@ using System.IO;
 using System.Xml.Serialization;
 using Talrotro.PriroRa.BBCommProtocol.Exceptions;
 using Microsoft.Win32;
+using Talrotro.PriroRa.PriroRaProtocol;
 
 namespace Talrotro.PriroRa.BBCommProtocol
 {

@@ -73,7 +73,31 @@ namespace Talrotro.PriroRa.BBCommProtocol
 		DesubscriptionRequest       = 1210,
 		DesubscriptionResponse      = 1211, 
 		SubscriptionLost            = 1212, 
-		SubscriptionData            = 1213
+		SubscriptionData            = 1213,
+
+		// Codes that the shipment names but gives no value for. They are chosen here, once,
+		// distinct from the codes above and inside the range the state machine accepts (900-1999).
+		//Older session flow
+		DEPRECATED_UpstreamSessionMessage   = 1100,
+		DEPRECATED_DownstreamSessionMessage = 1101,
+		DEPRECATED_ClientSessionLostMessage = 1102,
+		DEPRECATED_AckClientSession         = 1103,
+		DEPRECATED_ControlRequest           = 1104,
+		DEPRECATED_GenericReplyMessage      = 1105,
+		DEPRECATED_EchoSessionMessage       = 1106,
+		DEPRECATED_EchoSessionMessage1      = 1107,
+		SessionRoutingMessage               = 1108,
+		SessionRoutingMessage1              = 1109,
+		ControlRequest1                     = 1110,
+		//Windowed requests and the replies that release their slot
+		BdpReplicationRequest               = 1120,
+		StartMonitorRequest                 = 1121,
+		GenericReplyMessage                 = 1122,
+		ReplicationCreditRequest            = 1123,
+		StartMonitorResponse                = 1124,
+		//Atomic subscription (V1) requests
+		DATA_REQUEST_TYPE                   = SubscriptionRequest,
+		PKT_TYPE_DESUBSCRIBE_REQUEST        = DesubscriptionRequest
 	}
 
 	/// <summary>
@@ -105,7 +129,16 @@ namespace Talrotro.PriroRa.BBCommProtocol
 		HandshakeRequest					= -1,
 		TickMonitorVWAP						= 76,
 		StopMonitorVWAP						= 77,
-		SubscriptionData					= 78
+		SubscriptionData					= 78,
+		/// <summary>
+		/// The timezone reply answers the TimezoneRequest code.
+		/// </summary>
+		SECURITY_DATA						= TimezoneRequest,
+		EMPTY								= 89,
+		/// <summary>
+		/// Atomic subscription requests go to the service that TickMonitorVWAP names.
+		/// </summary>
+		PRIVATE_SERVICE						= TickMonitorVWAP
 	}
 
 	/// <summary>

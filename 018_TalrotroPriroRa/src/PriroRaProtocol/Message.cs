@@ -4,6 +4,7 @@ using Talrotro.PriroRa.Util;
 using System.Xml;
 
 using DWORD=System.UInt32;
+using Talrotro.PriroRa.BBCommProtocol;
 
 namespace Talrotro.PriroRa.PriroRaProtocol
 {

@@ -1,5 +1,6 @@
 using System;
 using Talrotro.PriroRa.Util;
+using Talrotro.PriroRa.BBCommProtocol;
 
 namespace Talrotro.PriroRa.PriroRaProtocol
 {

@@ -5,6 +5,7 @@ using System.Xml;
 using DWORD=System.UInt32;
 
 using Talrotro.PriroRa.Util;
+using Talrotro.PriroRa.BBCommProtocol;
 
 
 namespace Talrotro.PriroRa.PriroRaProtocol

@@ -79,4 +79,37 @@ namespace Talrotro.PriroRa.BBCommProtocol.Exceptions
 		public ProtocolException():base(){}
 		public ProtocolException(string message): base(message){}
 	}
+	/// <summary>
+	/// The communication layer answered a request with an error message.
+	/// </summary>
+	public class BBCommRequestException : BBCommException
+	{
+		private uint _correlationId;
+
+		public BBCommRequestException(ErrorMessage.ErrorCode code, uint correlationId) : base(code)
+		{
+			_correlationId = correlationId;
+		}
+
+		public uint CorrelationID
+		{
+			get { return _correlationId; }
+		}
+	}
+
+	/// <summary>
+	/// A message body could not be decoded.
+	/// </summary>
+	public class MessageDeserializationException : BBCommException
+	{
+		public MessageDeserializationException(string format, params object[] args) : base(String.Format(format, args)) {}
+	}
+
+	/// <summary>
+	/// A tick in a tick data reply could not be decoded.
+	/// </summary>
+	public class TickException : BBCommException
+	{
+		public TickException(Exception inner, string format, params object[] args) : base(String.Format(format, args), inner) {}
+	}
 }

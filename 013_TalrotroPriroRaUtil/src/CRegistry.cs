@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using Microsoft.Win32;
 
 namespace Talrotro.PriroRa.Util
@@ -6,14 +7,14 @@ namespace Talrotro.PriroRa.Util
 	/// <summary>
 	/// Settings of the terminal and of the local communication agent, read from the registry
 	/// under HKEY_LOCAL_MACHINE\Software\Talrotro L.P.: the user's identity ("User Info"), the MAC
-	/// key, and the agent's port and folder ("BBComm\Parameters"). A missing value reads as its
-	/// default.
+	/// key, the agent's port and folder ("BBComm\Parameters") and the field tables ("Field Table").
+	/// A missing value reads as its default.
 	/// </summary>
 	public static class CRegistry
 	{
-		internal const string RootKey = @"Software\Talrotro L.P.";
-		private const string UserInfoKey = RootKey + @"\User Info";
-		private const string BBCommKey = RootKey + @"\BBComm\Parameters";
+		private const string UserInfoKey = BaseRegistryKey.RootKeyName + @"\User Info";
+		private const string BBCommKey = BaseRegistryKey.RootKeyName + @"\BBComm\Parameters";
+		private const string FieldTableKey = BaseRegistryKey.RootKeyName + @"\Field Table";
 
 		/// <summary>The agent's port when the registry names none.</summary>
 		public const int DefaultBBCommPort = 8194;
@@ -85,6 +86,36 @@ namespace Talrotro.PriroRa.Util
 		public static string BBCommPath
 		{
 			get { return Read(BBCommKey, "Path") as string ?? AppDomain.CurrentDomain.BaseDirectory; }
+		}
+
+		/// <summary>
+		/// The field table file (bbfields.tbl), or null when the registry names none.
+		/// </summary>
+		public static string BBFieldsTbl
+		{
+			get { return Read(FieldTableKey, "Path Name") as string; }
+		}
+
+		/// <summary>
+		/// The field overrides file, beside the field table.
+		/// </summary>
+		public static string BBFieldsOvr
+		{
+			get { return BesideFieldTable("bbfields.ovr"); }
+		}
+
+		/// <summary>
+		/// The extended field descriptions file, beside the field table.
+		/// </summary>
+		public static string BBFieldsExt
+		{
+			get { return BesideFieldTable("bbfields.ext"); }
+		}
+
+		private static string BesideFieldTable(string fileName)
+		{
+			string table = BBFieldsTbl;
+			return table == null ? null : Path.Combine(Path.GetDirectoryName(table), fileName);
 		}
 
 		private static object Read(string keyName, string valueName)

@@ -36,3 +36,24 @@ namespace Talrotro.Api.Metadata
         Mtge    = 0x0800
     }
 }
+
+namespace Talrotro.Api.Metadata
+{
+    /// <summary>
+    /// Reference ids of fields that the metadata code treats specially. The field table gives the
+    /// version text as the description of field 0; the territory/currency id is chosen here.
+    /// </summary>
+    public enum ApiReferenceId
+    {
+        Version             = 0x0000,
+        TerritoryCurrency   = 0x000F
+    }
+
+    /// <summary>
+    /// Data types of the field table's data type column (column 9); 8 marks bulk (static) data.
+    /// </summary>
+    public enum DataType
+    {
+        BulkDataType        = 8
+    }
+}

@@ -376,12 +376,12 @@ namespace Talrotro.Api.DataTypes
 
 		public IField[] GetOverrides()
 		{
-			throw new Exception("The method or operation is not implemented.");
+			return OverrideFields;
 		}
 
 		public string[] GetObsoleteMnemonics()
 		{
-			throw new Exception("The method or operation is not implemented.");
+			return ObsoleteMnemonics;
 		}
 		#endregion
 	}

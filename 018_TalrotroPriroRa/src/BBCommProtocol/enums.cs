@@ -181,4 +181,38 @@ namespace Talrotro.PriroRa.BBCommProtocol
 		NotRealtimeSecurity             = 12,
 		InvalidRealtimeField            = 13,
 	}
+
+	/// <summary>
+	/// Service codes of the data service replies that the BBComm layer carries; each is the code
+	/// of its request.
+	/// </summary>
+	public enum eServiceCodes : int
+	{
+		SC_CLIENTREPORT									= 17,
+		SC_SUBSCRIPTION_ENHANCED_REPLY					= 68,
+		SC_TIMESERIES_ENHANCED_REPLY					= 75,
+		SC_SUBSCRIPTION_ATOMIC_SUBSCRIPTION_REPLY		= 76,
+		SC_SUBSCRIPTION_ATOMIC_DESUBSCRIPTION_REPLY		= 77,
+		SC_SUBSCRIPTION_ATOMIC_SUBSCRIPTION_TICK_DATA_REPLY = 78
+	}
+
+	/// <summary>
+	/// Packet types of the atomic subscription replies.
+	/// </summary>
+	public static class eATOMIC_SUBSCRIPTION_REPLY_MESSAGE_ID
+	{
+		public const PacketTypeCode SUBSCRIPTIONRESPONSE = PacketTypeCode.SubscriptionResponse;
+		public const PacketTypeCode DESUBSCRIPTIONRESPONSE = PacketTypeCode.DesubscriptionResponse;
+	}
+
+	/// <summary>
+	/// Values of a reply's PacketMisc.
+	/// </summary>
+	public enum eSERVERPERSISTENCECODE : int
+	{
+		/// <summary>
+		/// Part of a reply whose other parts follow.
+		/// </summary>
+		PRIORITY_PARTIAL_RESP = 1
+	}
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Text;
 using Talrotro.PriroRa.PriroRaProtocol;
+using Talrotro.PriroRa.BBCommProtocol;
 using Talrotro.PriroRa.Util;
 
 namespace Talrotro.PriroRa.DataServices

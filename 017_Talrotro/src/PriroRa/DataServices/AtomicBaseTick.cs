@@ -1,4 +1,3 @@
-using Talrotro.PriroRa.Diagnostics;
 using Talrotro.PriroRa.Util;
 
 namespace Talrotro.PriroRa.DataServices

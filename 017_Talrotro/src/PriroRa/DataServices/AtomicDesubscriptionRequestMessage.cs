@@ -6,6 +6,7 @@ using System.Xml.Serialization;
 using Talrotro.PriroRa;
 using Talrotro.PriroRa.Transport;
 using Talrotro.PriroRa.PriroRaProtocol;
+using Talrotro.PriroRa.BBCommProtocol;
 using Talrotro.PriroRa.Util;
 #endregion
 
@@ -22,8 +23,8 @@ namespace Talrotro.PriroRa.DataServices
             base(correlationID, (byte)V1APIMessageCodes.DESUBSCRIBE)
         {
             base.PacketType = PacketTypeCode.PKT_TYPE_DESUBSCRIBE_REQUEST;
-            base.AtomicSubscriptionServiceSchema = new PriroRaProtocol.AtomicSubscriptionService();
-            base.AtomicSubscriptionServiceSchema.DesubscriptionRequest = new PriroRaProtocol.DesubscriptionRequest();
+            base.AtomicSubscriptionServiceSchema = new BBCommProtocol.AtomicSubscriptionService();
+            base.AtomicSubscriptionServiceSchema.DesubscriptionRequest = new BBCommProtocol.DesubscriptionRequest();
             base.AtomicSubscriptionServiceSchema.DesubscriptionRequest.subscriptionHandle = monIds;
         }
         #endregion

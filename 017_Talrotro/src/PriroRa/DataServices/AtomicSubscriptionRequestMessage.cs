@@ -2,7 +2,6 @@ using System;
 using System.IO;
 
 using Talrotro.PriroRa.Util;
-using Talrotro.PriroRa.DataModels;
 using Talrotro.PriroRa.BBCommProtocol;
 using System.Xml.Serialization;
 

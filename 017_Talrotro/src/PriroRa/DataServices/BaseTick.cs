@@ -1,5 +1,4 @@
 using Talrotro.PriroRa.DataServices.MetaData;
-using Talrotro.PriroRa.Diagnostics;
 using Talrotro.PriroRa.Util;
 
 namespace Talrotro.PriroRa.DataServices

@@ -3,7 +3,6 @@ using System.Text;
 using System.Runtime.InteropServices;
 
 using Talrotro.PriroRa.DataServices.MetaData;
-using Talrotro.PriroRa.Diagnostics;
 using Talrotro.PriroRa.Util;
 
 namespace Talrotro.PriroRa.DataServices

@@ -1,5 +1,6 @@
 using System;
 using Talrotro.PriroRa.BBCommProtocol;
+using Talrotro.PriroRa.PriroRaProtocol;
 using Talrotro.PriroRa.Util;
 
 namespace Talrotro.PriroRa.DataServices

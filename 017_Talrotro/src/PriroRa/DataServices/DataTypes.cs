@@ -48,6 +48,11 @@ namespace Talrotro.PriroRa.DataServices
     {
         BTimeSeriesBARS = 2,
         BTimeSeriesRAWTICKS = 256,
+        /// <summary>
+        /// The events of an enhanced time series reply; the value is chosen here, apart from the
+        /// request flags.
+        /// </summary>
+        ENHANCED_EVENTS = 1024,
     }
 
     /// <summary>
@@ -168,18 +173,6 @@ namespace Talrotro.PriroRa.DataServices
         public int Time;
     }
 
-    struct BID
-    {
-        public double Price;
-        public int Size;
-    }
-
-    struct ASK
-    {
-        public double Price;
-        public int Size;
-    }
-
     struct HIT
     {
         public double Price;
@@ -212,16 +205,6 @@ namespace Talrotro.PriroRa.DataServices
         public double Price;
     }
 
-    struct BID_YIELD
-    {
-        public double Yield;
-    }
-
-    struct ASK_YIELD
-    {
-        public double Yield;
-    }
-
     struct VOLUME
     {
         public int Volume;
@@ -231,30 +214,6 @@ namespace Talrotro.PriroRa.DataServices
     {
         public double Price;
         public int Size;
-    }
-
-    struct BID_MKT_MAKER
-    {
-        public double Price;
-        public int Size;
-    }
-
-    struct ASK_MKT_MAKER
-    {
-        public double Price;
-        public int Size;
-    }
-
-    /// <summary>
-    /// Field order here differs from the Price-then-Size pattern of the other structs. Type and
-    /// Size come before Price, and the order is part of the layout.
-    /// </summary>
-    struct AT_TRADE
-    {
-        public int Type;
-        public int Size;
-        public double Price;
-        public int OgnalTradeIdnType;
     }
 
     struct VWAP
@@ -355,19 +314,9 @@ namespace Talrotro.PriroRa.DataServices
         public double Yield;
     }
 
-    struct API_INTERNAL
+    struct RT_API_MACHINE
     {
         public int LiveDataSource;
-    }
-
-    /// <summary>
-    /// Values is an unmanaged pointer, presumably to Count ALL_PRICE_VALUE entries. This struct
-    /// does not manage that memory.
-    /// </summary>
-    struct ALL_PRICE
-    {
-        public int Count;
-        public IntPtr Values;
     }
 
     /// <summary>

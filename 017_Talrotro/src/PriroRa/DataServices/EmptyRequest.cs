@@ -1,5 +1,4 @@
 using Talrotro.PriroRa.Util;
-using Talrotro.PriroRa.DataModels;
 using Talrotro.PriroRa.BBCommProtocol;
 
 using Talrotro.Api.DataTypes;

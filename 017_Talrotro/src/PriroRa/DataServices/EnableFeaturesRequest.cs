@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using Talrotro.PriroRa.PriroRaProtocol;
+using Talrotro.PriroRa.BBCommProtocol;
 using Talrotro.PriroRa.Util;
 using Talrotro.PriroRa;
 

@@ -3,6 +3,7 @@ using System.Text;
 using Talrotro.PriroRa;
 using Talrotro.PriroRa.Util;
 using Talrotro.PriroRa.PriroRaProtocol;
+using Talrotro.PriroRa.BBCommProtocol;
 using Talrotro.Api.DataTypes;
 
 namespace Talrotro.PriroRa.DataServices {

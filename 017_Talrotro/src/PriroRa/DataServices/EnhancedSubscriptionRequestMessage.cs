@@ -1,5 +1,6 @@
 using System;
 using Talrotro.PriroRa.PriroRaProtocol;
+using Talrotro.PriroRa.BBCommProtocol;
 using Talrotro.PriroRa;
 using Talrotro.PriroRa.Util;
 using Talrotro.Api.DataTypes;

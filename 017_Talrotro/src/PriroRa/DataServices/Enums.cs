@@ -45,6 +45,8 @@ namespace Talrotro.PriroRa.DataServices
 	{
 		public double Price;
 		public int Size;
+		public int Type;
+		public int OgnalTradeIdnType;
 	}
 
 	internal struct BID_BEST

@@ -1,7 +1,7 @@
-using Talrotro.PriroRa.DataServices.Replies.BasicReplyTypes;
 using Talrotro.PriroRa.PriroRaProtocol;
+using Talrotro.PriroRa.BBCommProtocol;
 using Talrotro.PriroRa.Util;
-using Talrotro.PriroRa.DataServices.Replies.Factory;
+using Talrotro.PriroRa.DataServices.Replies.HeaderReplies.Factory;
 using Talrotro.PriroRa.DataServices.Replies.HeaderReplies.Enums;
 using Talrotro.PriroRa.DataServices.Replies.HeaderReplies.Wire;
 using Talrotro.PriroRa.DataServices.Replies.HeaderReplies.Decoded;

@@ -1,5 +1,6 @@
 using Talrotro.PriroRa.PriroRaProtocol;
-using Talrotro.PriroRa.PriroRaProtocol.Exceptions;
+using Talrotro.PriroRa.BBCommProtocol;
+using Talrotro.PriroRa.BBCommProtocol.Exceptions;
 using Talrotro.PriroRa.Util;
 
 namespace Talrotro.PriroRa.DataServices

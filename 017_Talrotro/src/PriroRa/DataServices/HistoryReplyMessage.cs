@@ -3,7 +3,8 @@ using System.IO;
 using System.Text;
 using Talrotro.PriroRa.Util;
 using Talrotro.PriroRa.PriroRaProtocol;
-using Talrotro.PriroRa.PriroRaProtocol.Exceptions;
+using Talrotro.PriroRa.BBCommProtocol;
+using Talrotro.PriroRa.BBCommProtocol.Exceptions;
 
 using System.Diagnostics;
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 
 using Talrotro.PriroRa.DataServices.MetaData;
-using Talrotro.PriroRa.Diagnostics;
 using Talrotro.PriroRa.Util;
 
 namespace Talrotro.PriroRa.DataServices

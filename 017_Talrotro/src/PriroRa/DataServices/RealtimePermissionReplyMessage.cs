@@ -1,7 +1,8 @@
 using System;
 
 using Talrotro.PriroRa.PriroRaProtocol;
-using Talrotro.PriroRa.PriroRaProtocol.Exceptions;
+using Talrotro.PriroRa.BBCommProtocol;
+using Talrotro.PriroRa.BBCommProtocol.Exceptions;
 using Talrotro.PriroRa.Util;
 
 

@@ -6,7 +6,7 @@ using Talrotro.PriroRa.Util;
 namespace Talrotro.PriroRa.DataServices
 {
     [ServiceCode(72)]
-    internal sealed class ServerApiSecurityEntitlementsReplyMessage : ServerResponse
+    internal class ServerApiSecurityEntitlementsReplyMessage : ServerResponse
     {
         private ServerApiSecurityEntitlementsElement[] _securityEntitlements;
 

@@ -1,7 +1,6 @@
 using System;
 using Talrotro.PriroRa.BBCommProtocol;
 using Talrotro.PriroRa.BBCommProtocol.Exceptions;
-using Talrotro.PriroRa.BBCommProtocol.SerializationMessages;
 using Talrotro.PriroRa.Util;
 
 namespace Talrotro.PriroRa.DataServices

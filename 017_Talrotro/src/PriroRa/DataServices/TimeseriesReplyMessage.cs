@@ -3,17 +3,12 @@ using System.IO;
 using System.Net;
 using Talrotro.PriroRa.BBCommProtocol;
 using Talrotro.PriroRa.BBCommProtocol.Exceptions;
-using Talrotro.PriroRa.DataServices.FieldDataItems;
 using Talrotro.PriroRa.DataServices.MetaData;
-using Talrotro.PriroRa.Diagnostics;
 using Talrotro.PriroRa.Util;
 using Talrotro.PriroRa.DataServices.Replies;
 using Talrotro.PriroRa.DataServices.Replies.HeaderReplies;
 using Talrotro.PriroRa.DataServices.Replies.HeaderReplies.Enums;
 using Talrotro.PriroRa.DataServices.Replies.HeaderReplies.Wire;
-using Brivelor.Api.Common;
-using Brivelor.Api.Common.Exceptions;
-using Brivelor.Api.Diagnostics;
 
 namespace Talrotro.PriroRa.DataServices
 {

@@ -12,7 +12,7 @@ namespace Talrotro.PriroRa.DataServices
     {
         private int _timeAdjustmentFromNYCInSeconds;
 
-        public TimezoneReplyMessage( ) : base( 0, BBCommProtocol.ServiceCode.SECURITY_DATA) { }
+        public TimezoneReplyMessage( ) : base( 0, (int)BBCommProtocol.ServiceCode.SECURITY_DATA) { }
 
 
         protected override void DeserializeMessageBody(HostOrderReader reader, int bodyLen)

@@ -4,7 +4,7 @@ using Talrotro.PriroRa.Util;
 using Talrotro.PriroRa.Transport;
 using Talrotro.Api.DataTypes;
 using Talrotro.PriroRa.PriroRaProtocol;
-using ServiceCodes=Talrotro.PriroRa.PriroRaProtocol.ServiceCodes;
+using Talrotro.PriroRa.BBCommProtocol;
 
 #endregion
 

@@ -2,6 +2,7 @@ using System;
 
 using Talrotro.PriroRa;
 using Talrotro.PriroRa.PriroRaProtocol;
+using Talrotro.PriroRa.BBCommProtocol;
 using Talrotro.PriroRa.Util;
 
 namespace Talrotro.PriroRa.PriroRaProtocol

@@ -116,5 +116,9 @@ namespace Talrotro.PriroRa.DataServices.MetaData
         bTickMARKET_DEPTH = 156,
         bTickALL_PRICE = 157,
         bTickMAN_TRADE_WITH_SIZE = 158,
+        /// <summary>
+        /// A raw tick whose type the decoder doesn't know; no tick type on the wire is 0.
+        /// </summary>
+        bTickUNKNOWN = 0,
     }
 }

@@ -1,6 +1,4 @@
 using Talrotro.PriroRa.Util;
-using Talrotro.PriroRa.DataServices.Replies.Wire;
-using Talrotro.PriroRa.DataServices.AppEventManager;
 using Talrotro.PriroRa.DataServices.Replies.HeaderReplies.Enums;
 
 

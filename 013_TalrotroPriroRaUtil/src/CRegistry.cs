@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.IO;
 using Microsoft.Win32;
 
@@ -15,6 +16,7 @@ namespace Talrotro.PriroRa.Util
 		private const string UserInfoKey = BaseRegistryKey.RootKeyName + @"\User Info";
 		private const string BBCommKey = BaseRegistryKey.RootKeyName + @"\BBComm\Parameters";
 		private const string FieldTableKey = BaseRegistryKey.RootKeyName + @"\Field Table";
+		private const string ProductVersionsKey = BaseRegistryKey.RootKeyName + @"\Product Versions";
 
 		/// <summary>The agent's port when the registry names none.</summary>
 		public const int DefaultBBCommPort = 8194;
@@ -110,6 +112,40 @@ namespace Talrotro.PriroRa.Util
 		public static string BBFieldsExt
 		{
 			get { return BesideFieldTable("bbfields.ext"); }
+		}
+
+		/// <summary>
+		/// The versions of the installed products, one <see cref="ProductInfo"/> each, from the
+		/// registry key "Product Versions": each value is named by its product id and reads
+		/// "date,version". Null when the registry holds none.
+		/// </summary>
+		public static ArrayList ProductVersions
+		{
+			get
+			{
+				try
+				{
+					using (RegistryKey key = Registry.LocalMachine.OpenSubKey(ProductVersionsKey, false))
+					{
+						if (key == null)
+							return null;
+						ArrayList versions = new ArrayList();
+						foreach (string name in key.GetValueNames())
+						{
+							string[] parts = Convert.ToString(key.GetValue(name)).Split(',');
+							int id, date, version;
+							if (parts.Length == 2 && int.TryParse(name, out id) && int.TryParse(parts[0], out date) && int.TryParse(parts[1], out version))
+								versions.Add(new ProductInfo((ProductInfo.AvailableTalrotroProductIds)id, date, version));
+						}
+						return versions;
+					}
+				}
+				catch (Exception ex)
+				{
+					Logger.WriteLineIf(System.Diagnostics.TraceLevel.Warning, "CRegistry: cannot read {0}: {1}", ProductVersionsKey, ex.Message);
+					return null;
+				}
+			}
 		}
 
 		private static string BesideFieldTable(string fileName)

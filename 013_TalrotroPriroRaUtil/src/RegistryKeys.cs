@@ -55,4 +55,34 @@ namespace Talrotro.PriroRa.Util
 			}
 		}
 	}
+
+	/// <summary>
+	/// Marks the hive of a <see cref="TalrotroRegistryKey{THive}"/>: HKEY_LOCAL_MACHINE.
+	/// </summary>
+	public sealed class HKeyLocalMachine
+	{
+		internal static RegistryKey Hive
+		{
+			get { return Registry.LocalMachine; }
+		}
+	}
+
+	/// <summary>
+	/// A key below the product's registry root in the hive THive names. Key is null when the key
+	/// doesn't exist.
+	/// </summary>
+	public class TalrotroRegistryKey<THive> : BaseRegistryKey where THive : class
+	{
+		public TalrotroRegistryKey(string subKey, bool writable)
+			: base(Open(subKey, writable))
+		{
+		}
+
+		private static RegistryKey Open(string subKey, bool writable)
+		{
+			string path = RootKeyName + @"\" + subKey;
+			RegistryKey hive = HKeyLocalMachine.Hive;
+			return writable ? hive.CreateSubKey(path) : hive.OpenSubKey(path, false);
+		}
+	}
 }

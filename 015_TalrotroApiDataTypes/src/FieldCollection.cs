@@ -1,33 +1,47 @@
 using System;
-using System.Collections;
-using System.Collections.Generic;
+using Talrotro.Util.Collections;
 
 namespace Talrotro.Api.DataTypes
 {
 	/// <summary>
 	/// An ordered list of <see cref="Field"/>s, as requests take them and replies hand them back.
+	/// A collection made for one kind of request takes only the fields that kind serves.
 	/// </summary>
 	[Serializable]
-	public class FieldCollection : IFieldList, IEnumerable
+	public class FieldCollection : TypedList<Field>, IFieldList
 	{
-		private readonly List<Field> _fields;
-		private readonly bool _readOnly;
-		private readonly object _syncRoot = new object();
+		/// <summary>
+		/// The kinds of request a field collection is made for.
+		/// </summary>
+		public enum FieldTypeMaskValue
+		{
+			/// <summary>Any field.</summary>
+			PureSecurityOrUnclassifiedField,
+			MaskHistory,
+			MaskIntraday,
+			/// <summary>Realtime, header and static fields: a realtime request mixes them.</summary>
+			MaskRealtime,
+			MaskStaticOverride
+		}
+
+		private readonly FieldTypeMaskValue _fieldTypeFilter;
 
 		public FieldCollection()
 		{
-			_fields = new List<Field>();
 		}
 
-		public FieldCollection(Field[] fields)
+		public FieldCollection(FieldTypeMaskValue fieldTypeFilter)
 		{
-			_fields = new List<Field>(fields);
+			_fieldTypeFilter = fieldTypeFilter;
 		}
 
-		private FieldCollection(List<Field> fields, bool readOnly)
+		public FieldCollection(Field[] fields) : base(fields)
 		{
-			_fields = fields;
-			_readOnly = readOnly;
+		}
+
+		private FieldCollection(FieldCollection fields, bool readOnly) : base(fields, readOnly)
+		{
+			_fieldTypeFilter = fields._fieldTypeFilter;
 		}
 
 		/// <summary>
@@ -37,147 +51,75 @@ namespace Talrotro.Api.DataTypes
 		{
 			if (fields == null)
 				throw new ArgumentNullException("fields");
-			return new FieldCollection(fields._fields, true);
+			return new FieldCollection(fields, true);
 		}
 
-		public int Count
+		/// <summary>
+		/// Throws ArgumentException when a field of the collection doesn't serve the given kind
+		/// of request.
+		/// </summary>
+		public static void ValidateFieldTypes(FieldCollection fields, FieldTypeMaskValue fieldTypeFilter)
 		{
-			get { return _fields.Count; }
-		}
-
-		public bool IsSynchronized
-		{
-			get { return false; }
-		}
-
-		public object SyncRoot
-		{
-			get { return _syncRoot; }
-		}
-
-		public bool IsFixedSize
-		{
-			get { return _readOnly; }
-		}
-
-		public bool IsReadOnly
-		{
-			get { return _readOnly; }
-		}
-
-		public Field this[int index]
-		{
-			get { return _fields[index]; }
-			set { CheckWritable(); _fields[index] = value; }
-		}
-
-		public int Add(Field value)
-		{
-			CheckWritable();
-			_fields.Add(value);
-			return _fields.Count - 1;
+			if (fields == null)
+				return;
+			foreach (Field field in fields)
+			{
+				CheckField(field, fieldTypeFilter);
+			}
 		}
 
 		public void AddRange(FieldCollection fields)
 		{
-			CheckWritable();
-			_fields.AddRange(fields._fields);
-		}
-
-		public void AddRange(Field[] fields)
-		{
-			CheckWritable();
-			_fields.AddRange(fields);
-		}
-
-		public void Clear()
-		{
-			CheckWritable();
-			_fields.Clear();
-		}
-
-		public bool Contains(Field value)
-		{
-			return _fields.Contains(value);
-		}
-
-		public int IndexOf(Field value)
-		{
-			return _fields.IndexOf(value);
-		}
-
-		public void Insert(int index, Field value)
-		{
-			CheckWritable();
-			_fields.Insert(index, value);
-		}
-
-		public void Remove(Field value)
-		{
-			CheckWritable();
-			_fields.Remove(value);
-		}
-
-		public void RemoveAt(int index)
-		{
-			CheckWritable();
-			_fields.RemoveAt(index);
-		}
-
-		public void CopyTo(Field[] array, int arrayIndex)
-		{
-			_fields.CopyTo(array, arrayIndex);
-		}
-
-		public Field[] ToArray()
-		{
-			return _fields.ToArray();
+			AddRange(fields.Items);
 		}
 
 		public FieldCollection GetRange(int arrayIndex, int arrayCount)
 		{
-			return new FieldCollection(_fields.GetRange(arrayIndex, arrayCount), false);
+			return new FieldCollection(Items.GetRange(arrayIndex, arrayCount).ToArray());
 		}
 
 		public IFieldEnumerator GetEnumerator()
 		{
-			return new Enumerator(_fields);
+			return new FieldEnumerator(this);
 		}
 
-		IEnumerator IEnumerable.GetEnumerator()
+		protected override void CheckItem(Field value)
 		{
-			return _fields.GetEnumerator();
+			CheckField(value, _fieldTypeFilter);
 		}
 
-		private void CheckWritable()
+		private static void CheckField(Field field, FieldTypeMaskValue fieldTypeFilter)
 		{
-			if (_readOnly)
-				throw new NotSupportedException("The field collection is read-only.");
+			if (field == null)
+				throw new ArgumentNullException("field");
+
+			bool serves;
+			switch (fieldTypeFilter)
+			{
+				case FieldTypeMaskValue.MaskHistory:
+					serves = field.IsHistorical;
+					break;
+				case FieldTypeMaskValue.MaskIntraday:
+					serves = field.IsIntraday;
+					break;
+				case FieldTypeMaskValue.MaskRealtime:
+					serves = field.IsRealTime || field.IsHeader || field.IsStatic;
+					break;
+				case FieldTypeMaskValue.MaskStaticOverride:
+					serves = field.IsStatic;
+					break;
+				default:
+					serves = true;
+					break;
+			}
+			if (!serves)
+				throw new ArgumentException(String.Format("Field {0} is not valid for this request type ({1})", field.Mnemonic, fieldTypeFilter), "field");
 		}
 
-		private sealed class Enumerator : IFieldEnumerator
+		private sealed class FieldEnumerator : Enumerator, IFieldEnumerator
 		{
-			private readonly List<Field> _fields;
-			private int _index = -1;
-
-			public Enumerator(List<Field> fields)
+			public FieldEnumerator(FieldCollection fields) : base(fields)
 			{
-				_fields = fields;
-			}
-
-			public Field Current
-			{
-				get { return _fields[_index]; }
-			}
-
-			public bool MoveNext()
-			{
-				return ++_index < _fields.Count;
-			}
-
-			public void Reset()
-			{
-				_index = -1;
 			}
 		}
 	}

@@ -81,7 +81,7 @@ namespace Talrotro.Tests
 		public void StaticRequestAndReplyRoundTrip()
 		{
 			var request = new StaticRequestMessage(11, 0x0100007F, new[] { new Security("IBM US Equity"), new Security("VOD LN Equity") },
-				new[] { F(4, "PX_LAST"), F(1, "NAME") }, new[] { F(0x0E, "BEST_FPERIOD_OVERRIDE") }, new[] { "1FY" });
+				new[] { F(0x1004, "PX_LAST"), F(0x1001, "NAME") }, new[] { F(0x100A, "BEST_FPERIOD_OVERRIDE") }, new[] { "1FY" });
 			var sent = Read(Write(request, true));
 			Assert.Equal(PacketTypeCode.ClientRequest, sent.PacketType);
 			Assert.Equal(37, sent.PacketServiceCode);
@@ -92,9 +92,9 @@ namespace Talrotro.Tests
 			Assert.Equal("VOD LN Equity", CString(body));
 			body.ReadInt32Array(2);
 			Assert.Equal(2, body.ReadInt32());
-			Assert.Equal(new[] { 4, 1 }, body.ReadInt32Array(2));
+			Assert.Equal(new[] { 0x1004, 0x1001 }, body.ReadInt32Array(2));
 			Assert.Equal(1, body.ReadInt32());
-			Assert.Equal(0x0E, body.ReadInt32());
+			Assert.Equal(0x100A, body.ReadInt32());
 			Assert.Equal("1FY", CString(body));
 
 			var reply = (StaticReplyMessage)Read(Reply(11, 37, w =>
@@ -111,7 +111,7 @@ namespace Talrotro.Tests
 		[Fact]
 		public void HistoryRequestAsksForCompressionAndTheCompressedReplyDecodes()
 		{
-			var request = new HistoryRequestMessage(12, 1, new[] { new Security("IBM US Equity") }, new[] { F(4, "PX_LAST") },
+			var request = new HistoryRequestMessage(12, 1, new[] { new Security("IBM US Equity") }, new[] { F(0x1004, "PX_LAST") },
 				new[] { 0 }, new DateTime(2024, 1, 2), new DateTime(2024, 1, 3), 100);
 			var body = Body(Read(Write(request, true)));
 			body.ReadInt32();

@@ -37,11 +37,11 @@ namespace Talrotro.Tests
 			Assert.NotNull(factory);
 			Assert.Equal("2026.12.1", factory.Version);
 			var last = factory["px last"];
-			Assert.Equal(4, last.ApiReferenceId);
-			Assert.True(last.IsHistorical && last.IsRealTime && last.IsStatic);
-			Assert.False(last.IsIntraday);
+			Assert.Equal(0x1004, last.ApiReferenceId);
+			Assert.True(last.IsHistorical && last.IsStatic);
+			Assert.False(last.IsRealTime || last.IsIntraday);
 			Assert.StartsWith("The price of the last trade", last.ExtendedDescription);
-			Assert.Equal("BID", factory[0x0A].Mnemonic);
+			Assert.Equal("BID", factory[2].Mnemonic);
 			Assert.Equal(new[] { "BEST_FPERIOD_OVERRIDE" }, factory["BEST_EPS"].GetOverrides().Select(f => f.Mnemonic).ToArray());
 			Assert.True(factory["INDX_MEMBERS"].IsBulkData);
 			Assert.Equal(MetadataStatus.Available, service.MetadataStatus);
@@ -56,7 +56,7 @@ namespace Talrotro.Tests
 
 			Assert.Equal("2026.12.1", table.Version);
 			Assert.Same(table["PX_LAST"], table["last px"]);
-			Assert.Equal(new[] { "CRNCY" }, table[4].GetOverrides().Select(f => f.Mnemonic).ToArray());
+			Assert.Equal(new[] { "CRNCY" }, table[0x1004].GetOverrides().Select(f => f.Mnemonic).ToArray());
 			Assert.Throws<ArgumentException>(() => table["NO_SUCH_FIELD"]);
 			Assert.Throws<NotSupportedException>(() => LegacyFieldTable.ReadOnly(table).EmptyTables());
 

@@ -210,5 +210,10 @@ namespace Talrotro.Api
 		ErrMSG_CROSSFIRM_LOGIN_BLOCK	,
 		ErrMSG_INVALID_START_DATE		,
 		ErrMSG_INVALID_END_DATE			,
+
+		/// <summary>
+		/// A history reply's error for a security the service could not serve.
+		/// </summary>
+		FAIL							= -1,
 	}
 }

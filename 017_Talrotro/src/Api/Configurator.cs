@@ -393,7 +393,7 @@ namespace Talrotro.Api {
                 try {
                     // A failure reading the log level is ignored, so the level stays at Warning or
                     // at whatever an earlier pass set.
-                    _logLevel = _apiConfig.Log.LogLevel;
+                    _logLevel = (TraceLevel)_apiConfig.Log.LogLevel;
                 }
                 catch { }
 

@@ -6,6 +6,7 @@ using System.Diagnostics;
 using Talrotro.PriroRa.Transport;
 using Talrotro.PriroRa.Transport.Exceptions;
 using Talrotro.PriroRa.BBCommProtocol;
+using Talrotro.PriroRa.PriroRaProtocol;
 using Talrotro.PriroRa.DataServices;
 using Talrotro.PriroRa.Util;
 
@@ -48,7 +49,7 @@ namespace Talrotro.Api
         private bool _isMonitoringRealtimeDataViaAllPurposeConnection;
 
         private Object _SessionStatusLock;
-        private BbcommSessionStatus _BbcommSessionState;
+        private PriroraSessionStatus _BbcommSessionState;
 
         // Config variables
         /// <exclude/>
@@ -126,7 +127,7 @@ namespace Talrotro.Api
             _ControllerStateLock = new Object();
             _SessionStatusLock = new Object();
 
-            _BbcommSessionState = BbcommSessionStatus.Disconnected;
+            _BbcommSessionState = PriroraSessionStatus.Disconnected;
 
             // Initialize config from defaults. Can be reset by calling start.
             _Port = DefaultPort;
@@ -159,7 +160,7 @@ namespace Talrotro.Api
         }
 
         ///<summary>Version number of the bbcomm exchange protocol used by the backend bbcomm</summary>
-        public int BBCommVersion
+        public int PriroRaVersion
         {
             get { return _Connection.BBCommVersion; }
         }
@@ -499,11 +500,11 @@ namespace Talrotro.Api
                 switch (_connectionMode)
                 {
                     case ConnectionMode.SingleConnection:
-                        InvokeStatusDelegate(BbcommSessionStatus.Connected, null);
+                        InvokeStatusDelegate(PriroraSessionStatus.Connected, null);
                         _allPurposeConnection.IsMonitoringRealtimedata = true;
                         break;
                     case ConnectionMode.DualConnection:
-                        InvokeStatusDelegate(BbcommSessionStatus.Connected, null);
+                        InvokeStatusDelegate(PriroraSessionStatus.Connected, null);
                         _realtimeConnection.IsMonitoringRealtimedata = true;
                         break;
                     case ConnectionMode.NoConnection:
@@ -632,7 +633,7 @@ namespace Talrotro.Api
                 if (_connectionMode != ConnectionMode.NoConnection)
                 {
                     _connectionMode = ConnectionMode.NoConnection;
-                    InvokeStatusDelegate(BbcommSessionStatus.Disconnected, null);
+                    InvokeStatusDelegate(PriroraSessionStatus.Disconnected, null);
                 }
 
             }
@@ -647,7 +648,7 @@ namespace Talrotro.Api
         {
             if (_connectionMode != ConnectionMode.NoConnection)
             {
-                InvokeStatusDelegate(BbcommSessionStatus.Disconnected, null);
+                InvokeStatusDelegate(PriroraSessionStatus.Disconnected, null);
             }
 
             //to ensure that the session has not been stopped in the meanwhile
@@ -660,7 +661,7 @@ namespace Talrotro.Api
                         _allPurposeConnection.Connect(_ConnectTimeout, true);
                         if (ConfirmConnectionState())
                         {
-                            InvokeStatusDelegate(BbcommSessionStatus.Connected, null);
+                            InvokeStatusDelegate(PriroraSessionStatus.Connected, null);
                         }
                         else
                         {
@@ -673,7 +674,7 @@ namespace Talrotro.Api
 
                         if (ConfirmConnectionState())
                         {
-                            InvokeStatusDelegate(BbcommSessionStatus.Connected, null);
+                            InvokeStatusDelegate(PriroraSessionStatus.Connected, null);
                         }
                         else
                         {
@@ -691,16 +692,16 @@ namespace Talrotro.Api
                          {
                              default: return;
                              case ConnectionMode.SingleConnection:
-                                 InvokeStatusDelegate(BbcommSessionStatus.Connected, null);
+                                 InvokeStatusDelegate(PriroraSessionStatus.Connected, null);
                                  _allPurposeConnection.IsMonitoringRealtimedata = true;
                                  break;
                              case ConnectionMode.DualConnection:
-                                 InvokeStatusDelegate(BbcommSessionStatus.Connected, null);
+                                 InvokeStatusDelegate(PriroraSessionStatus.Connected, null);
                                  _realtimeConnection.IsMonitoringRealtimedata = true;
                                  break;
                              case ConnectionMode.NoConnection:
                                  // Send Disconnect Notification 
-                                 InvokeStatusDelegate(BbcommSessionStatus.Disconnected, null);
+                                 InvokeStatusDelegate(PriroraSessionStatus.Disconnected, null);
                                  break;
                          }
                          break;
@@ -777,7 +778,7 @@ namespace Talrotro.Api
                     {
                         if (!_allPurposeConnection.Connected)
                         {
-                            InvokeStatusDelegate(BbcommSessionStatus.Connected, null);
+                            InvokeStatusDelegate(PriroraSessionStatus.Connected, null);
                         }
                         else
                         {
@@ -848,7 +849,7 @@ namespace Talrotro.Api
                             catch (Exception e)
                             {
                                 Logger.WriteLineIf(TraceLevel.Warning, "ConnectionManager: received exception on RegisterMessageType: " + e.Message);
-                                InvokeStatusDelegate(BbcommSessionStatus.Disconnected,e);
+                                InvokeStatusDelegate(PriroraSessionStatus.Disconnected,e);
                                 StopSession(e);
                                 connectionEstablished = false;
                             }
@@ -869,7 +870,7 @@ namespace Talrotro.Api
                                 if ((!_realtimeConnection.Connected) && (!_allPurposeConnection.Connected))
                                 {
                                     Logger.WriteLineIf(TraceLevel.Warning, "ConnectionManager: received exception on SendBBMessage: " + e.Message);
-                                    InvokeStatusDelegate(BbcommSessionStatus.Disconnected, e);
+                                    InvokeStatusDelegate(PriroraSessionStatus.Disconnected, e);
                                     StopSession(e);
                                     connectionEstablished = false;
                                 }
@@ -880,16 +881,16 @@ namespace Talrotro.Api
                                         AllPurposeConnection = _realtimeConnection;
                                         if (_isMonitoringRealtimeDataViaAllPurposeConnection)
                                         {
-                                            InvokeStatusDelegate(BbcommSessionStatus.AllPurposeConnectionWithSubscriptionsDisconnected, e);
+                                            InvokeStatusDelegate(PriroraSessionStatus.AllPurposeConnectionWithSubscriptionsDisconnected, e);
                                         }
                                         else
                                         {
-                                            InvokeStatusDelegate(BbcommSessionStatus.AllPurposeConnectionDisconnected, e);
+                                            InvokeStatusDelegate(PriroraSessionStatus.AllPurposeConnectionDisconnected, e);
                                         }
                                     }
                                     else if (!_realtimeConnection.Connected)
                                     {
-                                        InvokeStatusDelegate(BbcommSessionStatus.RealtimeConnectionDisconnected, e);
+                                        InvokeStatusDelegate(PriroraSessionStatus.RealtimeConnectionDisconnected, e);
                                         Logger.WriteLineIf(TraceLevel.Warning, "ConnectionManager: Realtime connection lost.");
                                     }
                                 }
@@ -1032,20 +1033,20 @@ namespace Talrotro.Api
         /// unchanged. Returns the previous state so callers can tell a real transition from a
         /// repeat.
         /// </summary>
-        private BbcommSessionStatus SetSessionStatus(BbcommSessionStatus newStatus)
+        private PriroraSessionStatus SetSessionStatus(PriroraSessionStatus newStatus)
         {
-            BbcommSessionStatus oldStatus;
+            PriroraSessionStatus oldStatus;
             lock (_SessionStatusLock)
             {
                 oldStatus = _BbcommSessionState;
 
                 switch (newStatus)
                 {
-                    case BbcommSessionStatus.Connected:
-                    case BbcommSessionStatus.Disconnected:
+                    case PriroraSessionStatus.Connected:
+                    case PriroraSessionStatus.Disconnected:
                         _BbcommSessionState = newStatus;
                         break;
-                    case BbcommSessionStatus.UnableToConnectUpstream:
+                    case PriroraSessionStatus.UnableToConnectUpstream:
                         break;
                     default:
                         break;
@@ -1095,10 +1096,10 @@ namespace Talrotro.Api
         {
             // Reports Disconnected only on a transition, so repeated StopSession calls do not
             // repeat the notification.
-            BbcommSessionStatus oldStatus = SetSessionStatus(BbcommSessionStatus.Disconnected);
-            if (oldStatus != BbcommSessionStatus.Disconnected)
+            PriroraSessionStatus oldStatus = SetSessionStatus(PriroraSessionStatus.Disconnected);
+            if (oldStatus != PriroraSessionStatus.Disconnected)
             {
-                InvokeStatusDelegate(BbcommSessionStatus.Disconnected, null);
+                InvokeStatusDelegate(PriroraSessionStatus.Disconnected, null);
             }
             if (_hostConnectionChecker != null)
             {
@@ -1159,7 +1160,7 @@ namespace Talrotro.Api
                 catch (BBCommNotStartedException e)
                 {
                     Logger.WriteLineIf(TraceLevel.Warning, "ConnectionManager: failed connection to local bbcomm: " + e.Message);
-                    InvokeStatusDelegate(BbcommSessionStatus.Disconnected, e);
+                    InvokeStatusDelegate(PriroraSessionStatus.Disconnected, e);
                 }
             }
 
@@ -1174,8 +1175,8 @@ namespace Talrotro.Api
                 }
                 else
                 {
-                    SetSessionStatus(BbcommSessionStatus.Connected);
-                    InvokeStatusDelegate(BbcommSessionStatus.Connected, null);
+                    SetSessionStatus(PriroraSessionStatus.Connected);
+                    InvokeStatusDelegate(PriroraSessionStatus.Connected, null);
                 }
             }
 
@@ -1193,7 +1194,7 @@ namespace Talrotro.Api
             {
                 string errMsg = "Unable to connect to a remote bbcomm host. Check your network connection and/or your local bbcomm configuration file.";
                 Logger.WriteLineIf(TraceLevel.Warning, errMsg + "\n" + msg);
-                InvokeStatusDelegate(BbcommSessionStatus.UnableToConnectUpstream, new ApplicationException(errMsg));
+                InvokeStatusDelegate(PriroraSessionStatus.UnableToConnectUpstream, new ApplicationException(errMsg));
             }
         }
 
@@ -1210,7 +1211,7 @@ namespace Talrotro.Api
         /// is set, or when the adapter is not started. Any exception it throws is swallowed, so it
         /// cannot end the private thread.
         /// </summary>
-        private void InvokeStatusDelegate(BbcommSessionStatus status,Exception ex)
+        private void InvokeStatusDelegate(PriroraSessionStatus status,Exception ex)
         {
             if(_ConnectionManagerState == ConnectionManagerState.Stopped)
                 return;
@@ -1248,7 +1249,7 @@ namespace Talrotro.Api
                     _allPurposeConnection.Connect(_ConnectTimeout, true);
                     if (_allPurposeConnection.Connected)
                     {
-                        InvokeStatusDelegate(BbcommSessionStatus.Connected,null);
+                        InvokeStatusDelegate(PriroraSessionStatus.Connected,null);
                     }
                     else
                     {
@@ -1257,7 +1258,7 @@ namespace Talrotro.Api
                         if (_realtimeConnection.Connected)
                         {
                             AllPurposeConnection = _realtimeConnection;
-                            InvokeStatusDelegate(BbcommSessionStatus.Connected,null);
+                            InvokeStatusDelegate(PriroraSessionStatus.Connected,null);
                         }
                     }
                 }
@@ -1274,19 +1275,19 @@ namespace Talrotro.Api
                     if (_isMonitoringRealtimeDataViaAllPurposeConnection)
                     {
                         Logger.WriteLineIf(TraceLevel.Warning, "All-Purpose connection with realtime subscription lost.");
-                        InvokeStatusDelegate(BbcommSessionStatus.AllPurposeConnectionWithSubscriptionsDisconnected,null);
+                        InvokeStatusDelegate(PriroraSessionStatus.AllPurposeConnectionWithSubscriptionsDisconnected,null);
                     }
                     else
                     {
                         Logger.WriteLineIf(TraceLevel.Warning, "All-Purpose connection with realtime subscription lost.");
-                        InvokeStatusDelegate(BbcommSessionStatus.AllPurposeConnectionDisconnected,null);
+                        InvokeStatusDelegate(PriroraSessionStatus.AllPurposeConnectionDisconnected,null);
                         _isMonitoringRealtimeDataViaAllPurposeConnection = true;
                     }
                 }
                 else if (conn == _realtimeConnection)
                 {
                     Logger.WriteLineIf(TraceLevel.Warning, "Realtime connection lost.");
-                    InvokeStatusDelegate(BbcommSessionStatus.RealtimeConnectionDisconnected,null);
+                    InvokeStatusDelegate(PriroraSessionStatus.RealtimeConnectionDisconnected,null);
                     _isMonitoringRealtimeDataViaAllPurposeConnection = true;
                 }
             }

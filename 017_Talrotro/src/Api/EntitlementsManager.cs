@@ -606,7 +606,7 @@ namespace Talrotro.Api
       public static Guid UpdateLocalCacheAsync(ServerApiLicense[] serverApiLicenses, 
          bool buildLocalDataSet)
       {
-         return UpdateLocalCacheAsync(serverApiLicenses, null, buildLocalDataSet);
+         return UpdateLocalCacheAsync(serverApiLicenses, (SecurityCollection)null, buildLocalDataSet);
       }
 
       /// <summary>

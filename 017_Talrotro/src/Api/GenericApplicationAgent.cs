@@ -13,7 +13,7 @@ namespace Talrotro.Api
 
             try
             {
-                Object agentCtxObj = AppDomain.CurrentDomain.GetData("804B4E5E-DD23-412c-8DC6-3ED45E38981D");
+                Object agentCtxObj = AppDomain.CurrentDomain.GetData(AgentSlot);
                 if (agentCtxObj != null)
                 {
                     Type agentCtxType = agentCtxObj.GetType();
@@ -36,6 +36,11 @@ namespace Talrotro.Api
 
             return ret;
         }
+
+        /// <summary>
+        /// The application domain data slot where the host puts its agent context.
+        /// </summary>
+        internal const string AgentSlot = "804B4E5E-DD23-412c-8DC6-3ED45E38981D";
 
         internal byte[] AppInfo { get { return _appId; } }
 

@@ -1,4 +1,5 @@
 using Talrotro.PriroRa.PriroRaProtocol;
+using Talrotro.PriroRa.BBCommProtocol;
 using System.Diagnostics;
 
 namespace Talrotro.Api

@@ -2,6 +2,8 @@ using System;
 
 using Talrotro.PriroRa.PriroRaProtocol;
 
+using Talrotro.PriroRa.BBCommProtocol;
+
 namespace Talrotro.Api
 {
 	/// <summary>

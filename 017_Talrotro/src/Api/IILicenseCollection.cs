@@ -1,6 +1,8 @@
 using System;
 
 using Talrotro.PriroRa.PriroRaProtocol;
+
+using Talrotro.PriroRa.BBCommProtocol;
 using System.Windows.Forms;
 
 namespace Talrotro.Api

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using Talrotro.PriroRa.BBCommProtocol;
+using Talrotro.PriroRa.PriroRaProtocol;
 using Talrotro.PriroRa.DataServices;
 using Talrotro.PriroRa.Util;
 using Talrotro.Api.DataTypes;

@@ -14,6 +14,7 @@ namespace Talrotro.Api {
     using System.Collections.Generic;
     using ApiDataTypes = Talrotro.Api.DataTypes;
     using Talrotro.PriroRa.BBCommProtocol;
+    using Talrotro.PriroRa.PriroRaProtocol;
     using Talrotro.PriroRa.DataServices;
     using Talrotro.PriroRa.Util;
     using Talrotro.Api.DataTypes.MetaData;
@@ -21,7 +22,6 @@ namespace Talrotro.Api {
     using Talrotro.Api.Replies;
     using Talrotro.Api.Replies.Server;
     using Talrotro.Api.Replies.RulesEngine;
-    using Talrotro.Api.Replies.Persist;
     using Talrotro.Api.Diagnostics;
     using Talrotro.Api.DataTypes.Schema;
 
@@ -124,7 +124,7 @@ namespace Talrotro.Api {
 
 		internal static int BBCommVersion {
 			get {
-				return adapterSingleton.connManager_.BBCommVersion;
+				return adapterSingleton.connManager_.PriroRaVersion;
 			}
 		}
 
@@ -1915,7 +1915,7 @@ namespace Talrotro.Api {
         /// Callback to handle status event for ConnectionManager.
         /// This is used as the OnStatusEvent callback in ConnectionManager
         /// </summary>
-        internal void OnStatusEvent(BbcommSessionStatus tcs, Exception ex) {
+        internal void OnStatusEvent(PriroraSessionStatus tcs, Exception ex) {
             if (ex != null) {
                 Logger.WriteLineIf(TraceLevel.Error, "Exception thrown from Connection Manager: " + ex.Message);
             }
@@ -1923,25 +1923,25 @@ namespace Talrotro.Api {
             switch (tcs) {
                 // After this disconnect, realtime requests are rebuilt and all requests flushed.
                 // Disconnected and Connected are then reported as a pair.
-                case BbcommSessionStatus.AllPurposeConnectionWithSubscriptionsDisconnected:
+                case PriroraSessionStatus.AllPurposeConnectionWithSubscriptionsDisconnected:
                     requestMapper_.RegenerateRealtimeRequests();
                     requestMapper_.FlushRequests(connManager_.getAddressFrom(), true);
 
                     EnqueueStatusEvent(StatusCode.SessionDisconnected, "Disconnected from bbcomm agent.");
                     EnqueueStatusEvent(StatusCode.SessionConnected, "Connected to bbcomm agent.");
                     break;
-                case BbcommSessionStatus.AllPurposeConnectionDisconnected:
+                case PriroraSessionStatus.AllPurposeConnectionDisconnected:
                     // ditch all the requests
                     requestMapper_.FlushRequests(connManager_.getAddressFrom(), true);
                     break;
-                case BbcommSessionStatus.RealtimeConnectionDisconnected:
+                case PriroraSessionStatus.RealtimeConnectionDisconnected:
                     // resend only available realtime requests
                     requestMapper_.RegenerateRealtimeRequests();
                     requestMapper_.FlushRequests(connManager_.getAddressFrom(), false);
                     EnqueueStatusEvent(StatusCode.SessionDisconnected, "Disconnected from bbcomm agent.");
                     EnqueueStatusEvent(StatusCode.SessionConnected, "Connected to bbcomm agent.");
                     break;
-                case BbcommSessionStatus.Connected:
+                case PriroraSessionStatus.Connected:
                     is_connected_ = true;
                     fDisconnectSent = false;
                     // Only a reconnect after a real disconnect clears the cache and resubscribes.
@@ -1959,7 +1959,7 @@ namespace Talrotro.Api {
                     }
                     EnqueueStatusEvent(StatusCode.SessionConnected, "Connected to bbcomm agent.");
                     break;
-                case BbcommSessionStatus.Disconnected:
+                case PriroraSessionStatus.Disconnected:
                     // Queues are shut down only on the transition from connected, so repeated
                     // Disconnected events do not repeat it.
                     if (is_connected_) {
@@ -1979,13 +1979,13 @@ namespace Talrotro.Api {
                     // Disconnected event.
                     requestMapper_.MulticastErrorToAllClientRequests(new ReplyError(AvailableErrorCode.NACom));
                     break;
-                case BbcommSessionStatus.UnableToConnectUpstream:
+                case PriroraSessionStatus.UnableToConnectUpstream:
                     // This case reads ex.Message, so it expects the connection manager to pass an
                     // exception with it.
                     EnqueueStatusEvent(StatusCode.UnableToConnectUpstream, ex.Message);
                     break;
-                case BbcommSessionStatus.RealtimeConnectionConnected:
-                case BbcommSessionStatus.AllPurposeConnectionConnected:
+                case PriroraSessionStatus.RealtimeConnectionConnected:
+                case PriroraSessionStatus.AllPurposeConnectionConnected:
                     // Do nothing
                     break;
             }
@@ -2078,7 +2078,7 @@ namespace Talrotro.Api {
             // Synchronous requests are matched first. A matched reply goes only to the waiting
             // caller and not to the events or interceptor.
             if (_syncRequestMap.Count > 0) {
-                SyncRequestObject syncObject = (SyncRequestObject)_syncRequestMap[reply.Request.RequestId];
+                SyncRequestObject syncObject = reply.Request == null ? null : (SyncRequestObject)_syncRequestMap[reply.Request.RequestId];
                 if (syncObject != null) {
                     syncObject.Reply = reply;
                     syncObject.RequestEvent.Set();
@@ -2088,7 +2088,7 @@ namespace Talrotro.Api {
 
             // In tick-stream mode, response-type replies bypass the interceptor and the
             // per-request callback and go only to ReplyEvent.
-            if (reply.ReplyType == ReplyError.AvailableReplyTypes.REPLY_TYPE_RESPONSE &&
+            if (reply is BaseTickReply &&
             (requestMapper_.IsTickStreamMode)) {
                 CallClientReplyEventHandlers(reply);
             } else {

@@ -84,7 +84,7 @@ namespace Talrotro.Api
             {
                 return;
             }
-            if (this.Request.SubscriptionMode == SubscriptionMode.ByNone || this.Request.SubscriptionMode == SubscriptionMode.ByDelta)
+            if (this.Request.SubscriptionMode == SubscriptionMode.ByDelta)
             {
                 return;
             }
@@ -184,7 +184,7 @@ namespace Talrotro.Api
                 if (ReplyError != null)
                 {
                     //This implies an API level error because broker managed errors (like SecurityError and FieldError) would be qualified and available with the SecurityData
-                    DataTable errorDataTable = CreateErrorDataTable(ReplyError.Code, ReplyError.DisplayName, ReplyError.Description);
+                    DataTable errorDataTable = CreateErrorDataTable((int)ReplyError.Code, ReplyError.DisplayName, ReplyError.Description);
                     resultDataSet.Tables.Add(errorDataTable);
                     return resultDataSet;
                 }
@@ -401,7 +401,7 @@ namespace Talrotro.Api
                 {
                     // When strongly typed, the Time aspect is a DateTime and every other aspect is
                     // a double. Without strong typing, all aspects are strings.
-                    if (afi.AspectField == AspectField.Time)
+                    if (afi.AspectField == AspectField.AspectTime)
                     {
                         aspectFieldDataTable.Columns.Add(new DataColumn(columnName, typeof(System.DateTime)));
                     }

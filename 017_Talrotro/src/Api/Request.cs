@@ -1098,9 +1098,9 @@ namespace Talrotro.Api
 		internal RequestType GetRequestType()
 		{
 			bool isVWAPSpecified = false;
-			foreach (DataTypes.Field field in this.Fields)
+			foreach (DataTypes.Field vwapField in this.Fields)
 			{
-				if (field.IsMarketDefinedVWAP || field.IsTalrotroVWAP)
+				if (vwapField.IsMarketDefinedVWAP || vwapField.IsTalrotroVWAP)
 				{
 					isVWAPSpecified = true;
 					break; //no need to continue, we've found what we needed

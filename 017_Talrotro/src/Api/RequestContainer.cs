@@ -83,7 +83,7 @@ namespace Talrotro.Api {
 				if (reply.ReplyError == null && !reply.Request.IsTopicSubscriptionRequest)
 				{
 					if((SpewFilter.MustLogItem("NoSecurityDataItemsError", 10000))
-						 && Logger.Level >= Logger.MessageLevelsEnum.ERROR)
+						 && Logger.Level >= System.Diagnostics.TraceLevel.Error)
 					{
 						Logger.WriteLine("");
 						Logger.WriteLine("Warning: Discarding reply object with no SecurityDataItems.");
@@ -151,7 +151,7 @@ namespace Talrotro.Api {
 		public void MulticastRTCache(ArrayList arrSubscribedSecurities)
 		{
 			TickReply trTickReply = null; 
-			if(Logger.Level >= Logger.MessageLevelsEnum.DEBUG)
+			if(Logger.Level >= System.Diagnostics.TraceLevel.Verbose)
 				Logger.WriteLine("Multicasting realtime cache...");
 
 			foreach(Talrotro.Api.DataTypes.Security sec in arrSubscribedSecurities)
@@ -187,7 +187,7 @@ namespace Talrotro.Api {
 			
 			if(trTickReply != null)
 			{
-				if(Logger.Level >= Logger.MessageLevelsEnum.DEBUG)
+				if(Logger.Level >= System.Diagnostics.TraceLevel.Verbose)
 				{
 					Logger.WriteLine("Sending server response to client event.");
 					Logger.WriteLine(trTickReply.ToString());

@@ -4,8 +4,6 @@ using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
 using Talrotro.Api.DataTypes;
 using Talrotro.Api.Diagnostics;
-using bbc = Brivelor.BBComm.Protocol.Generic;
-using apiTrace = Talrotro.Api.Diagnostics.Trace;
 
 namespace Talrotro.Api
 {

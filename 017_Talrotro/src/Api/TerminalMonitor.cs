@@ -13,6 +13,7 @@ using Talrotro.PriroRa;
 using Talrotro.PriroRa.Util;
 using Talrotro.PriroRa.Transport;
 using Talrotro.PriroRa.BBCommProtocol;
+using Talrotro.PriroRa.PriroRaProtocol;
 using Talrotro.PriroRa.DataServices;
 
 namespace Talrotro.Api

@@ -180,6 +180,22 @@ namespace Talrotro.PriroRa.BBCommProtocol
 		InternalError                   = 11,
 		NotRealtimeSecurity             = 12,
 		InvalidRealtimeField            = 13,
+
+		// The names an older table of these results gave them, which the API's error mapping
+		// reads; the two with no counterpart above get values of their own.
+		ASRC_REQUESTACCEPTED            = Success,
+		ASRC_INVALIDSECURITY            = UnknownSecurityIdentifier,
+		ASRC_INVALIDSECURITYFIELD       = InvalidTopicString,
+		ASRC_INVALIDOVERRIDE            = InvalidOverridesOrOptions,
+		ASRC_OVERLIMIT                  = RealtimeLimitsReached,
+		ASRC_NOPERMISSION               = NotAuthorized,
+		ASRC_TIMEOUT                    = ServiceTimedOut,
+		ASRC_INVALIDREQUEST             = InvalidSubscription,
+		ASRC_UNAUTHORIZEDSOURCE         = DelayedUser,
+		ASRC_UNSUPPORTEDSECTYPE         = NotRealtimeSecurity,
+		ASRC_INVALIDFIELDID             = InvalidRealtimeField,
+		ASRC_NOVALIDVWAP                = 14,
+		ASRC_NOVALIDQUOTENORANGE        = 15,
 	}
 
 	/// <summary>

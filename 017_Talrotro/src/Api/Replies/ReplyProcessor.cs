@@ -10,7 +10,7 @@ namespace Talrotro.Api.Replies
     using System.Collections.Specialized;
     using Talrotro.PriroRa.Util;
     using Talrotro.PriroRa.BBCommProtocol;
-    using Talrotro.PriroRa.Transport.ConnectionManager;
+    using Talrotro.PriroRa.PriroRaProtocol;
     using Talrotro.PriroRa.DataServices;
     using Talrotro.Api.DataTypes.MetaData;
     using Talrotro.Api.DataTypes;
@@ -1470,7 +1470,7 @@ namespace Talrotro.Api.Replies
                     {
                         // Format Reply to be displayed
                         tr = this._rtTransformer.TransformData(asrMsg.CorrelationID, serverRequest, sec,
-                            Replies.AvailableErrorCode.NAAvailable);
+                            AvailableErrorCode.NAAvailable);
                     }
 
                     // Dispatch Reply to the Subscriber.
@@ -1632,7 +1632,7 @@ namespace Talrotro.Api.Replies
                     // Irregular Tick.
                     MarketReply   mr
                             = new MarketReply (wrRMsg.CorrelationID);
-                    mr._replyError = new Replies.ReplyError (wrRMsg.PacketMisc);
+                    mr._replyError = new ReplyError (wrRMsg.PacketMisc);
 
                     serverRequest.ProcessReply (mr);
                     return;

@@ -41,6 +41,18 @@ namespace Talrotro.Api.Replies
 				NumberOfCategories = 8
 			}
 
+			/// <summary>
+			/// The categories a subscription error code names, as bits of its absolute value: -3001
+			/// is the core category, -3002 market depth, -3004 the greeks.
+			/// </summary>
+			[Flags]
+			public enum ErrorCode : int
+			{
+				Core = 1,
+				MarketDepth = 2,
+				Greeks = 4
+			}
+
             long _monId;
             /// <summary>
             /// Both arrays are indexed by the CategoryNames value, so NumberOfCategories must stay

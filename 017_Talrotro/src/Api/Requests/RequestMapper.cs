@@ -282,29 +282,29 @@ namespace Talrotro.Api.Requests
 
                         CategorySubscription.SubscriptionState[] states = _replyMapper.SubscriptionManager.GetSubscriptionStates(monId);
 
-                        if (states[(int)CategorySubscription.CategoryNames.LastPrice] != CategorySubscription.SubscriptionState.Unsubscribed &&
-                            states[(int)CategorySubscription.CategoryNames.LastPrice] != CategorySubscription.SubscriptionState.StopMonitorReplyWaiting &&
-                            states[(int)CategorySubscription.CategoryNames.LastPrice] != CategorySubscription.SubscriptionState.MarkedForStopMonitor)
+                        if (states[(int)CategorySubscription.CategoryNames.BidAskFiltered] != CategorySubscription.SubscriptionState.Unsubscribed &&
+                            states[(int)CategorySubscription.CategoryNames.BidAskFiltered] != CategorySubscription.SubscriptionState.StopMonitorReplyWaiting &&
+                            states[(int)CategorySubscription.CategoryNames.BidAskFiltered] != CategorySubscription.SubscriptionState.MarkedForStopMonitor)
                         {
                             realRequestForActual.Fields.Add(MarketDataAdapter.FieldTable["LAST_PRICE"]);
-                            realRequestForActual.IsBidAskFilteredRequest = true;
+                            ((Request)realRequestForActual).IsBidAskFilteredRequest = true;
                         }
-                        if (states[(int)CategorySubscription.CategoryNames.Quote] != CategorySubscription.SubscriptionState.Unsubscribed &&
-                            states[(int)CategorySubscription.CategoryNames.Quote] != CategorySubscription.SubscriptionState.StopMonitorReplyWaiting &&
-                            states[(int)CategorySubscription.CategoryNames.Quote] != CategorySubscription.SubscriptionState.MarkedForStopMonitor)
+                        if (states[(int)CategorySubscription.CategoryNames.BidAskOnly] != CategorySubscription.SubscriptionState.Unsubscribed &&
+                            states[(int)CategorySubscription.CategoryNames.BidAskOnly] != CategorySubscription.SubscriptionState.StopMonitorReplyWaiting &&
+                            states[(int)CategorySubscription.CategoryNames.BidAskOnly] != CategorySubscription.SubscriptionState.MarkedForStopMonitor)
                         {
                             realRequestForActual.Fields.Add(MarketDataAdapter.FieldTable["BID"]);
-                            realRequestForActual.IsBidAskFilteredRequest = true;
+                            ((Request)realRequestForActual).IsBidAskFilteredRequest = true;
                         }
-                        if (states[(int)CategorySubscription.CategoryNames.Conditions] != CategorySubscription.SubscriptionState.Unsubscribed &&
-                            states[(int)CategorySubscription.CategoryNames.Conditions] != CategorySubscription.SubscriptionState.StopMonitorReplyWaiting &&
-                            states[(int)CategorySubscription.CategoryNames.Conditions] != CategorySubscription.SubscriptionState.MarkedForStopMonitor)
+                        if (states[(int)CategorySubscription.CategoryNames.ConditionCodes] != CategorySubscription.SubscriptionState.Unsubscribed &&
+                            states[(int)CategorySubscription.CategoryNames.ConditionCodes] != CategorySubscription.SubscriptionState.StopMonitorReplyWaiting &&
+                            states[(int)CategorySubscription.CategoryNames.ConditionCodes] != CategorySubscription.SubscriptionState.MarkedForStopMonitor)
                         {
                             realRequestForActual.Fields.Add(MarketDataAdapter.FieldTable["ALL_PRICE_COND_CODE"]);
                         }
-                        if (states[(int)CategorySubscription.CategoryNames.Greek] != CategorySubscription.SubscriptionState.Unsubscribed &&
-                            states[(int)CategorySubscription.CategoryNames.Greek] != CategorySubscription.SubscriptionState.StopMonitorReplyWaiting &&
-                            states[(int)CategorySubscription.CategoryNames.Greek] != CategorySubscription.SubscriptionState.MarkedForStopMonitor)
+                        if (states[(int)CategorySubscription.CategoryNames.Greeks] != CategorySubscription.SubscriptionState.Unsubscribed &&
+                            states[(int)CategorySubscription.CategoryNames.Greeks] != CategorySubscription.SubscriptionState.StopMonitorReplyWaiting &&
+                            states[(int)CategorySubscription.CategoryNames.Greeks] != CategorySubscription.SubscriptionState.MarkedForStopMonitor)
                         {
                             realRequestForActual.Fields.Add(MarketDataAdapter.FieldTable["OPT_DELTA_BID_RT"]);
                         }
@@ -314,9 +314,9 @@ namespace Talrotro.Api.Requests
                         {
                             realRequestForActual.Fields.Add(MarketDataAdapter.FieldTable["BEST_BID1"]);
                         }
-                        if (states[(int)CategorySubscription.CategoryNames.LastPriceTick] != CategorySubscription.SubscriptionState.Unsubscribed &&
-                            states[(int)CategorySubscription.CategoryNames.LastPriceTick] != CategorySubscription.SubscriptionState.StopMonitorReplyWaiting &&
-                            states[(int)CategorySubscription.CategoryNames.LastPriceTick] != CategorySubscription.SubscriptionState.MarkedForStopMonitor)
+                        if (states[(int)CategorySubscription.CategoryNames.Core] != CategorySubscription.SubscriptionState.Unsubscribed &&
+                            states[(int)CategorySubscription.CategoryNames.Core] != CategorySubscription.SubscriptionState.StopMonitorReplyWaiting &&
+                            states[(int)CategorySubscription.CategoryNames.Core] != CategorySubscription.SubscriptionState.MarkedForStopMonitor)
                         {
                             // LastPriceTick is covered by LAST_PRICE, so the field can appear
                             // twice when both categories are active.
@@ -463,7 +463,7 @@ namespace Talrotro.Api.Requests
 
                         // convert the DataTypes.Request object into a BBComm message object
                         // This returns a new message each time.
-                        BBCommProtocol.Message msg = sreq.GetDataServicesMessage(addressFrom);
+                        Talrotro.PriroRa.PriroRaProtocol.Message msg = sreq.GetDataServicesMessage(addressFrom);
                         // The message object is kept on the request so it can still be reached
                         // after a disconnect.
                         sreq.RawMessage = msg; // save so we can delete it on the rudely disconnect
@@ -1966,7 +1966,7 @@ namespace Talrotro.Api.Requests
             {
                 if (reqType == RequestType.RequestForIntradayRaw
                     || reqType == RequestType.RequestForIntradayBars
-                    || reqType == RequestType.RequestForUnknown)
+                    || reqType == RequestType.RequestForHistory)
                 {
                     if (reqType == RequestType.RequestForIntradayRaw)
                     {
@@ -2069,7 +2069,7 @@ namespace Talrotro.Api.Requests
                         PackageRequest(sreq, clientRequest);
                     }
 
-                    if (reqType == RequestType.RequestForUnknown)
+                    if (reqType == RequestType.RequestForHistory)
                     {
                         sreq = _interdayRequestFactory.CreateServerRequest(clientRequest);
                         sreq.Request.Fields.Clear();

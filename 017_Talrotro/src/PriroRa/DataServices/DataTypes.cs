@@ -314,7 +314,7 @@ namespace Talrotro.PriroRa.DataServices
         public double Yield;
     }
 
-    struct RT_API_MACHINE
+    public struct RT_API_MACHINE
     {
         public int LiveDataSource;
     }

@@ -92,26 +92,28 @@ namespace Talrotro.PriroRa.DataServices
 
     /// <summary>
     /// Field reference ids that an intraday raw tick request maps to tick types; all distinct.
+    /// They are the ids of these fields in the field table (LAST_PRICE stands for the trades).
     /// </summary>
     internal static class SAPIFieldId
     {
-        public const int BID = 0x000A;
-        public const int ASK = 0x000B;
-        public const int TRADE = 0x0012;
-        public const int BEST_BID = 0x0013;
-        public const int BEST_ASK = 0x0014;
-        public const int MID = 0x0015;
-        public const int LAST_PRICE_QUOTE = 0x0016;
-        public const int LAST_PRICE_QUOTE_EST = 0x0017;
+        public const int TRADE = 0x0001;
+        public const int BID = 0x0002;
+        public const int ASK = 0x0003;
+        public const int BEST_BID = 0x001F;
+        public const int BEST_ASK = 0x0020;
+        public const int MID = 0x0023;
+        public const int LAST_PRICE_QUOTE = 0x1100;
+        public const int LAST_PRICE_QUOTE_EST = 0x1101;
     }
 
     /// <summary>
-    /// Field reference ids that stand for a whole category of tick types.
+    /// Field reference ids that stand for a whole category of tick types: the condition code
+    /// fields of the trades, bids and asks.
     /// </summary>
     internal static class FieldCategory
     {
-        public const int Trade = 0x0018;
-        public const int Bid = 0x0019;
-        public const int Ask = 0x001A;
+        public const int Trade = 0x03B8;
+        public const int Bid = 0x03B9;
+        public const int Ask = 0x03BA;
     }
 }

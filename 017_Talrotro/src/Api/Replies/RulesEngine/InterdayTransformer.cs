@@ -219,7 +219,7 @@ namespace Talrotro.Api.Replies.RulesEngine
                         }
                         catch( Exception )
                         {
-                            if( Logger.Level >= LoggingLevel.ERROR )
+                            if( Logger.Level >= System.Diagnostics.TraceLevel.Error )
                             {
                                 Logger.WriteLine(
                                     "Duplicate Date Error <" +

@@ -5,7 +5,6 @@ using System.IO;
 using Talrotro.Api;
 using Talrotro.Api.DataTypes;
 using Talrotro.Api.DataTypes.MetaData;
-using Talrotro.Api.Requests.MarketData;
 using Talrotro.Api.Replies.Utility;
 using Talrotro.Api.Replies.Server;
 using Talrotro.Api.Requests.Server;
@@ -302,7 +301,7 @@ namespace Talrotro.Api.Replies.RulesEngine
                                 if (prevfieldValues[fieldIndex] is ReplyError)
                                 {
                                     TransformedCollection[fieldIndex].Add(new DataPoint(null, new ReplyError(AvailableErrorCode.NANA), noData));
-                                    if(Logger.Level >= Logger.LogLevel.DEBUG)
+                                    if(Logger.Level >= System.Diagnostics.TraceLevel.Verbose)
                                     {
                                         Logger.WriteLine("Time: <" + noData + ">\tType: <" + fieldIndex + ">\tValue: <" + AvailableErrorCode.NANA + ">");
                                     }
@@ -316,7 +315,7 @@ namespace Talrotro.Api.Replies.RulesEngine
                                     else
                                     {
                                         TransformedCollection[fieldIndex].Add(new DataPoint(null, prevfieldValues[fieldIndex], noData));
-                                        if (Logger.Level >= Logger.LogLevel.DEBUG)
+                                        if (Logger.Level >= System.Diagnostics.TraceLevel.Verbose)
                                         {
                                             Logger.WriteLine("Time: <" + noData + ">\tType: <" + fieldIndex + ">\tValue: <" + prevfieldValues[fieldIndex] + ">");
                                         }
@@ -331,7 +330,7 @@ namespace Talrotro.Api.Replies.RulesEngine
                     }
                 }
                 
-                if (Logger.Level >= Logger.LogLevel.DEBUG)
+                if (Logger.Level >= System.Diagnostics.TraceLevel.Verbose)
                 {
                     Logger.WriteLine("Time: <" + barTicks[j].Time + ">\tType: <" + barTicks[j].Type + ">\tValue: <" + barTicks[j].Value + ">");
                 }
@@ -625,7 +624,7 @@ namespace Talrotro.Api.Replies.RulesEngine
 
                 switch (rawTicks[i].Type)
                 {
-                    case TickType.bTickLAST_PRICE:
+                    case TickType.bTickTRADE:
                     case TickType.bTickBT_LAST_RECAP:
                         lastPrice = rawTicks[i].Value * tseriesReply.HeaderReply.Scale;
                         CacheValue(rawDataRepsonse, 
@@ -634,7 +633,7 @@ namespace Talrotro.Api.Replies.RulesEngine
                             lastPrice, 
                             absoluteTime);
 
-                        if(Logger.Level >= Logger.LogLevel.DEBUG)
+                        if(Logger.Level >= System.Diagnostics.TraceLevel.Verbose)
                         {
                             Logger.WriteLine("Time: <" + absoluteTime + ">\tField: <" + field.Mnemonic + ">\tValue: <" + lastPrice +">");
                         }
@@ -649,7 +648,7 @@ namespace Talrotro.Api.Replies.RulesEngine
                             volume, 
                             absoluteTime);
 
-                        if(Logger.Level >= Logger.LogLevel.DEBUG)
+                        if(Logger.Level >= System.Diagnostics.TraceLevel.Verbose)
                         {
                             Logger.WriteLine("Time: <" + absoluteTime + ">\tField: <" + field.Mnemonic + ">\tValue: <" + volume +">");
                         }
@@ -678,7 +677,7 @@ namespace Talrotro.Api.Replies.RulesEngine
                             allPriceCondCode,
                             absoluteTime);
 
-                        if(Logger.Level >= Logger.LogLevel.DEBUG)
+                        if(Logger.Level >= System.Diagnostics.TraceLevel.Verbose)
                         {
                             Logger.WriteLine("Time: <" + absoluteTime + ">\tField: <" + field.Mnemonic + ">\tValue: <" + sCondValues + ">\n");
                         }
@@ -691,7 +690,7 @@ namespace Talrotro.Api.Replies.RulesEngine
                             bid, 
                             absoluteTime);
 
-                        if(Logger.Level >= Logger.LogLevel.DEBUG)
+                        if(Logger.Level >= System.Diagnostics.TraceLevel.Verbose)
                         {
                             Logger.WriteLine("Time: <" + absoluteTime + ">\tField: <" + field.Mnemonic + ">\tValue: <" + bid + ">");
                         }
@@ -705,7 +704,7 @@ namespace Talrotro.Api.Replies.RulesEngine
                             bestBidSize, 
                             absoluteTime);
 
-                        if(Logger.Level >= Logger.LogLevel.DEBUG)
+                        if(Logger.Level >= System.Diagnostics.TraceLevel.Verbose)
                         {
                             Logger.WriteLine("Time: <" + absoluteTime + ">\tField: <" + field.Mnemonic + ">\tValue: <" + bidSize +">");
                         }
@@ -719,7 +718,7 @@ namespace Talrotro.Api.Replies.RulesEngine
                             ask, 
                             absoluteTime);
 
-                        if(Logger.Level >= Logger.LogLevel.DEBUG)
+                        if(Logger.Level >= System.Diagnostics.TraceLevel.Verbose)
                         {
                             Logger.WriteLine("Time: <" + absoluteTime + ">\tField: <" + field.Mnemonic + ">\tValue: <" + ask + ">");
                         }
@@ -731,13 +730,13 @@ namespace Talrotro.Api.Replies.RulesEngine
                             bestAskSize, 
                             absoluteTime);
 
-                        if(Logger.Level >= Logger.LogLevel.DEBUG)
+                        if(Logger.Level >= System.Diagnostics.TraceLevel.Verbose)
                         {
                             Logger.WriteLine("Time: <" + absoluteTime + ">\tField: <" + field.Mnemonic + ">\tValue: <" + askSize +">");
                         }
                         break;
 
-                    case TickType.bTickBEST_BID:
+                    case TickType.bTickBID_BEST:
                         bestBid = rawTicks[i].Value * tseriesReply.HeaderReply.Scale;
                         CacheValue(rawDataRepsonse, 
                             rawData.ServerRequest.Request.Securities[0],
@@ -745,7 +744,7 @@ namespace Talrotro.Api.Replies.RulesEngine
                             bestBid, 
                             absoluteTime);
 
-                        if(Logger.Level >= Logger.LogLevel.DEBUG)
+                        if(Logger.Level >= System.Diagnostics.TraceLevel.Verbose)
                         {
                             Logger.WriteLine("Time: <" + absoluteTime + ">\tField: <" + field.Mnemonic + ">\tValue: <" + bestBid + ">");
                         }
@@ -757,7 +756,7 @@ namespace Talrotro.Api.Replies.RulesEngine
                             bestBidSize, 
                             absoluteTime);
 
-                        if(Logger.Level >= Logger.LogLevel.DEBUG)
+                        if(Logger.Level >= System.Diagnostics.TraceLevel.Verbose)
                         {
                             Logger.WriteLine("Time: <" + absoluteTime + ">\tField: <" + field.Mnemonic + ">\tValue: <" + bestBidSize +">");
                         }
@@ -782,13 +781,13 @@ namespace Talrotro.Api.Replies.RulesEngine
                             RawField.bidCondCode,
                             bestBidCondCode,
                             absoluteTime);
-                        if(Logger.Level >= Logger.LogLevel.DEBUG)
+                        if(Logger.Level >= System.Diagnostics.TraceLevel.Verbose)
                         {
                             Logger.WriteLine("Time: <" + absoluteTime + ">\tField: <" + field.Mnemonic + ">\tValue: <" + sCondValues + ">\n");
                         }
                         break;
 
-                    case TickType.bTickBEST_ASK:
+                    case TickType.bTickASK_BEST:
                         bestAsk = rawTicks[i].Value * tseriesReply.HeaderReply.Scale;
                         CacheValue(rawDataRepsonse,
                             rawData.ServerRequest.Request.Securities[0],
@@ -796,7 +795,7 @@ namespace Talrotro.Api.Replies.RulesEngine
                             bestAsk,
                             absoluteTime);
                         
-                        if (Logger.Level >= Logger.LogLevel.DEBUG)
+                        if (Logger.Level >= System.Diagnostics.TraceLevel.Verbose)
                         {
                             Logger.WriteLine("Time: <" + absoluteTime + ">\tField: <" + field.Mnemonic + ">\tValue: <" + bestAsk + ">");
                         }
@@ -808,7 +807,7 @@ namespace Talrotro.Api.Replies.RulesEngine
                             bestAskSize,
                             absoluteTime);
 
-                        if (Logger.Level >= Logger.LogLevel.DEBUG)
+                        if (Logger.Level >= System.Diagnostics.TraceLevel.Verbose)
                         {
                             Logger.WriteLine("Time: <" + absoluteTime + ">\tField: <" + field.Mnemonic + ">\tValue: <" + bestAskSize + ">");
                         }
@@ -834,13 +833,13 @@ namespace Talrotro.Api.Replies.RulesEngine
                             bestAskCondCode,
                             absoluteTime);
 
-                        if (Logger.Level >= Logger.LogLevel.DEBUG)
+                        if (Logger.Level >= System.Diagnostics.TraceLevel.Verbose)
                         {
                             Logger.WriteLine("Time: <" + absoluteTime + ">\tField: <" + field.Mnemonic + ">\tValue: <" + sCondValues + ">\n");
                         }
                         break;
 
-                    case TickType.bTickBID_BEST_ASK_MIDPOINT:
+                    case TickType.bTickBT_MID_PRICE:
                         mid = rawTicks[i].Value * tseriesReply.HeaderReply.Scale;
                         CacheValue(rawDataRepsonse,
                             rawData.ServerRequest.Request.Securities[0],
@@ -848,7 +847,7 @@ namespace Talrotro.Api.Replies.RulesEngine
                             mid,
                             absoluteTime);
 
-                        if (Logger.Level >= Logger.LogLevel.DEBUG)
+                        if (Logger.Level >= System.Diagnostics.TraceLevel.Verbose)
                         {
                             Logger.WriteLine("Time: <" + absoluteTime + ">\tField: <" + field.Mnemonic + ">\tValue: <" + mid + ">\n");
                         }
@@ -1202,7 +1201,7 @@ namespace Talrotro.Api.Replies.RulesEngine
 
                 switch (tseriesReply.ExtendedRawTicks[i].RawTick.Type)
                 {
-                    case TickType.bTickLAST_PRICE:
+                    case TickType.bTickTRADE:
                     case TickType.bTickBT_LAST_RECAP:
                         {
                             if ((_fieldsHeld[1] == null &&
@@ -1282,7 +1281,7 @@ namespace Talrotro.Api.Replies.RulesEngine
                             }
                             break;
                         }
-                    case TickType.bTickBEST_BID:
+                    case TickType.bTickBID_BEST:
                         {
                             if ((_fieldsHeld[31] == null &&
                                 _fieldsHeld[1019] == null &&
@@ -1312,7 +1311,7 @@ namespace Talrotro.Api.Replies.RulesEngine
                             }
                             break;
                         }
-                    case TickType.bTickBEST_ASK:
+                    case TickType.bTickASK_BEST:
                         {
                             if ((_fieldsHeld[32] == null &&
                                 _fieldsHeld[1018] == null &&
@@ -1339,7 +1338,7 @@ namespace Talrotro.Api.Replies.RulesEngine
                             }
                             break;
                         }
-                    case TickType.bTickBID_BEST_ASK_MIDPOINT:
+                    case TickType.bTickBT_MID_PRICE:
                         {
                             if (_fieldsHeld[35] == null)
                             {  // only proceed if this field has been requested
@@ -1360,7 +1359,7 @@ namespace Talrotro.Api.Replies.RulesEngine
                     RawField.lastPrice,
                     lastPrice, 
                     absoluteTime);
-                if(Logger.Level >= Logger.LogLevel.DEBUG)
+                if(Logger.Level >= System.Diagnostics.TraceLevel.Verbose)
                 {
                     Logger.WriteLine("Time: <" + absoluteTime + ">\tField: <" + field.Mnemonic + ">\tValue: <" + lastPrice +">");
                 }
@@ -1369,7 +1368,7 @@ namespace Talrotro.Api.Replies.RulesEngine
                     RawField.volume,
                     volume, 
                     absoluteTime);
-                if(Logger.Level >= Logger.LogLevel.DEBUG)
+                if(Logger.Level >= System.Diagnostics.TraceLevel.Verbose)
                 {
                     Logger.WriteLine("Time: <" + absoluteTime + ">\tField: <" + field.Mnemonic + ">\tValue: <" + volume +">");
                 }
@@ -1378,7 +1377,7 @@ namespace Talrotro.Api.Replies.RulesEngine
                     RawField.allPriceCondCode,
                     allPriceCondCode,
                     absoluteTime);
-                if(Logger.Level >= Logger.LogLevel.DEBUG)
+                if(Logger.Level >= System.Diagnostics.TraceLevel.Verbose)
                 {
                     Logger.WriteLine("Time: <" + absoluteTime + ">\tField: <" + field.Mnemonic + ">\tValue: <" + sCondValues + ">\n");
                 }
@@ -1388,7 +1387,7 @@ namespace Talrotro.Api.Replies.RulesEngine
                     RawField.bid,
                     bid, 
                     absoluteTime);
-                if(Logger.Level >= Logger.LogLevel.DEBUG)
+                if(Logger.Level >= System.Diagnostics.TraceLevel.Verbose)
                 {
                     Logger.WriteLine("Time: <" + absoluteTime + ">\tField: <" + field.Mnemonic + ">\tValue: <" + bid + ">");
                 }
@@ -1397,7 +1396,7 @@ namespace Talrotro.Api.Replies.RulesEngine
                     RawField.bestBidSize,
                     bidSize,
                     absoluteTime);
-                if(Logger.Level >= Logger.LogLevel.DEBUG)
+                if(Logger.Level >= System.Diagnostics.TraceLevel.Verbose)
                 {
                     Logger.WriteLine("Time: <" + absoluteTime + ">\tField: <" + field.Mnemonic + ">\tValue: <" + bestBidSize +">");
                 }
@@ -1406,7 +1405,7 @@ namespace Talrotro.Api.Replies.RulesEngine
                     RawField.ask,
                     ask, 
                     absoluteTime);
-                if(Logger.Level >= Logger.LogLevel.DEBUG)
+                if(Logger.Level >= System.Diagnostics.TraceLevel.Verbose)
                 {
                     Logger.WriteLine("Time: <" + absoluteTime + ">\tField: <" + field.Mnemonic + ">\tValue: <" + ask + ">");
                 }
@@ -1415,7 +1414,7 @@ namespace Talrotro.Api.Replies.RulesEngine
                     RawField.bestAskSize,
                     askSize,
                     absoluteTime);
-                if(Logger.Level >= Logger.LogLevel.DEBUG)
+                if(Logger.Level >= System.Diagnostics.TraceLevel.Verbose)
                 {
                     Logger.WriteLine("Time: <" + absoluteTime + ">\tField: <" + field.Mnemonic + ">\tValue: <" + bestAskSize + ">");
                 }
@@ -1424,7 +1423,7 @@ namespace Talrotro.Api.Replies.RulesEngine
                     RawField.bestBid,
                     bestBid, 
                     absoluteTime);
-                if(Logger.Level >= Logger.LogLevel.DEBUG)
+                if(Logger.Level >= System.Diagnostics.TraceLevel.Verbose)
                 {
                     Logger.WriteLine("Time: <" + absoluteTime + ">\tField: <" + field.Mnemonic + ">\tValue: <" + bestBid +">");
                 }
@@ -1433,7 +1432,7 @@ namespace Talrotro.Api.Replies.RulesEngine
                     RawField.bidCondCode,
                     bestBidCondCode,
                     absoluteTime);
-                if(Logger.Level >= Logger.LogLevel.DEBUG)
+                if(Logger.Level >= System.Diagnostics.TraceLevel.Verbose)
                 {
                     Logger.WriteLine("Time: <" + absoluteTime + ">\tField: <" + field.Mnemonic + ">\tValue: <" + sCondValues + ">\n");
                 }
@@ -1442,7 +1441,7 @@ namespace Talrotro.Api.Replies.RulesEngine
                     RawField.bestAsk,
                     bestAsk, 
                     absoluteTime);
-                if(Logger.Level >= Logger.LogLevel.DEBUG)
+                if(Logger.Level >= System.Diagnostics.TraceLevel.Verbose)
                 {
                     Logger.WriteLine("Time: <" + absoluteTime + ">\tField: <" + field.Mnemonic + ">\tValue: <" + bestAsk +">");
                 }
@@ -1451,7 +1450,7 @@ namespace Talrotro.Api.Replies.RulesEngine
                     RawField.askCondCode,
                     askCondCode,
                     absoluteTime);
-                if(Logger.Level >= Logger.LogLevel.DEBUG)
+                if(Logger.Level >= System.Diagnostics.TraceLevel.Verbose)
                 {
                     Logger.WriteLine("Time: <" + absoluteTime + ">\tField: <" + field.Mnemonic + ">\tValue: <" + sCondValues + ">\n");
                 }
@@ -1461,7 +1460,7 @@ namespace Talrotro.Api.Replies.RulesEngine
                     RawField.mid,
                     mid, 
                     absoluteTime);
-                if(Logger.Level >= Logger.LogLevel.DEBUG)
+                if(Logger.Level >= System.Diagnostics.TraceLevel.Verbose)
                 {
                     Logger.WriteLine("Time: <" + absoluteTime + ">\tField: <" + field.Mnemonic + ">\tValue: <" + mid + ">\n");
                 }

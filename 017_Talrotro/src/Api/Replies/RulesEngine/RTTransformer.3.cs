@@ -3,10 +3,8 @@ using System.Collections;
 using System.Collections.Specialized;
 using Talrotro.Api.DataTypes;
 using Talrotro.Api.Replies.Server;
-using Talrotro.Api.Replies.Market;
 using Talrotro.Api.Requests.Server;
 using Talrotro.Api.Diagnostics;
-using Talrotro.Api.Auxilliaries;
 
 namespace Talrotro.Api.Replies.RulesEngine
 {

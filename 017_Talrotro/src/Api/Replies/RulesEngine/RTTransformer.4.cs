@@ -7,8 +7,8 @@ using System.Threading;
 
 using Talrotro.PriroRa.Util;
 using Talrotro.PriroRa.DataServices;
-using Talrotro.PriroRa.DataServices.Replies.SubscriptionReplies;
 using Talrotro.PriroRa.DataServices.Replies.HeaderReplies;
+using Enums = Talrotro.PriroRa.DataServices.Replies.HeaderReplies.Enums;
 using Talrotro.Api;
 using Talrotro.Api.DataTypes;
 using Talrotro.Api.Requests;

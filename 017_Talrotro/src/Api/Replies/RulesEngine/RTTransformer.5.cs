@@ -5,13 +5,9 @@ using System.Runtime.CompilerServices;
 
 using Talrotro.PriroRa.DataServices;
 using Talrotro.PriroRa.DataServices.MetaData;
-using Talrotro.PriroRa.DataServices.Headers;
-using Talrotro.PriroRa.DataServices.Calcs;
-using Talrotro.PriroRa.DataServices.MarketData.Request;
 
 using Talrotro.Api.DataTypes;
 using Talrotro.Api.Replies;
-using Talrotro.Api.Replies.CalcReplies;
 using Talrotro.Api.Replies.Server;
 using Talrotro.Api.Requests;
 
@@ -320,7 +316,7 @@ namespace Talrotro.Api.Replies.RulesEngine
                             // If the shift throws, the field still lands in the cache as a
                             // NAInvDateTimeSupplAdj error, so one bad tza or tick time never stops
                             // the remaining fields of the tick.
-                            DateTime dt = AddToTickerTime(fields[i].Value.dtValue);
+                            DateTime dt = (DateTime)AddToTickerTime(fields[i].Value.dtValue);
                             dpc = GetSecurityCacheValue(securityExtra._rtID, security, field, dt,
                                                          TransformOperation.Replace);
                         }

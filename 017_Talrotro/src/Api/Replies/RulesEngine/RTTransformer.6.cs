@@ -6,8 +6,7 @@ using Talrotro.Api.DataTypes;
 using Talrotro.Api.Replies.RulesEngine;
 using Talrotro.Api.Replies.Server;
 using Talrotro.PriroRa.Util;
-using Talrotro.Api.Replies.RulesEngine.Rules;
-using Talrotro.Api.Replies.Errors;
+using MetaData = Talrotro.PriroRa.DataServices.MetaData;
 
 namespace Talrotro.Api.Replies.RulesEngine
 {
@@ -4079,7 +4078,7 @@ namespace Talrotro.Api.Replies.RulesEngine
                         {
                             serverReply = null;
                             // The unknown type is logged only at Information level or above.
-                            if (Logger.Level >= Logger.DebugLevel.Information)
+                            if (Logger.Level >= System.Diagnostics.TraceLevel.Info)
                             {
                                 Logger.WriteLine(string.Format("RTTranformer unable to transform unknown ticktype: {0}", baseTick.TickType));
                             }

@@ -4,6 +4,7 @@ using Talrotro.Api.DataTypes;
 using Talrotro.Api.DataTypes.MetaData;
 using Talrotro.Api.Diagnostics;
 using Talrotro.PriroRa.PriroRaProtocol;
+using Talrotro.PriroRa.BBCommProtocol;
 using Talrotro.PriroRa.DataServices;
 using Talrotro.PriroRa.DataServices.MetaData;
 using Talrotro.PriroRa.Transport;

@@ -1,13 +1,10 @@
 using System;
-using Talrotro.Api.Connections;
 
 using System.Collections;
 using Talrotro.Api.DataTypes;
 using Talrotro.Api.DataTypes.MetaData;
 using Talrotro.PriroRa.Util;
-using Talrotro.PriroRa.API;
-using Talrotro.PriroRa.DapiMessages;
-using Talrotro.PriroRa.DataServices.EnableFeaturesReply;
+using static Talrotro.PriroRa.DataServices.EnableFeaturesReply;
 
 namespace Talrotro.Api.Replies.RulesEngine
 {

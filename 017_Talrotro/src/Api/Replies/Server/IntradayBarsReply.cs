@@ -1,6 +1,4 @@
 using System;
-using Brivelor.BBComm.Transport;
-using Brivelor.BBComm.Protocol;
 using Talrotro.Api.DataTypes;
 namespace Talrotro.Api.Replies.Server
 {

@@ -1,8 +1,6 @@
 using System;
 using Talrotro.Api.DataTypes;
 using Talrotro.Api.Replies.RulesEngine;
-using Brivelor.BBComm.Transport;
-using Brivelor.BBComm.Protocol;
 
 namespace Talrotro.Api.Replies.Server
 {

@@ -4,6 +4,7 @@ namespace Talrotro.Api.Requests.Server {
     using Talrotro.Api.DataTypes;
     using Talrotro.Api.Requests;
     using Talrotro.PriroRa.BBCommProtocol;
+    using Talrotro.PriroRa.PriroRaProtocol;
     using Talrotro.PriroRa.DataServices;
 
     /// <summary>

@@ -5,6 +5,7 @@ namespace Talrotro.Api.Requests.Server {
     using Talrotro.Api.DataTypes.MetaData;
     using Talrotro.Api.Requests;
     using Talrotro.PriroRa.BBCommProtocol;
+    using Talrotro.PriroRa.PriroRaProtocol;
     using Talrotro.PriroRa.DataServices;
     using Talrotro.PriroRa.Util;
 
@@ -73,7 +74,7 @@ namespace Talrotro.Api.Requests.Server {
         /// </summary>
         /// <param name="addressFrom"></param>
         /// <returns></returns>
-        public override BBComm.BBCommProtocol.Message GetDataServicesMessage(int addressFrom) {
+        public override Message GetDataServicesMessage(int addressFrom) {
             string[] overrideFieldValues = new string[Request.OverrideFieldValues.Count];
             Field[] overrideFields = new Field[Request.OverrideFieldValues.Count];
             EnhancedHistoryRequestMessage retMsg = null;

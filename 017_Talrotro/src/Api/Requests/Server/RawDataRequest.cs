@@ -2,6 +2,7 @@ namespace Talrotro.Api.Requests.Server {
     using System;
     using Talrotro.Api.Requests;
     using Talrotro.PriroRa.BBCommProtocol;
+    using Talrotro.PriroRa.PriroRaProtocol;
 
     /// <summary>
     /// RawDataRequest

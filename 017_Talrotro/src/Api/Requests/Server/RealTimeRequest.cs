@@ -1,9 +1,10 @@
 namespace Talrotro.Api.Requests.Server {
     using System;
     using Talrotro.Api.DataTypes;
-    using Talrotro.Api.Replies.SubscriptionManager;
+    using CategorySubscription = Talrotro.Api.Replies.SubscriptionManager.CategorySubscription;
     using Talrotro.Api.Requests;
     using Talrotro.PriroRa.BBCommProtocol;
+    using Talrotro.PriroRa.PriroRaProtocol;
     using Talrotro.PriroRa.DataServices;
 
     /// <summary>

@@ -6,6 +6,7 @@ using Talrotro.Api.DataTypes;
 using Talrotro.Api.Replies;
 using Talrotro.Api.Replies.Server;
 using Talrotro.PriroRa.BBCommProtocol;
+using Talrotro.PriroRa.PriroRaProtocol;
 using Talrotro.PriroRa.Util;
 
 namespace Talrotro.Api.Requests.Server

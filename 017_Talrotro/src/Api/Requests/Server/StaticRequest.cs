@@ -3,6 +3,7 @@ using Talrotro.Api;
 using Talrotro.Api.DataTypes;
 using Talrotro.PriroRa.DataServices;
 using Talrotro.PriroRa.BBCommProtocol;
+using Talrotro.PriroRa.PriroRaProtocol;
 
 namespace Talrotro.Api.Requests.Server
 {

@@ -1,7 +1,8 @@
 using System;
 using Talrotro.PriroRa.BBCommProtocol;
+using Talrotro.PriroRa.PriroRaProtocol;
 using Talrotro.PriroRa.DataServices;
-using Talrotro.Api.Replies.SubscriptionManager;
+using CategorySubscription = Talrotro.Api.Replies.SubscriptionManager.CategorySubscription;
 
 namespace Talrotro.Api.Requests.Server
 {

@@ -25,9 +25,10 @@ namespace Talrotro.PriroRa.Util
 		{
 		}
 
+		/// <param name="maxQueueSize">The most items the queue holds; zero or less is no limit.</param>
 		protected AsyncProcessor(int maxQueueSize)
 		{
-			_maxQueueSize = maxQueueSize;
+			_maxQueueSize = maxQueueSize > 0 ? maxQueueSize : int.MaxValue;
 		}
 
 		/// <summary>

@@ -91,11 +91,16 @@ namespace Talrotro.PriroRa.Util
 		}
 
 		/// <summary>
-		/// The field table file (bbfields.tbl), or null when the registry names none.
+		/// The field table file (bbfields.tbl) the registry names; else the one in the api folder
+		/// beside the program, when there is one; else null.
 		/// </summary>
 		public static string BBFieldsTbl
 		{
-			get { return Read(FieldTableKey, "Path Name") as string; }
+			get
+			{
+				string shipped = Path.Combine(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "api"), "bbfields.tbl");
+				return Read(FieldTableKey, "Path Name") as string ?? (File.Exists(shipped) ? shipped : null);
+			}
 		}
 
 		/// <summary>

@@ -151,7 +151,7 @@ namespace Talrotro.Api
 
         public int getAddressFrom()
         {
-            return _Connection.AddressFrom;
+            return (_allPurposeConnection ?? _Connection).AddressFrom;
         }
 
         public void Dispose()
@@ -1376,7 +1376,11 @@ namespace Talrotro.Api
 
         public void SetApplicationId(byte[] ApplicationId)
         {
-            _Connection.AddReplaceTail(new ApplicationInfoTail(ApplicationId));
+            foreach (SlidingWindowConnection conn in new SlidingWindowConnection[] { _allPurposeConnection ?? _Connection, _realtimeConnection })
+            {
+                if (conn != null)
+                    conn.AddReplaceTail(new ApplicationInfoTail(ApplicationId));
+            }
         }
     }
 }

@@ -1,18 +1,19 @@
 namespace Talrotro.Api
 {
     /// <summary>
-    /// The data types of the field table's data type column (Field.DataType). Bulk data is 8.
+    /// The data types of the field table's data type column (Field.DataType). ReplyError reads 2
+    /// and 3 as real and price; bulk data is 8.
     /// </summary>
     internal static class FieldDataType
     {
         public const int Char = 1;
         public const int Real = 2;
-        public const int Int = 3;
-        public const int Date = 4;
-        public const int Time = 5;
-        public const int Datetime = 6;
-        public const int CharValue = 7;
-        public const int Sequence = 9;
+        public const int Int = 4;
+        public const int Date = 5;
+        public const int Time = 6;
+        public const int Datetime = 7;
+        public const int CharValue = 9;
+        public const int Sequence = 10;
     }
 
     /// <summary>

@@ -389,8 +389,8 @@ namespace Talrotro.Api {
             request.SubscriptionMode = SubscriptionMode.ByRequest;
             request.Monitor = false;
             // The SyncRequestObject is keyed by the id returned from SendRequest.
-            // ProcessReplyEvent looks replies up by reply.Request.RequestId, and a match there
-            // short-circuits normal dispatch.
+            // ProcessReplyEvent looks replies up by reply.Request.InternalRequestId, and a match
+            // there short-circuits normal dispatch.
             SyncRequestObject syncObj = new SyncRequestObject(SendRequest(request));
             _syncRequestMap.Add(syncObj.Guid, syncObj);
             // A timeout of -1 waits without limit. Any other value is passed to WaitOne, and on
@@ -404,7 +404,7 @@ namespace Talrotro.Api {
             // whether it completed or timed out. Otherwise Shutdown has already cleared the map
             // and set the event.
             if (_isAdapterActive != 0) {
-                CancelRequest(request.RequestId);
+                CancelRequest(syncObj.Guid);
                 _syncRequestMap.Remove(syncObj.Guid);
 
             } else {
@@ -2078,7 +2078,7 @@ namespace Talrotro.Api {
             // Synchronous requests are matched first. A matched reply goes only to the waiting
             // caller and not to the events or interceptor.
             if (_syncRequestMap.Count > 0) {
-                SyncRequestObject syncObject = reply.Request == null ? null : (SyncRequestObject)_syncRequestMap[reply.Request.RequestId];
+                SyncRequestObject syncObject = reply.Request == null ? null : (SyncRequestObject)_syncRequestMap[reply.Request.InternalRequestId];
                 if (syncObject != null) {
                     syncObject.Reply = reply;
                     syncObject.RequestEvent.Set();

@@ -12,12 +12,13 @@ namespace Talrotro.PriroRa.BBCommProtocol
 	/// Handshake, error and session packets map to their classes by packet type; requests and
 	/// replies map by service code through the registered factories, with the reader at the body
 	/// start so that an <see cref="IMessageFactory"/> can look into the body. Unknown service codes
-	/// give a <see cref="GenericMessage"/>.
+	/// give a <see cref="GenericMessage"/>, error responses a <see cref="ServerResponseErrorMessage"/>.
 	/// </summary>
 	public sealed class MessageReader
 	{
 		private const int ShortHeaderLength = 24;
 		private const int V1HeaderLength = 24;
+		private const int MaxPacketLength = 2097152;
 
 		private readonly MessageFactory _messageFactory = new MessageFactory();
 		private readonly MessageFactory _upstreamSessionMessageFactory = new MessageFactory();
@@ -55,9 +56,19 @@ namespace Talrotro.PriroRa.BBCommProtocol
 				{
 					throw new MessageDeserializationException("Packet of type {0} is too short ({1} bytes)", packetType, stream.Length);
 				}
-				stream.Position = 20;
+				stream.Position = 16;
+				int packetMisc = reader.ReadInt32();
 				int serviceCode = reader.ReadInt32();
-				msg = FactoryFor(packetType).CreateMessageFromServiceCode(serviceCode, reader) ?? new GenericMessage();
+				// A response whose PacketMisc can't be a tail offset (negative, or past the longest
+				// packet) carries an error code there instead of its reply.
+				if (packetType == PacketTypeCode.ServerResponse && (packetMisc < 0 || packetMisc > MaxPacketLength))
+				{
+					msg = new ServerResponseErrorMessage();
+				}
+				else
+				{
+					msg = FactoryFor(packetType).CreateMessageFromServiceCode(serviceCode, reader) ?? new GenericMessage();
+				}
 			}
 
 			stream.Position = 0;

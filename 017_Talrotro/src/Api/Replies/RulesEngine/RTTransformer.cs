@@ -276,26 +276,24 @@ namespace Talrotro.Api.Replies.RulesEngine
                         dp = new DataPoint(null, objVal, rtID);
                         break;
                     // Adds the new value to the cached top value, and the type of the cached value
-                    // picks the arithmetic. objVal must unbox to that same type. For example, a
-                    // cached 100L plus 5L stores 105L, but a boxed int cannot be unboxed as long.
-                    // The 0 defaults written by the reset methods are boxed ints, so later Add
-                    // updates on those fields must also pass ints.
+                    // picks the arithmetic; the new value is converted to that type. For example, a
+                    // cached 100L plus a trade size of 5 stores 105L.
                     case TransformOperation.Add:
                         if (dpc[0].Value.GetType() == typeof(int))
                         {
-                            dp = new DataPoint(null, (int)dpc[0].Value + (int)objVal, rtID);
+                            dp = new DataPoint(null, (int)dpc[0].Value + Convert.ToInt32(objVal), rtID);
                         }
                         else if (dpc[0].Value.GetType() == typeof(long))
                         {
-                            dp = new DataPoint(null, (long)dpc[0].Value + (long)objVal, rtID);
+                            dp = new DataPoint(null, (long)dpc[0].Value + Convert.ToInt64(objVal), rtID);
                         }
                         else if (dpc[0].Value.GetType() == typeof(float))
                         {
-                            dp = new DataPoint(null, (float)dpc[0].Value + (float)objVal, rtID);
+                            dp = new DataPoint(null, (float)dpc[0].Value + Convert.ToSingle(objVal), rtID);
                         }
                         else if (dpc[0].Value.GetType() == typeof(double))
                         {
-                            dp = new DataPoint(null, (double)dpc[0].Value + (double)objVal, rtID);
+                            dp = new DataPoint(null, (double)dpc[0].Value + Convert.ToDouble(objVal), rtID);
                         }
                         break;
                     case TransformOperation.OriginalPaint:

@@ -1,0 +1,214 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using System.Xml;
+using Talrotro.Api;
+using Talrotro.Api.DataTypes;
+using Xunit;
+
+namespace Talrotro.Tests
+{
+    /// <summary>Runs the communication agent stand-in (bbcomm.exe) on a free port of this machine.</summary>
+    public sealed class AgentFixture : IDisposable
+    {
+        public readonly int Port;
+        private readonly Process _agent;
+
+        public AgentFixture()
+        {
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            Port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            _agent = Process.Start(new ProcessStartInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "bbcomm.exe"), "--port " + Port)
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true
+            });
+            _agent.StandardOutput.ReadLine();
+            Talrotro.PriroRa.Util.CRegistry.BBCommPort = Port;
+        }
+
+        public void Dispose()
+        {
+            _agent.Kill();
+        }
+    }
+
+    public class MarketDataAdapterTests : IClassFixture<AgentFixture>
+    {
+        private readonly AgentFixture _agent;
+
+        public MarketDataAdapterTests(AgentFixture agent)
+        {
+            _agent = agent;
+        }
+
+        private static Reply Run(Func<IRequestBase> request)
+        {
+            MarketDataAdapter.Startup();
+            try
+            {
+                return MarketDataAdapter.SynchronousRequest(request(), 20000);
+            }
+            finally
+            {
+                MarketDataAdapter.Shutdown();
+            }
+        }
+
+        private static DataPointsCollection Points(Reply reply, string security, string field)
+        {
+            Assert.Null(reply.ReplyError);
+            SecurityDataItem item = reply.GetSecurityDataItems().Cast<SecurityDataItem>().First(s => s.Security.Name == security);
+            return item.FieldsData.Cast<FieldDataItem>().Single(f => f.Field.Mnemonic == field).DataPoints;
+        }
+
+        [Fact]
+        public void StaticRequest_AnswersEachSecurityAndField()
+        {
+            Reply reply = Run(() =>
+            {
+                RequestForStatic request = new RequestForStatic();
+                request.Securities.Add(new Security("IBM US Equity"));
+                request.Securities.Add(new Security("NOT-A-TICKER US Equity"));
+                request.Fields.Add(MarketDataAdapter.FieldTable["NAME"]);
+                request.Fields.Add(MarketDataAdapter.FieldTable["PX_LAST"]);
+                return request;
+            });
+
+            Assert.Equal("IBM Equity", Points(reply, "IBM US Equity", "NAME")[0].Value);
+            Assert.True(Convert.ToDouble(Points(reply, "IBM US Equity", "PX_LAST")[0].Value) > 0);
+            Assert.True(Points(reply, "NOT-A-TICKER US Equity", "PX_LAST")[0].IsError);
+        }
+
+        [Fact]
+        public void SynchronousRequest_AnswersARequestObjectSentBefore()
+        {
+            Reply reply = Run(() =>
+            {
+                RequestForStatic request = new RequestForStatic();
+                request.Securities.Add(new Security("IBM US Equity"));
+                request.Fields.Add(MarketDataAdapter.FieldTable["NAME"]);
+                MarketDataAdapter.SendRequest(request);
+                return request;
+            });
+
+            Assert.Equal("IBM Equity", Points(reply, "IBM US Equity", "NAME")[0].Value);
+        }
+
+        [Fact]
+        public void HistoryRequest_GivesOneCloseForEachTradingDay()
+        {
+            DataPointsCollection closes = Points(Run(() =>
+            {
+                RequestForHistory request = new RequestForHistory();
+                request.Securities.Add(new Security("IBM US Equity"));
+                request.Fields.Add(MarketDataAdapter.FieldTable["PX_LAST"]);
+                request.StartDate = new ExtendedDate(new DateTime(2026, 12, 7));
+                request.EndDate = new ExtendedDate(new DateTime(2026, 12, 13));
+                return request;
+            }), "IBM US Equity", "PX_LAST");
+
+            Assert.Equal(5, closes.Count);
+            Assert.All(closes.Cast<DataPoint>(), p => Assert.True(Convert.ToDouble(p.Value) > 0));
+        }
+
+        [Fact]
+        public void IntradayBars_GiveEachAspectPerBar()
+        {
+            Reply reply = Run(() =>
+            {
+                RequestForIntradayBars request = new RequestForIntradayBars();
+                request.Securities.Add(new Security("IBM US Equity"));
+                request.Fields.Add(MarketDataAdapter.FieldTable["LAST_PRICE"]);
+                request.StartDateTime = DateTime.Now.AddHours(-1);
+                request.EndDateTime = DateTime.Now;
+                request.AspectTimeBarSize = 15;
+                request.AspectFields.Add(AspectField.AspectTime);
+                request.AspectFields.Add(AspectField.AspectHigh);
+                request.AspectFields.Add(AspectField.AspectLow);
+                return request;
+            });
+
+            Assert.Null(reply.ReplyError);
+            AspectFieldDataItem bars = (AspectFieldDataItem)reply.GetSecurityDataItems().Cast<SecurityDataItem>().Single().FieldsData.Cast<FieldDataItem>().Single();
+            AspectFieldItem[] aspects = bars.AspectFieldItems.Cast<AspectFieldItem>().ToArray();
+            Assert.Equal(3, aspects.Length);
+            DateTime[] times = aspects[0].DataPoints.Cast<DataPoint>().Select(p => (DateTime)p.Value).ToArray();
+            Assert.True(times.Length >= 4);
+            Assert.Equal(TimeSpan.FromMinutes(15), times[1] - times[0]);
+            for (int i = 0; i < times.Length; i++)
+                Assert.True(Convert.ToDouble(aspects[1].DataPoints[i].Value) >= Convert.ToDouble(aspects[2].DataPoints[i].Value));
+        }
+
+        [Fact]
+        public void RealtimeRequest_TicksUntilCancelled()
+        {
+            MarketDataAdapter.Startup();
+            try
+            {
+                RequestForRealtime request = new RequestForRealtime();
+                request.Securities.Add(new Security("IBM US Equity"));
+                request.Fields.Add(MarketDataAdapter.FieldTable["LAST_PRICE"]);
+                int ticks = 0;
+                ManualResetEvent ticked = new ManualResetEvent(false);
+                request.ReplyEvent += reply =>
+                {
+                    if (Convert.ToDouble(Points(reply, "IBM US Equity", "LAST_PRICE")[0].Value) > 0)
+                    {
+                        Interlocked.Increment(ref ticks);
+                        ticked.Set();
+                    }
+                };
+
+                MarketDataAdapter.SendRequest(request);
+                Assert.True(ticked.WaitOne(10000));
+                MarketDataAdapter.CancelRequest(request.RequestId);
+                Thread.Sleep(500);
+                int afterCancel = ticks;
+                Thread.Sleep(1000);
+
+                Assert.Equal(afterCancel, ticks);
+            }
+            finally
+            {
+                MarketDataAdapter.Shutdown();
+            }
+        }
+
+        [Fact]
+        public void ServerApi_IsRefusedWithoutAnApplicationId()
+        {
+            string api = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "api");
+            string currencies = Path.GetTempFileName();
+            File.WriteAllText(currencies, "USD|1|US Dollar");
+            XmlDocument config = new XmlDocument();
+            config.LoadXml("<Talrotro><TalrotroApi><Connection><Host>127.0.0.1</Host><Port>" + _agent.Port + "</Port></Connection>"
+                + "<MarketDataAdapter><IsServerApi>true</IsServerApi><ApplicationIdTimeout>5000</ApplicationIdTimeout></MarketDataAdapter><Metadata>"
+                + "<FieldTable>" + Path.Combine(api, "bbfields.tbl") + "</FieldTable><FieldTableOverrides>" + Path.Combine(api, "bbfields.ovr") + "</FieldTableOverrides>"
+                + "<FieldTableExtendedDescriptions>" + Path.Combine(api, "bbfields.ext") + "</FieldTableExtendedDescriptions>"
+                + "<CurrencyTable>" + currencies + "</CurrencyTable></Metadata></TalrotroApi></Talrotro>");
+            MarketDataAdapter.IsServerApi = true;
+            MarketDataAdapter.Startup(config.DocumentElement);
+            try
+            {
+                RequestForStatic request = new RequestForStatic();
+                request.Securities.Add(new Security("IBM US Equity"));
+                request.Fields.Add(MarketDataAdapter.FieldTable["PX_LAST"]);
+                Thread.Sleep(2000);
+
+                Assert.Throws<InvalidUserCredentialsException>(() => MarketDataAdapter.SendRequest(request));
+            }
+            finally
+            {
+                MarketDataAdapter.Shutdown();
+                MarketDataAdapter.IsServerApi = false;
+            }
+        }
+    }
+}

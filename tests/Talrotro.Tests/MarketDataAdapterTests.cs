@@ -78,12 +78,15 @@ namespace Talrotro.Tests
                 request.Securities.Add(new Security("NOT-A-TICKER US Equity"));
                 request.Fields.Add(MarketDataAdapter.FieldTable["NAME"]);
                 request.Fields.Add(MarketDataAdapter.FieldTable["PX_LAST"]);
+                request.Fields.Add(new Field(0x1FFF, "NO_SUCH_FIELD", "Static", false, false, true, false, false, false, false,
+                    false, false, false, false, false, 9, 4094, "", ""));
                 return request;
             });
 
             Assert.Equal("IBM Equity", Points(reply, "IBM US Equity", "NAME")[0].Value);
             Assert.True(Convert.ToDouble(Points(reply, "IBM US Equity", "PX_LAST")[0].Value) > 0);
             Assert.True(Points(reply, "NOT-A-TICKER US Equity", "PX_LAST")[0].IsError);
+            Assert.True(Points(reply, "IBM US Equity", "NO_SUCH_FIELD")[0].IsError);
         }
 
         [Fact]
@@ -147,6 +150,24 @@ namespace Talrotro.Tests
         }
 
         [Fact]
+        public void IntradayRaw_GivesTicksInTheRange()
+        {
+            DateTime start = DateTime.Now.AddMinutes(-30);
+            DataPointsCollection ticks = Points(Run(() =>
+            {
+                RequestForIntradayRaw request = new RequestForIntradayRaw();
+                request.Securities.Add(new Security("IBM US Equity"));
+                request.Fields.Add(MarketDataAdapter.FieldTable["LAST_PRICE"]);
+                request.StartDateTime = start;
+                request.EndDateTime = DateTime.Now;
+                return request;
+            }), "IBM US Equity", "LAST_PRICE");
+
+            Assert.NotEmpty(ticks);
+            Assert.All(ticks.Cast<DataPoint>(), p => Assert.True(Convert.ToDouble(p.Value) > 0));
+        }
+
+        [Fact]
         public void RealtimeRequest_TicksUntilCancelled()
         {
             MarketDataAdapter.Startup();
@@ -177,6 +198,33 @@ namespace Talrotro.Tests
             }
             finally
             {
+                MarketDataAdapter.Shutdown();
+            }
+        }
+
+        [Fact]
+        public void TickStream_RaisesTicksOnTheAdapterEvent()
+        {
+            int ticks = 0;
+            ReplyEventHandler handler = reply =>
+            {
+                if (reply is BaseTickReply)
+                    Interlocked.Increment(ref ticks);
+            };
+            MarketDataAdapter.ReplyEvent += handler;
+            MarketDataAdapter.Startup();
+            try
+            {
+                RequestForTickStream request = new RequestForTickStream();
+                request.Securities.Add(new Security("IBM US Equity"));
+                MarketDataAdapter.SendRequest(request);
+                Thread.Sleep(2000);
+
+                Assert.True(ticks > 0);
+            }
+            finally
+            {
+                MarketDataAdapter.ReplyEvent -= handler;
                 MarketDataAdapter.Shutdown();
             }
         }

@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.Threading;
 using Talrotro.Util;
 using Talrotro.Util.Collections;
-using Talrotro.Util.Metering;
 using Talrotro.Util.Report;
 using Talrotro.Util.Threading;
 using NLog;

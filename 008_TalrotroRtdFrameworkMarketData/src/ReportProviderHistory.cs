@@ -44,12 +44,12 @@ namespace Talrotro.Rtd.Framework.MarketData
         {
             FIELD_PERIOD = RequestParser.ParseField("CF_YEAR_PERIOD");
             ASPECT_BY_MNEMONIC = new Dictionary<string, AspectField>();
-            ASPECT_BY_MNEMONIC.Add(RequestParser.ParseField("HIGH").Mnemonic, AspectField.High);
-            ASPECT_BY_MNEMONIC.Add(RequestParser.ParseField("LOW").Mnemonic, AspectField.Low);
-            ASPECT_BY_MNEMONIC.Add(RequestParser.ParseField("VOLUME").Mnemonic, AspectField.Volume);
-            ASPECT_BY_MNEMONIC.Add(RequestParser.ParseField("NUMBER_TICKS").Mnemonic, AspectField.NumberTicks);
-            ASPECT_BY_MNEMONIC.Add(RequestParser.ParseField("LAST_PRICE").Mnemonic, AspectField.LastPrice);
-            ASPECT_BY_MNEMONIC.Add(RequestParser.ParseField("OPEN").Mnemonic, AspectField.Open);
+            ASPECT_BY_MNEMONIC.Add(RequestParser.ParseField("HIGH").Mnemonic, AspectField.AspectHigh);
+            ASPECT_BY_MNEMONIC.Add(RequestParser.ParseField("LOW").Mnemonic, AspectField.AspectLow);
+            ASPECT_BY_MNEMONIC.Add(RequestParser.ParseField("VOLUME").Mnemonic, AspectField.AspectVolume);
+            ASPECT_BY_MNEMONIC.Add(RequestParser.ParseField("NUMBER_TICKS").Mnemonic, AspectField.AspectCount);
+            ASPECT_BY_MNEMONIC.Add(RequestParser.ParseField("LAST_PRICE").Mnemonic, AspectField.AspectClose);
+            ASPECT_BY_MNEMONIC.Add(RequestParser.ParseField("OPEN").Mnemonic, AspectField.AspectOpen);
         }
 
         public ReportProviderHistory(IDataRequestMetering metering)
@@ -78,7 +78,7 @@ namespace Talrotro.Rtd.Framework.MarketData
             // cast back to request object for auxilary data retrieval
             Request meterRequest = req.ToRequest();
             // metering
-            meterRequest.SubscriptionMode = SubscriptionMode.Broadcast;
+            meterRequest.SubscriptionMode = SubscriptionMode.ByRequest;
             req.State = stateCtx;
             req.ReplyEvent += new ReplyEventHandler(ProcessReplyCallback);
 
@@ -163,7 +163,7 @@ namespace Talrotro.Rtd.Framework.MarketData
 
                     // 'NO_DATA' is not an error for this provider (caller' will handle it)
                     DataPoint dataPoint = dataPoints[0][0];
-                    if (dataPoint.IsError && dataPoint.ReplyError.Code != AvailableErrorCode.NoData)
+                    if (dataPoint.IsError && dataPoint.ReplyError.Code != AvailableErrorCode.NAHistory)
                     {
                         RtdException toThrow = dataProvider.CreateReportError(dataPoint.ReplyError);
 
@@ -254,7 +254,7 @@ namespace Talrotro.Rtd.Framework.MarketData
                 }
             }
 
-            aspectFields[fieldsCount] = AspectField.Completed;
+            aspectFields[fieldsCount] = AspectField.AspectTime;
 
             return aspectFields;
         }
@@ -391,7 +391,7 @@ namespace Talrotro.Rtd.Framework.MarketData
         // ********************************* HistoryDataProvider **********************************
         private abstract class HistoryDataProvider : IHistoryDataProvider
         {
-            private static readonly string NOT_AVAILABLE_STRING = new ReplyError(AvailableErrorCode.NoData).DisplayName;
+            private static readonly string NOT_AVAILABLE_STRING = new ReplyError(AvailableErrorCode.NAHistory).DisplayName;
 
             // defaults
             private object nullValue = "#N/A N/A";
@@ -483,7 +483,7 @@ namespace Talrotro.Rtd.Framework.MarketData
 
             public RtdException CreateReportError(ReplyError error)
             {
-                if (error.Code == AvailableErrorCode.NotAvailable)
+                if (error.Code == AvailableErrorCode.NANA)
                 {
                     return new RtdException.NotAvailable(GetNullValue().ToString());
                 }
@@ -502,7 +502,7 @@ namespace Talrotro.Rtd.Framework.MarketData
                 Request request = reqBase.ToRequest();
 
                 // metering
-                request.SubscriptionMode = SubscriptionMode.Broadcast;
+                request.SubscriptionMode = SubscriptionMode.ByRequest;
 
                 Periodicity? periodicity = null;
                 DisplayNonTradingDays? displayNonTradingDays = null;
@@ -536,7 +536,7 @@ namespace Talrotro.Rtd.Framework.MarketData
                             }
                             else
                             {
-                                nonTradingDayValue = NonTradingDayValue.NonTradingDayBlank;
+                                nonTradingDayValue = NonTradingDayValue.ShowNoNumber;
                                 nullValue = value == "{blank}" ? string.Empty : value;
                             }
                             break;
@@ -612,8 +612,8 @@ namespace Talrotro.Rtd.Framework.MarketData
                 ref NonTradingDayValue? nonTradingDayValue)
             {
                 Periodicity[] periodicitiesFiltered = { Periodicity.ActualMonthly, Periodicity.ActualWeekly,
-                                                        Periodicity.ActualQuarterly, Periodicity.CalendarMonthly, 
-                                                        Periodicity.CalendarWeekly, Periodicity.CalendarQuarterly };
+                                                        Periodicity.ActualQuaterly, Periodicity.CalendarMonthly, 
+                                                        Periodicity.CalendarWeekly, Periodicity.CalendarQuaterly };
 
                 if (periodicity != null && Array.Exists(periodicitiesFiltered, delegate(Periodicity other)
                     {
@@ -622,10 +622,10 @@ namespace Talrotro.Rtd.Framework.MarketData
                 {
                     if (displayNonTradingDays == null)
                     {
-                        displayNonTradingDays = DisplayNonTradingDays.NonTradingWeekDaysAuto;
+                        displayNonTradingDays = DisplayNonTradingDays.Week;
                         if (nonTradingDayValue == null)
                         {
-                            nonTradingDayValue = NonTradingDayValue.NonTradingDayBlank;
+                            nonTradingDayValue = NonTradingDayValue.ShowNoNumber;
                         }
                     }
                 }

@@ -39,7 +39,13 @@ namespace Talrotro.Tests
         }
     }
 
-    public class MarketDataAdapterTests : IClassFixture<AgentFixture>
+    [CollectionDefinition("Agent")]
+    public class AgentCollection : ICollectionFixture<AgentFixture>
+    {
+    }
+
+    [Collection("Agent")]
+    public class MarketDataAdapterTests
     {
         private readonly AgentFixture _agent;
 
@@ -48,7 +54,7 @@ namespace Talrotro.Tests
             _agent = agent;
         }
 
-        private static Reply Run(Func<IRequestBase> request)
+        internal static Reply Run(Func<IRequestBase> request)
         {
             MarketDataAdapter.Startup();
             try

@@ -4,7 +4,6 @@ namespace Talrotro.Rtd.IpcServer
   using Talrotro.OfficeTools.DataModel;
   using Talrotro.Rtd.Framework.MarketData;
   using Talrotro.Rtd.Framework;
-  using Talrotro.DesktopServices.MarketData;
   using Talrotro.Util.Collections;
 
   public class AppDataProvider : ITopicDataProvider

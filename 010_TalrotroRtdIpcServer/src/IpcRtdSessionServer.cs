@@ -11,7 +11,6 @@ namespace Talrotro.Rtd.IpcServer
   using Talrotro.OfficeTools.BuildInfo;
   using Talrotro.OfficeTools.DataModel;
   using Talrotro.Rtd.Framework;
-  using Talrotro.DesktopServices.MarketData;
   using Talrotro.Rtd.Ipc;
 
   /// <summary>

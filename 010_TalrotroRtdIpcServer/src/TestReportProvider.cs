@@ -1,11 +1,9 @@
 namespace Talrotro.Rtd.IpcServer
 {
   using System;
-  using Talrotro.DesktopServices.MarketData;
   using Talrotro.Rtd.Framework;
   using Talrotro.Util;
   using Talrotro.Util.Collections;
-  using Talrotro.Util.ExceptionService;
   using Talrotro.Util.Report;
 
   public class TestReportProvider : IReportProvider

@@ -139,6 +139,22 @@ namespace Talrotro.Tests
         }
 
         [Fact]
+        public void ExcelRenderer_WritesTheLayoutAtItsAddressAndRefusesWhatDoesNotFit()
+        {
+            Microsoft.Office.Interop.Excel.Application excel = new Microsoft.Office.Interop.Excel.Application();
+            excel.Workbooks.Add();
+            Talrotro.Util.Excel.ReportRendererExcelNoRanges renderer = new Talrotro.Util.Excel.ReportRendererExcelNoRanges(excel, 3, 10);
+            ReportDataAdaptor data = new ReportDataAdaptor(new object[,] { { "a", 1.0 }, { "b", 2.0 } });
+
+            renderer.OnReportLayout(new ExcelAddress("[Book1]Sheet1!$B$2"), new ReportLayoutAdaptor(data));
+
+            object[,] cells = (object[,])excel.ActiveWorkbook.ActiveSheet.Cells(2, 2, 3, 3).Value2;
+            Assert.Equal(new object[,] { { "a", 1.0 }, { "b", 2.0 } }, cells);
+            Assert.Throws<Talrotro.Util.Excel.ReportRendererExcel.OutOfBoundsException>(() =>
+                renderer.OnReportLayout(new ExcelAddress("Sheet1!A1048576"), new ReportLayoutAdaptor(data)));
+        }
+
+        [Fact]
         public void CommandQueue_RunsCommandsInOrderAndSurvivesAFailure()
         {
             CommandQueue queue = new CommandQueue();

@@ -5,6 +5,8 @@ namespace Talrotro.Api.DataTypes
 	/// </summary>
 	public enum QUALIFIER
 	{
+		/// <summary>No qualifier</summary>
+		QUALIFIER_NONE = 0,
 		/// <summary>AIBD</summary>
 		AIBD = 728,
 		/// <summary>AUSTRIA</summary>

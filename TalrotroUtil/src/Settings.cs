@@ -111,4 +111,42 @@ namespace Talrotro.Util
 			return (T)Convert.ChangeType(stored, typeof(T), CultureInfo.InvariantCulture);
 		}
 	}
+
+	/// <summary>
+	/// A setting that reads as a default where reading the setting it wraps fails with an
+	/// exception of one type, such as a stored text that doesn't parse.
+	/// </summary>
+	public class SettingSafe<T, TException> : ISetting<T> where TException : System.Exception
+	{
+		private readonly ISetting<T> _setting;
+		private readonly T _defaultValue;
+
+		public SettingSafe(ISetting<T> setting, T defaultValue)
+		{
+			_setting = setting;
+			_defaultValue = defaultValue;
+		}
+
+		public event Action<T> Updated
+		{
+			add { _setting.Updated += value; }
+			remove { _setting.Updated -= value; }
+		}
+
+		public T Value
+		{
+			get
+			{
+				try
+				{
+					return _setting.Value;
+				}
+				catch (TException)
+				{
+					return _defaultValue;
+				}
+			}
+			set { _setting.Value = value; }
+		}
+	}
 }

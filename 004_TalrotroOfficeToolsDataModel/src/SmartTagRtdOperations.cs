@@ -39,44 +39,44 @@ namespace Talrotro.OfficeTools.DataModel
                 // A saved user menu supplies the screen even when it has no items for this sector.
                 int screen = (userMenus != null) ? userMenus.Screen : defaultMenus.Screen;
 
-                if (Matches(tag, MARKETSECTOR.GOVT))
+                if (Matches(tag, MARKETSECTOR.Govt))
                 {
                     // Each sector uses the user's items when present, else the defaults.
                     Screen_and_Menu = Encode(screen, (userMenus != null && userMenus.GovtMenuItem != null) ? userMenus.GovtMenuItem : defaultMenus.GovtMenuItem);
                 }
-                else if (Matches(tag, MARKETSECTOR.CORP))
+                else if (Matches(tag, MARKETSECTOR.Corp))
                 {
                     Screen_and_Menu = Encode(screen, (userMenus != null && userMenus.CorpMenuItem != null) ? userMenus.CorpMenuItem : defaultMenus.CorpMenuItem);
                 }
-                else if (Matches(tag, MARKETSECTOR.MBS))
+                else if (Matches(tag, MARKETSECTOR.Mtge))
                 {
                     Screen_and_Menu = Encode(screen, (userMenus != null && userMenus.MtgeMenuItem != null) ? userMenus.MtgeMenuItem : defaultMenus.MtgeMenuItem);
                 }
-                else if (Matches(tag, MARKETSECTOR.MMKT))
+                else if (Matches(tag, MARKETSECTOR.M_Mkt))
                 {
                     Screen_and_Menu = Encode(screen, (userMenus != null && userMenus.MMktMenuItem != null) ? userMenus.MMktMenuItem : defaultMenus.MMktMenuItem);
                 }
-                else if (Matches(tag, MARKETSECTOR.MUNI))
+                else if (Matches(tag, MARKETSECTOR.Muni))
                 {
                     Screen_and_Menu = Encode(screen, (userMenus != null && userMenus.MuniMenuItem != null) ? userMenus.MuniMenuItem : defaultMenus.MuniMenuItem);
                 }
-                else if (Matches(tag, MARKETSECTOR.PFD))
+                else if (Matches(tag, MARKETSECTOR.Pfd))
                 {
                     Screen_and_Menu = Encode(screen, (userMenus != null && userMenus.PfdMenuItem != null) ? userMenus.PfdMenuItem : defaultMenus.PfdMenuItem);
                 }
-                else if (Matches(tag, MARKETSECTOR.EQTY))
+                else if (Matches(tag, MARKETSECTOR.Equity))
                 {
                     Screen_and_Menu = Encode(screen, (userMenus != null && userMenus.EquityMenuItem != null) ? userMenus.EquityMenuItem : defaultMenus.EquityMenuItem);
                 }
-                else if (Matches(tag, MARKETSECTOR.COMB))
+                else if (Matches(tag, MARKETSECTOR.Comdty))
                 {
                     Screen_and_Menu = Encode(screen, (userMenus != null && userMenus.ComdtyMenuItem != null) ? userMenus.ComdtyMenuItem : defaultMenus.ComdtyMenuItem);
                 }
-                else if (Matches(tag, MARKETSECTOR.INDEX))
+                else if (Matches(tag, MARKETSECTOR.Index))
                 {
                     Screen_and_Menu = Encode(screen, (userMenus != null && userMenus.IndexMenuItem != null) ? userMenus.IndexMenuItem : defaultMenus.IndexMenuItem);
                 }
-                else if (Matches(tag, MARKETSECTOR.CURR))
+                else if (Matches(tag, MARKETSECTOR.Curncy))
                 {
                     Screen_and_Menu = Encode(screen, (userMenus != null && userMenus.CurncyMenuItem != null) ? userMenus.CurncyMenuItem : defaultMenus.CurncyMenuItem);
                 }

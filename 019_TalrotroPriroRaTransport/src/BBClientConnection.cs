@@ -115,10 +115,11 @@ namespace Talrotro.PriroRa.Transport
         }
 
         /// <summary>
-        /// The map is shared by every connection and keyed by the sync Id. Hashtable allows one
-        /// writer with many readers, and the receive thread only reads it.
+        /// Each connection's waiting requests, keyed by the sync Id, so that a connection that closes
+        /// releases only its own. Hashtable allows one writer with many readers, and the receive
+        /// thread only reads it.
         /// </summary>
-        private static Hashtable _syncRequestMap = new Hashtable();
+        private readonly Hashtable _syncRequestMap = new Hashtable();
         private static long _synchRequestID;
         // messageID range for synchronous request/replies
         private const long _startIdRange = 4294950000; // starting messageID

@@ -54,6 +54,19 @@ namespace Talrotro.Tests
         public void StopProvider() { Calls.Add("stop"); }
     }
 
+    internal sealed class Receiver : ITopicDataReceiver
+    {
+        public readonly List<string> Calls = new List<string>();
+
+        public void OnDataTick(int topicId, object data) { Calls.Add("tick " + topicId + "=" + data); }
+
+        public void StartReceiver(ITopicUpdateEvent updateEvent) { }
+
+        public ITopicDataIterator PopPendingData() { return null; }
+
+        public void StopReceiver() { Calls.Add("stop"); }
+    }
+
     internal sealed class Setting<T> : ISetting<T>
     {
         public T Value { get; set; }
@@ -152,6 +165,36 @@ namespace Talrotro.Tests
             Assert.Equal(new object[,] { { "a", 1.0 }, { "b", 2.0 } }, cells);
             Assert.Throws<Talrotro.Util.Excel.ReportRendererExcel.OutOfBoundsException>(() =>
                 renderer.OnReportLayout(new ExcelAddress("Sheet1!A1048576"), new ReportLayoutAdaptor(data)));
+        }
+
+        [Fact]
+        public void MessageHandler_RepliesThroughTheQueueOrInBatchThroughTheReceiver()
+        {
+            object pending = new object();
+            List<string> queued = new List<string>();
+            ITopicDataFlush[] caches =
+            {
+                new TopicNumericCache((c, n, ids, data, h, counts) => { }, (c, v) => queued.Add(c + " double " + v)),
+                new TopicRequestOutstandingCache(pending, (c, n, ids, data, h, counts) => { }, (c, v) => queued.Add(c + " pending")),
+                new TopicCatchAllCache((c, n, ids, data, h, counts) => { }, (c, v) => queued.Add(c + " text " + v))
+            };
+            Recorder provider = new Recorder();
+            Receiver receiver = new Receiver();
+            Talrotro.Rtd.IpcServer.IpcRtdMessageHandler handler = new Talrotro.Rtd.IpcServer.IpcRtdMessageHandler("fromQ", caches, provider, receiver, pending);
+
+            handler.Subscribe(1, new[] { "IBM US Equity", "NAME" }, false);
+            handler.Refresh(new[] { "1" });
+            handler.Handle();
+            handler.BatchDetected();
+            handler.Subscribe(2, new[] { "VOD LN Equity", "NAME" }, false);
+            handler.Disconnect(1);
+            handler.Handle();
+            handler.Stop();
+            handler.Handle();
+
+            Assert.Equal(new[] { "fromQ text v1" }, queued);
+            Assert.Equal(new[] { "tick 2=v2", "stop" }, receiver.Calls);
+            Assert.Equal(new[] { "1:IBM US Equity,NAME", "refresh 1", "2:VOD LN Equity,NAME", "disconnect 1", "stop" }, provider.Calls);
         }
 
         [Fact]

@@ -45,6 +45,9 @@ namespace Talrotro.Tests
 			Assert.Equal(new[] { "BEST_FPERIOD_OVERRIDE" }, factory["BEST_EPS"].GetOverrides().Select(f => f.Mnemonic).ToArray());
 			Assert.True(factory["INDX_MEMBERS"].IsBulkData);
 			Assert.Equal(MetadataStatus.Available, service.MetadataStatus);
+			var overridable = new Talrotro.OfficeTools.DataModel.OverrideMetadataFieldTable(factory);
+			Assert.Equal("BEST_FPERIOD_OVERRIDE", overridable.LookupOverridableFields(factory["BEST_EPS"]).Single().Mnemonic);
+			Assert.Empty(overridable.LookupOverridableFields(factory["NAME"]));
 		}
 
 		[Fact]

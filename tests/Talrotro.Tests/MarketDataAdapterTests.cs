@@ -236,6 +236,25 @@ namespace Talrotro.Tests
         }
 
         [Fact]
+        public void IntradayActions_MapToTheirValueSizeAndConditionFields()
+        {
+            Talrotro.OfficeTools.DataModel.FieldMapping lastPrice;
+            try
+            {
+                lastPrice = Talrotro.OfficeTools.DataModel.IntradayActionFieldMapping.FieldMappings[Talrotro.OfficeTools.DataModel.IntradayActionFieldMapping.IntradayActionType.lastPrice];
+            }
+            finally
+            {
+                MarketDataAdapter.Shutdown();
+            }
+
+            Assert.Equal("SIZE_LAST_TRADE", lastPrice.SizeMnemonic);
+            Assert.Equal("ALL_PRICE_COND_CODE", lastPrice.ConditionCodeMnemonic);
+            Assert.Equal(Talrotro.OfficeTools.DataModel.IntradayActionFieldMapping.IntradayActionType.bid, Talrotro.OfficeTools.DataModel.IntradayActionFieldMapping.GetActionType("BID_SIZE"));
+            Assert.Equal(Talrotro.OfficeTools.DataModel.IntradayActionFieldMapping.IntradayActionType.invalid, Talrotro.OfficeTools.DataModel.IntradayActionFieldMapping.GetActionType("bid"));
+        }
+
+        [Fact]
         public void ServerApi_IsRefusedWithoutAnApplicationId()
         {
             string api = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "api");

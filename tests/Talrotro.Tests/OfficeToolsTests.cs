@@ -46,6 +46,27 @@ namespace Talrotro.Tests
         }
 
         [Fact]
+        public void FavoriteFields_KeepEachFieldOnceAndTellEveryChange()
+        {
+            FavoriteFieldsModel favorites = new FavoriteFieldsModel();
+            var changes = new System.Collections.Generic.List<string>();
+            favorites.FavoriteFieldsStateChanged += (sender, e) =>
+            {
+                FavoriteFieldsModelEventArgs change = (FavoriteFieldsModelEventArgs)e;
+                changes.Add(change.Action + " " + change.CategoryName + " " + string.Join(",", change.Mnemonics) + (change.BASServicePersist ? " persist" : ""));
+            };
+
+            Assert.True(favorites.AddCategory("Prices", new System.Collections.Generic.List<string> { "PX_LAST" }));
+            Assert.False(favorites.AddCategory("Prices", new System.Collections.Generic.List<string> { "BID" }));
+            favorites.AddFields("Prices", new System.Collections.Generic.List<string> { "PX_LAST", "BID" }, false);
+            favorites.RemoveField("Prices", "PX_LAST");
+
+            Assert.Equal(new[] { "BID" }, favorites.GetFieldMnemonics("Prices"));
+            Assert.Null(favorites.GetFieldMnemonics("Volumes"));
+            Assert.Equal(new[] { "AddCategory Prices  persist", "AddField Prices BID", "RemoveField Prices PX_LAST" }, changes);
+        }
+
+        [Fact]
         public void RegistrySettings_SaveReadAndFallBackOnBadValues()
         {
             using (RegistryKey key = Registry.CurrentUser.CreateSubKey(SettingsKey))

@@ -169,25 +169,25 @@ namespace Talrotro.OfficeTools.DataModel
             switch(market)
             {
                 case Market.Comdty:
-                    return MARKETSECTOR.COMB;
+                    return MARKETSECTOR.Comdty;
                 case Market.Corp:
-                    return MARKETSECTOR.CORP;
+                    return MARKETSECTOR.Corp;
                 case Market.Curncy:
-                    return MARKETSECTOR.CURR;
+                    return MARKETSECTOR.Curncy;
                 case Market.Equity:
-                    return MARKETSECTOR.EQTY;
+                    return MARKETSECTOR.Equity;
                 case Market.Govt:
-                    return MARKETSECTOR.GOVT;
+                    return MARKETSECTOR.Govt;
                 case Market.Index:
-                    return MARKETSECTOR.INDEX;
+                    return MARKETSECTOR.Index;
                 case Market.Mmkt:
-                    return MARKETSECTOR.MMKT;
+                    return MARKETSECTOR.M_Mkt;
                 case Market.Mtge:
-                    return MARKETSECTOR.MBS;
+                    return MARKETSECTOR.Mtge;
                 case Market.Muni:
-                    return MARKETSECTOR.MUNI;
+                    return MARKETSECTOR.Muni;
                 case Market.Pfd:
-                    return MARKETSECTOR.PFD;
+                    return MARKETSECTOR.Pfd;
                 default:
                     throw new System.ArgumentException("Unsupported Value");
             }

@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Net;
 using System.Net.Sockets;
 using Microsoft.Win32;
@@ -64,6 +65,22 @@ namespace Talrotro.Tests
             Assert.Equal(new[] { "BID" }, favorites.GetFieldMnemonics("Prices"));
             Assert.Null(favorites.GetFieldMnemonics("Volumes"));
             Assert.Equal(new[] { "AddCategory Prices  persist", "AddField Prices BID", "RemoveField Prices PX_LAST" }, changes);
+        }
+
+        [Fact]
+        public void Scenarios_GiveTheFieldsOfTheChosenPathAndFilterOverrides()
+        {
+            var config = new System.Collections.Specialized.NameValueCollection { { "RootMetadataFolder", FieldMetadataTests.CopyShippedFieldTable() } };
+            Talrotro.Api.Metadata.IFieldFactory fields = Talrotro.Api.Metadata.MetadataServiceFactory.GetService(Talrotro.Api.Metadata.MetadataServiceType.LocalApiDatabase, config).GetFieldFactory(60000);
+            ScenarioSelectionModel model = new ScenarioSelectionModel(ScenariosSerializer.SampleScenarios, mnemonic => fields[mnemonic]);
+
+            Assert.Equal(new[] { "ASK", "ASK_SIZE" }, model.GetFieldList(false, new System.Collections.Generic.List<int> { 0, 1 }).Select(f => f.Mnemonic));
+            Assert.Equal(new[] { "PX_LAST", "PX_VOLUME" }, model.GetFieldList(null, new System.Collections.Generic.List<int> { 0, 2, 0 }).Select(f => f.Mnemonic));
+            Assert.Equal(new[] { Talrotro.Api.DataTypes.MARKETSECTOR.Equity, Talrotro.Api.DataTypes.MARKETSECTOR.Index }, model.ApplicableMarketSectors);
+            Assert.Empty(model.GetFilteredOverrides(new[] { fields["CRNCY"] }));
+            Assert.Throws<System.ArgumentException>(() => model.GetFieldList(null, new System.Collections.Generic.List<int> { 0 }));
+            Assert.Throws<System.InvalidOperationException>(() => ScenariosSerializer.DeserilializeScenarios(new System.IO.MemoryStream(System.Text.Encoding.UTF8.GetBytes(
+                "<Scenarios xmlns=\"http://www.talrotro.com/api/excel/scenario\"><MarketSectorCategory Name=\"x\"><YellowKey>Equity</YellowKey></MarketSectorCategory></Scenarios>"))));
         }
 
         [Fact]

@@ -98,8 +98,9 @@ namespace Talrotro.Tests
 			listener.WriteLine("second");
 			listener.Dispose();
 
-			var file = Logger.LogFile;
-			Assert.EndsWith("TalrotroApi." + DateTime.Now.DayOfWeek + ".log", file);
+			// Logger.LogFile names the last file any listener opened, which a test running beside
+			// this one may change; the file is the base name's weekday file.
+			var file = baseName + "." + DateTime.Now.DayOfWeek + ".log";
 			var text = File.ReadAllText(file);
 			int offset = int.Parse(text.Substring(0, 10).TrimEnd('\0'));
 			Assert.Equal(text.TrimEnd('\0').Length, offset);

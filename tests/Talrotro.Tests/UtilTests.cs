@@ -30,7 +30,9 @@ namespace Talrotro.Tests
 		public void AssemblyIsMarkedAsMarketDataBuild()
 		{
 			Assert.True(BuildInfoUtil.IsMarketDataBuild);
-			Assert.False(string.IsNullOrEmpty(BuildInfoUtil.Description));
+			// The description is the build date, month.day.year.
+			Assert.Equal(3, BuildInfoUtil.Description.Split('.').Length);
+			Assert.All(BuildInfoUtil.Description.Split('.'), part => int.Parse(part));
 			Assert.Equal(1033, Resources.LanguageId);
 		}
 	}

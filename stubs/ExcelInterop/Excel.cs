@@ -20,6 +20,12 @@ namespace Microsoft.Office.Interop.Excel
         {
             get { return Workbooks.Active; }
         }
+
+        /// <summary>Runs a macro of an open workbook; the workbooks here hold no macros, so it does nothing.</summary>
+        public object Run(object macro)
+        {
+            return null;
+        }
     }
 
     public class Workbooks : List<Workbook>

@@ -255,6 +255,24 @@ namespace Talrotro.Tests
         }
 
         [Fact]
+        public void ToolMetering_SendsItsTailAsAReportingRequest()
+        {
+            Talrotro.OfficeTools.Tool.ToolMetering.Register();
+            try
+            {
+                Talrotro.OfficeTools.Tool.ToolMetering.SendMeteringTail(new System.Collections.Generic.KeyValuePair<string, string>("tool", "options"));
+                Reply reply = MarketDataAdapter.SynchronousRequest(new RequestForStatic { Securities = { new Security("IBM US Equity") }, Fields = { MarketDataAdapter.FieldTable["NAME"] } }, 20000);
+
+                Assert.Equal("IBM Equity", Points(reply, "IBM US Equity", "NAME")[0].Value);
+            }
+            finally
+            {
+                System.AppDomain.CurrentDomain.SetData("804B4E5E-DD23-412c-8DC6-3ED45E38981D", null);
+                MarketDataAdapter.Shutdown();
+            }
+        }
+
+        [Fact]
         public void ServerApi_IsRefusedWithoutAnApplicationId()
         {
             string api = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "api");

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
-using System.Runtime.InteropServices.ComTypes;
 using System.Threading;
 using Microsoft.Office.Interop.Excel;
 using NLog;
@@ -170,12 +169,6 @@ namespace Talrotro.Util.Excel
 			_createUnderlying = createUnderlying;
 		}
 
-		[DllImport("ole32.dll")]
-		private static extern int GetRunningObjectTable(int reserved, out IRunningObjectTable rot);
-
-		[DllImport("ole32.dll")]
-		private static extern int CreateBindCtx(int reserved, out IBindCtx bindContext);
-
 		private IReportRenderer Underlying
 		{
 			get
@@ -184,44 +177,14 @@ namespace Talrotro.Util.Excel
 				{
 					if (_underlying == null)
 					{
-						_application = FindApplication(_instanceCookie);
+						_application = RunningTableUtil.Find(name => name.Contains(_instanceCookie));
+						if (_application == null)
+							throw new InvalidOperationException("No spreadsheet instance is registered for " + _instanceCookie);
 						_underlying = _createUnderlying(_application);
 					}
 					return _underlying;
 				}
 			}
-		}
-
-		private static Application FindApplication(string cookie)
-		{
-			IRunningObjectTable rot;
-			IBindCtx bindContext;
-			IEnumMoniker monikers;
-			try
-			{
-				Marshal.ThrowExceptionForHR(GetRunningObjectTable(0, out rot));
-				Marshal.ThrowExceptionForHR(CreateBindCtx(0, out bindContext));
-			}
-			catch (DllNotFoundException ex)
-			{
-				throw new InvalidOperationException("This machine has no running object table", ex);
-			}
-			rot.EnumRunning(out monikers);
-			IMoniker[] moniker = new IMoniker[1];
-			while (monikers.Next(1, moniker, IntPtr.Zero) == 0)
-			{
-				string displayName;
-				moniker[0].GetDisplayName(bindContext, null, out displayName);
-				if (displayName != null && displayName.Contains(cookie))
-				{
-					object instance;
-					rot.GetObject(moniker[0], out instance);
-					Application application = instance as Application;
-					if (application != null)
-						return application;
-				}
-			}
-			throw new InvalidOperationException("No spreadsheet instance is registered for " + cookie);
 		}
 
 		public void OnSuggestedFormat(ExcelAddress address, ReportDataFormat format)

@@ -44,7 +44,7 @@ namespace Talrotro.OfficeTools.AboutBox
             InitializeComponent();
             // Only this constructor creates the brush; with the other constructor the background
             // falls back to the default painting.
-            backBrush = new TextureBrush(Resources.BackgroundImage, WrapMode.Tile);
+            backBrush = new TextureBrush(Properties.Resources.BackgroundImage, WrapMode.Tile);
         }
 
         /// <summary>
@@ -84,7 +84,7 @@ namespace Talrotro.OfficeTools.AboutBox
             // the certificate or its registry entry is not found
             if (relindata)
             {
-                _serialNumber.Text = Resources.MarketData;
+                _serialNumber.Text = Properties.Resources.MarketData;
             }
             else
             {

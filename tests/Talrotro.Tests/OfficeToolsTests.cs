@@ -83,6 +83,31 @@ namespace Talrotro.Tests
                 "<Scenarios xmlns=\"http://www.talrotro.com/api/excel/scenario\"><MarketSectorCategory Name=\"x\"><YellowKey>Equity</YellowKey></MarketSectorCategory></Scenarios>"))));
         }
 
+        private sealed class Client : Talrotro.OfficeTools.CLRHost.IClient
+        {
+            public void AsyncInvokeAction(Talrotro.OfficeTools.CLRHost.IAsyncInvokeReturn callback, string[] parameters) { }
+        }
+
+        [Fact]
+        public void AboutBox_ShowsTheBuildWhenTheHostOpensIt()
+        {
+            using (System.Windows.Forms.Form spreadsheet = new System.Windows.Forms.Form())
+            using (Talrotro.OfficeTools.AboutBox.AboutBox about = new Talrotro.OfficeTools.AboutBox.AboutBox())
+            {
+                spreadsheet.Show();
+                string[] closedWith = null;
+                about.OnDeactivateAction += parameters => closedWith = parameters;
+                about.InitializeAction(new Client(), spreadsheet.Handle, "ABOUT");
+                about.ActivateAction(new string[0]);
+
+                var labels = about.Controls[0].Controls.Cast<System.Windows.Forms.Control>().ToDictionary(c => c.Name, c => c.Text);
+                Assert.EndsWith(" - Build " + Talrotro.OfficeTools.BuildInfo.BuildInfoUtil.Version.Build, labels["_versionLabel"]);
+                Assert.Equal("Market data build", labels["_serialNumber"]);
+                about.DeactivateAction();
+                Assert.NotNull(closedWith);
+            }
+        }
+
         [Fact]
         public void RegistrySettings_SaveReadAndFallBackOnBadValues()
         {

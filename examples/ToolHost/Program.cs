@@ -1,0 +1,46 @@
+// The part of the spreadsheet add-in's host that opens a tool, for a tool named on the command
+// line: it creates the tool, asks to hear when it closes, initializes it with a client and the
+// host's window as the owner (a plain form here, standing for the spreadsheet's), activates it with
+// the remaining arguments as its parameters, and waits for it.
+//
+// ToolHost <tool class> <tool id> [parameters...]
+// for example: ToolHost Talrotro.OfficeTools.AboutBox.AboutBox ABOUT
+using System;
+using System.Linq;
+using System.Windows.Forms;
+using Talrotro.OfficeTools.CLRHost;
+
+namespace Talrotro.Examples.ToolHost
+{
+    public static class Program
+    {
+        private sealed class Client : IClient
+        {
+            public void AsyncInvokeAction(IAsyncInvokeReturn callback, string[] parameters)
+            {
+                callback.AsyncInvokeActionReturned(parameters);
+            }
+        }
+
+        [STAThread]
+        public static int Main(string[] args)
+        {
+            if (args.Length < 2)
+            {
+                Console.Error.WriteLine("ToolHost <tool class> <tool id> [parameters...]");
+                return 2;
+            }
+            ITool tool = (ITool)Activator.CreateInstance(typeof(ToolBase).Assembly.GetType(args[0], true));
+            tool.OnDeactivateAction += parameters => Application.ExitThread();
+            Form spreadsheetWindow = new Form { Text = "Spreadsheet", ShowInTaskbar = false };
+            spreadsheetWindow.Show();
+            tool.InitializeAction(new Client(), spreadsheetWindow.Handle, args[1]);
+            tool.ActivateAction(args.Skip(2).ToArray());
+            if (tool.IsModal)
+                tool.ActivateModal();
+            else
+                Application.Run();
+            return 0;
+        }
+    }
+}

@@ -109,6 +109,21 @@ namespace Talrotro.Tests
         }
 
         [Fact]
+        public void VersionComparer_FindsAStagedVersionUntilItIsInstalled()
+        {
+            Setting<string> current = new Setting<string> { Value = "" }, waiting = new Setting<string> { Value = "" };
+            var comparer = new Talrotro.OfficeTools.VersionManager.BrivelorVersionComparer(new Talrotro.OfficeTools.VersionManager.BrivelorVersionRetriever(current, waiting));
+
+            Assert.False(comparer.IsUpdateWaiting);
+            waiting.Value = "3.1.0.0";
+            Assert.True(comparer.IsUpdateWaiting);
+            Assert.Equal("3.1.0.0", comparer.Waiting);
+            comparer.Updated();
+            Assert.Equal("3.1.0.0", current.Value);
+            Assert.False(comparer.IsUpdateWaiting);
+        }
+
+        [Fact]
         public void RegistrySettings_SaveReadAndFallBackOnBadValues()
         {
             using (RegistryKey key = Registry.CurrentUser.CreateSubKey(SettingsKey))

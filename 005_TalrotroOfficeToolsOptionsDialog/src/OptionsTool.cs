@@ -55,26 +55,24 @@ namespace Talrotro.OfficeTools.OptionsDialog.MarketData
       InitializeComponent();
       IsModalTool = true;
 
-      // The casts throw if a registry value has a different type, so a bad stored value stops the
-      // dialog from being built.
-      _generalTabModel = new GeneralTabModel((string)RegistrySettings.Language);
+      _generalTabModel = new GeneralTabModel(RegistrySettings.Language);
       _functionsTabModel =
-          new FunctionsTabModel((bool)RegistrySettings.BdpUpdate,
-              (bool)RegistrySettings.BpubUpdate,
-              (bool)RegistrySettings.Refresh,
-              (int)RegistrySettings.UpdateFrequency,
-              (int)RegistrySettings.BdpReturnDate);
+          new FunctionsTabModel(RegistrySettings.BdpUpdate,
+              RegistrySettings.BpubUpdate,
+              RegistrySettings.Refresh,
+              RegistrySettings.UpdateFrequency,
+              RegistrySettings.BdpReturnDate);
       _serverTabModel =
-        new ServerTabModel((string)RegistrySettings.ConsumerPrimaryServerIP,
-                           (string)RegistrySettings.ConsumerSecondaryServerIP,
-                           (int)RegistrySettings.ConsumerPrimaryServerPort,
-                           (int)RegistrySettings.ConsumerSecondaryServerPort,
-                           (string)RegistrySettings.PublisherPrimaryServerIP,
-                           (string)RegistrySettings.PublisherSecondaryServerIP,
-                           (int)RegistrySettings.PublisherPrimaryServerPort,
-                           (int)RegistrySettings.PublisherSecondaryServerPort,
-                           (bool)RegistrySettings.ActiveDirAuthentication,
-                           (string)RegistrySettings.ActiveDirEntry);
+        new ServerTabModel(RegistrySettings.ConsumerPrimaryServerIP,
+                           RegistrySettings.ConsumerSecondaryServerIP,
+                           RegistrySettings.ConsumerPrimaryServerPort,
+                           RegistrySettings.ConsumerSecondaryServerPort,
+                           RegistrySettings.PublisherPrimaryServerIP,
+                           RegistrySettings.PublisherSecondaryServerIP,
+                           RegistrySettings.PublisherPrimaryServerPort,
+                           RegistrySettings.PublisherSecondaryServerPort,
+                           RegistrySettings.ActiveDirAuthentication,
+                           RegistrySettings.ActiveDirEntry);
       // The help file is looked up beside the module that declares this class, not in the process
       // working directory.
       string path = Path.GetDirectoryName(MethodInfo.GetCurrentMethod().DeclaringType.Module.FullyQualifiedName);

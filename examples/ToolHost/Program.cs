@@ -37,7 +37,17 @@ namespace Talrotro.Examples.ToolHost
             tool.InitializeAction(new Client(), spreadsheetWindow.Handle, args[1]);
             tool.ActivateAction(args.Skip(2).ToArray());
             if (tool.IsModal)
-                tool.ActivateModal();
+            {
+                try
+                {
+                    tool.ActivateModal();
+                }
+                catch (InvalidOperationException ex)
+                {
+                    // After the dialog, a tool may reach for the spreadsheet itself, which isn't here.
+                    Console.Error.WriteLine(ex.Message);
+                }
+            }
             else
                 Application.Run();
             return 0;

@@ -108,6 +108,49 @@ namespace Talrotro.Tests
             }
         }
 
+        private static T Find<T>(System.Windows.Forms.Control parent, string name) where T : System.Windows.Forms.Control
+        {
+            foreach (System.Windows.Forms.Control child in parent.Controls)
+            {
+                if (child.Name == name)
+                    return (T)child;
+                T found = Find<T>(child, name);
+                if (found != null)
+                    return found;
+            }
+            return null;
+        }
+
+        [Fact]
+        public void OptionsDialog_SavesItsTabsOnOkAndNothingOnCancel()
+        {
+            using (RegistryKey key = Registry.CurrentUser.CreateSubKey(SettingsKey))
+                key.SetValue("BdpUpdate", "1");
+            try
+            {
+                foreach (string button in new[] { "_cancelButton", "_okButton" })
+                {
+                    using (System.Windows.Forms.Form spreadsheet = new System.Windows.Forms.Form())
+                    using (var options = new Talrotro.OfficeTools.OptionsDialog.MarketData.OptionsTool())
+                    {
+                        spreadsheet.Show();
+                        options.InitializeAction(new Client(), spreadsheet.Handle, "OPTIONS");
+                        options.ActivateAction(new[] { "Book1.xls" });
+                        options.Show(spreadsheet);
+                        Find<System.Windows.Forms.CheckBox>(options, "_BDPCheckBox").Checked = false;
+                        Find<System.Windows.Forms.Button>(options, button).PerformClick();
+
+                        Assert.Equal(button == "_okButton" ? "0" : "1", Registry.CurrentUser.OpenSubKey(SettingsKey).GetValue("BdpUpdate"));
+                    }
+                }
+            }
+            finally
+            {
+                using (RegistryKey key = Registry.CurrentUser.CreateSubKey(SettingsKey))
+                    key.DeleteValue("BdpUpdate", false);
+            }
+        }
+
         [Fact]
         public void VersionComparer_FindsAStagedVersionUntilItIsInstalled()
         {

@@ -29,16 +29,16 @@ namespace Talrotro.OfficeTools.OptionsDialog.MarketData.Controller
             // default), while the model keeps its own value.
             switch (_model.Refresh)
             {
-                case RefreshSetting.range:
+                case RefreshSetting.SelectedRange:
                     _rangeRadioButton.Checked = true;
                     break;
-                case RefreshSetting.sheet:
+                case RefreshSetting.EntireWorksheet:
                     _sheetRadioButton.Checked = true;
                     break;
-                case RefreshSetting.book:
+                case RefreshSetting.EntireWorkbook:
                     _bookRadioButton.Checked = true;
                     break;
-                case RefreshSetting.all:
+                case RefreshSetting.AllWorkbooks:
                     _allRadioButton.Checked = true;
                     break;
             }
@@ -50,25 +50,25 @@ namespace Talrotro.OfficeTools.OptionsDialog.MarketData.Controller
             // Checking another button in the panel unchecks this one, and this guard stops the
             // unchecked button from overwriting the new setting.
             if (_rangeRadioButton.Checked)
-                _model.Refresh = RefreshSetting.range;
+                _model.Refresh = RefreshSetting.SelectedRange;
         }
 
         private void _sheetRadioButton_CheckedChanged(object sender, EventArgs e)
         {
             if (_sheetRadioButton.Checked)
-                _model.Refresh = RefreshSetting.sheet;    
+                _model.Refresh = RefreshSetting.EntireWorksheet;    
         }
 
         private void _bookRadioButton_CheckedChanged(object sender, EventArgs e)
         {
             if (_bookRadioButton.Checked)
-                _model.Refresh = RefreshSetting.book;
+                _model.Refresh = RefreshSetting.EntireWorkbook;
         }
 
         private void _allRadioButton_CheckedChanged(object sender, EventArgs e)
         {
             if (_allRadioButton.Checked)
-                _model.Refresh = RefreshSetting.all;
+                _model.Refresh = RefreshSetting.AllWorkbooks;
         }
 
  

@@ -116,9 +116,21 @@ namespace Talrotro.OfficeTools.DataModel
     /// </summary>
     public static class YellowKeyListAdapter
     {
+        /// <summary>The sectors in the order of their keys, F2 to F11.</summary>
+        public static readonly MARKETSECTOR[] AllStandard =
+        {
+            MARKETSECTOR.Govt, MARKETSECTOR.Corp, MARKETSECTOR.Mtge, MARKETSECTOR.M_Mkt, MARKETSECTOR.Muni,
+            MARKETSECTOR.Pfd, MARKETSECTOR.Equity, MARKETSECTOR.Comdty, MARKETSECTOR.Index, MARKETSECTOR.Curncy
+        };
+
         public static string ToString(MARKETSECTOR marketSector)
         {
             return marketSector == MARKETSECTOR.M_Mkt ? "M-Mkt" : marketSector.ToString();
+        }
+
+        public static string[] ToStringArray(MARKETSECTOR[] marketSectors)
+        {
+            return System.Array.ConvertAll(marketSectors, ToString);
         }
     }
 }

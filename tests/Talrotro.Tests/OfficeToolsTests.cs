@@ -152,6 +152,32 @@ namespace Talrotro.Tests
         }
 
         [Fact]
+        public void WizardControls_FollowTheirRules()
+        {
+            using (System.Windows.Forms.Form host = new System.Windows.Forms.Form())
+            {
+                var grid = new WizardControls.SecuritySpreadRatioGridUserControl();
+                var yellowKey = new WizardControls.YellowKeyPicker1();
+                host.Controls.Add(grid);
+                host.Controls.Add(yellowKey);
+                host.Show();
+
+                grid.AddSecurity(new Talrotro.Api.DataTypes.Security("IBM US Equity"));
+                grid.IsTwoSecuritySpread = true;
+                grid.AddSecurity(new Talrotro.Api.DataTypes.Security("VOD LN Equity"));
+                var rows = Find<System.Windows.Forms.DataGridView>(grid, "dataGridViewSecuritySpreadRatio").Rows;
+                Assert.Equal(new object[] { "None", "" }, new[] { rows[0].Cells[1].Value, rows[0].Cells[2].Value });
+                Assert.Equal(new object[] { "Spread", "SPX Index" }, new[] { rows[1].Cells[1].Value, rows[1].Cells[2].Value });
+
+                yellowKey.SetApplicableMarketSectorList(new SecuritySectorModel(Talrotro.Api.DataTypes.MARKETSECTOR.Equity));
+                Assert.True(yellowKey.DoesTickerIncludeYellowKey("IBM US Equity"));
+                Assert.False(yellowKey.DoesTickerIncludeYellowKey("IBM US"));
+                yellowKey.SetYellowKeyByTicker("T 2 05/15/30 Govt");
+                Assert.Equal(Talrotro.Api.DataTypes.MARKETSECTOR.Govt, yellowKey.SelectedMarketSector);
+            }
+        }
+
+        [Fact]
         public void VersionComparer_FindsAStagedVersionUntilItIsInstalled()
         {
             Setting<string> current = new Setting<string> { Value = "" }, waiting = new Setting<string> { Value = "" };

@@ -45,14 +45,6 @@ namespace Talrotro.Rtd.Framework.MarketData
             _maxStringLength = maxStringLength;
         }
 
-        private sealed class NoOptions : IOptionRecognizer
-        {
-            public bool Recongnize(ref string key, ref string value)
-            {
-                return false;
-            }
-        }
-
         public void StartProvider(ITopicAsyncEvent topicEvent)
         {
             lock (_lock)
@@ -64,16 +56,7 @@ namespace Talrotro.Rtd.Framework.MarketData
 
         public object Subscribe(int topicId, IStringList args, bool keepExistingValue)
         {
-            IStringList safeArgs = new StringListSafe(args, 2);
-            RequestParser parser = new RequestParser(false, false);
-            parser.Parse(safeArgs[0], safeArgs[1],
-                new KeyValueReaderTrim(new NamedParamsReader(new StringListSubset(safeArgs, 2))), new NoOptions());
-
-            Request request = new Request();
-            request.Securities.Add(parser.Securities[0]);
-            parser.AddFields(request.Fields);
-            foreach (OverrideFieldValue overrideValue in parser.Overrides)
-                request.OverrideFieldValues.Add(overrideValue);
+            Request request = RequestParser.ParseDataRequest(args);
             request.SubscriptionMode = SubscriptionMode.ByField;
             request.State = topicId;
             _requestService.BindReplyHandler(request, OnDataPoint);

@@ -27,25 +27,9 @@ namespace Talrotro.Rtd.Framework.MarketData
             _metering = metering;
         }
 
-        private sealed class NoOptions : IOptionRecognizer
-        {
-            public bool Recongnize(ref string key, ref string value)
-            {
-                return false;
-            }
-        }
-
         public object SendRequest(IStringList funcArgs, IReportReceiver receiver, object state)
         {
-            IStringList args = new StringListSafe(funcArgs, 2);
-            RequestParser parser = new RequestParser(false, false);
-            parser.Parse(args[0], args[1], new KeyValueReaderTrim(new NamedParamsReader(new StringListSubset(args, 2))), new NoOptions());
-
-            Request request = new Request();
-            request.Securities.Add(parser.Securities[0]);
-            parser.AddFields(request.Fields);
-            foreach (OverrideFieldValue overrideValue in parser.Overrides)
-                request.OverrideFieldValues.Add(overrideValue);
+            Request request = RequestParser.ParseDataRequest(funcArgs);
             request.SubscriptionMode = SubscriptionMode.ByRequest;
             request.State = new object[] { receiver, state };
             request.ReplyEvent += OnReply;

@@ -29,6 +29,33 @@ namespace Talrotro.Rtd.Framework.MarketData
         /// </summary>
         private readonly char[]delimiters = new char[]{',', ';', '\n'};
 
+        private sealed class NoOptions : IOptionRecognizer
+        {
+            public bool Recongnize(ref string key, ref string value)
+            {
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// A request for one security (argument 0) and one field (argument 1), with the
+        /// "Field=Value" overrides that follow them; a missing argument reads as null.
+        /// </summary>
+        internal static Request ParseDataRequest(IStringList args)
+        {
+            IStringList safeArgs = new StringListSafe(args, 2);
+            RequestParser parser = new RequestParser(false, false);
+            parser.Parse(safeArgs[0], safeArgs[1],
+                new KeyValueReaderTrim(new NamedParamsReader(new StringListSubset(safeArgs, 2))), new NoOptions());
+
+            Request request = new Request();
+            request.Securities.Add(parser.Securities[0]);
+            parser.AddFields(request.Fields);
+            foreach (OverrideFieldValue overrideValue in parser.Overrides)
+                request.OverrideFieldValues.Add(overrideValue);
+            return request;
+        }
+
         public RequestParser(bool allowMultipleSecurities, bool allowMultipleFields)
         {
             this.allowMultipleSecurities = allowMultipleSecurities;

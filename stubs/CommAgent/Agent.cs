@@ -302,16 +302,24 @@ namespace Talrotro.Stubs.CommAgent
             w.Write(int.Parse(now.ToString("yyyyMMdd")));
         }
 
-        private static void Header(BBServerConnection conn, Message msg, HostOrderReader body)
+        /// <summary>A request's securities: their count, one id each (not used), then their names.</summary>
+        private static string[] SecurityList(HostOrderReader body)
         {
-            body.ReadInt32();
-            body.ReadInt32();
-            body.ReadInt32();
             int count = body.ReadInt32();
             body.ReadInt32Array(count);
             string[] securities = new string[count];
             for (int i = 0; i < count; i++)
                 securities[i] = CString(body);
+            return securities;
+        }
+
+        private static void Header(BBServerConnection conn, Message msg, HostOrderReader body)
+        {
+            body.ReadInt32();
+            body.ReadInt32();
+            body.ReadInt32();
+            string[] securities = SecurityList(body);
+            int count = securities.Length;
 
             Send(conn, msg.CorrelationID, msg.PacketServiceCode, w =>
             {
@@ -570,11 +578,8 @@ namespace Talrotro.Stubs.CommAgent
         private void Subscribe(BBServerConnection conn, Message msg, HostOrderReader body)
         {
             body.ReadInt32();
-            int count = body.ReadInt32();
-            body.ReadInt32Array(count);
-            string[] securities = new string[count];
-            for (int i = 0; i < count; i++)
-                securities[i] = CString(body);
+            string[] securities = SecurityList(body);
+            int count = securities.Length;
 
             int[] monitorIds = new int[count];
             int[] errors = new int[count];

@@ -4,7 +4,7 @@ using Talrotro.Api;
 using Talrotro.Api.DataTypes;
 using Talrotro.Api.DataTypes.MetaData;
 using Talrotro.Util.Report;
-using Talrotro.Util.Logging;
+using Periodicity = Talrotro.OfficeTools.DataModel.ArdService3.Periodicity;
 using NLog;
 
 namespace Talrotro.OfficeTools.DataModel

@@ -35,7 +35,7 @@ namespace Talrotro.OfficeTools.DataModel
 
             global::Talrotro.OfficeTools.DataModel.ArdService3.ClientGenRequest request = new ArdService3.ClientGenRequest();
             request.ServerGenData = new ArdService3.ServerGenData();
-            request.ServerGenData.RequestType = 1;
+            request.ServerGenData.RequestType = GenRequestTypeEnum.GetTransparency;
             request.ServerGenData.ReportGenCommonParams = new ReportGenCommonParams();
             request.ServerGenData.ReportGenCommonParams.CorrelationId = correlationId;
             request.ServerGenData.ReportGenCommonParams.Security = security.DisplayName;

@@ -100,7 +100,7 @@ namespace Talrotro.Stubs.CommAgent
             double price = Price(security, now);
             switch (field.Mnemonic)
             {
-                case "NAME": return security.Trim().Split(' ')[0] + " " + CultureInfo.InvariantCulture.TextInfo.ToTitleCase(security.Trim().Split(' ')[security.Trim().Split(' ').Length - 1].ToLowerInvariant());
+                case "NAME": case "SHORT_NAME": return security.Trim().Split(' ')[0] + " " + CultureInfo.InvariantCulture.TextInfo.ToTitleCase(security.Trim().Split(' ')[security.Trim().Split(' ').Length - 1].ToLowerInvariant());
                 case "TICKER": return security.Trim().Split(' ')[0];
                 case "CRNCY": return Currency(security);
                 case "BID": return Format(price - Spread(security));

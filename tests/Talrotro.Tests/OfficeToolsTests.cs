@@ -4,7 +4,7 @@ using System.Net.Sockets;
 using Microsoft.Win32;
 using Talrotro.OfficeTools.AppDataPersistence;
 using Talrotro.OfficeTools.DataModel;
-using Talrotro.Stubs.AppDataService;
+using Talrotro.Stubs.WebServices;
 using Xunit;
 
 namespace Talrotro.Tests
@@ -26,7 +26,7 @@ namespace Talrotro.Tests
         public void PersistentData_RoundTripsThroughTheWebService()
         {
             int port = FreePort();
-            using (AppDataServer server = new AppDataServer(port))
+            using (LocalWebServices server = new LocalWebServices(port))
             {
                 server.Start();
                 string url = "http://127.0.0.1:" + port + "/AppDataPersistence.asmx";

@@ -1,8 +1,10 @@
-// Stand-in for the application data persistence web service that the office tools store their
-// settings in (a SOAP service of the terminal's infrastructure, which can't be had here). It
-// listens on a loopback port and keeps each application's keyed data blocks in memory for as long
-// as it runs: GetData returns them, UpdateData sets them (a block without data removes its key),
-// GetUserInformation tells the user the process runs as.
+// Stand-in for the web services that the office tools reach through the terminal's local HTTP
+// proxy (services of the terminal's infrastructure, which can't be had here). It listens on one
+// loopback port, as the proxy does, and answers each SOAP call by the namespace of its body:
+// - application data persistence: keeps each application's keyed data blocks in memory for as long
+//   as it runs: GetData returns them, UpdateData sets them (a block without data removes its key),
+//   GetUserInformation tells the user the process runs as;
+// - the report service (ReportService.cs).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -11,9 +13,9 @@ using System.Text;
 using System.Threading;
 using System.Xml;
 
-namespace Talrotro.Stubs.AppDataService
+namespace Talrotro.Stubs.WebServices
 {
-    public sealed class AppDataServer : IDisposable
+    public sealed class LocalWebServices : IDisposable
     {
         private const string SoapNamespace = "http://schemas.xmlsoap.org/soap/envelope/";
         private const string ServiceNamespace = "http://talrotro.com/SmartClient/AppDataPersistence/2004/09/29";
@@ -21,15 +23,18 @@ namespace Talrotro.Stubs.AppDataService
         private readonly HttpListener _listener = new HttpListener();
         private readonly Dictionary<string, SortedDictionary<string, byte[]>> _store = new Dictionary<string, SortedDictionary<string, byte[]>>();
 
-        public AppDataServer(int port)
+        private readonly int _port;
+
+        public LocalWebServices(int port)
         {
+            _port = port;
             _listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
         }
 
         public void Start()
         {
             _listener.Start();
-            new Thread(Serve) { IsBackground = true, Name = "AppDataServer" }.Start();
+            new Thread(Serve) { IsBackground = true, Name = "LocalWebServices" }.Start();
         }
 
         public void Dispose()
@@ -83,6 +88,8 @@ namespace Talrotro.Stubs.AppDataService
             ns.AddNamespace("soap", SoapNamespace);
             ns.AddNamespace("s", ServiceNamespace);
             XmlElement call = (XmlElement)request.SelectSingleNode("/soap:Envelope/soap:Body/*", ns);
+            if (call.NamespaceURI == ReportService.Namespace)
+                return Envelope(ReportService.Answer(call, _port));
             string appDataId = call.SelectSingleNode("s:appDataId", ns) == null ? null : call.SelectSingleNode("s:appDataId", ns).InnerText;
             StringBuilder body = new StringBuilder();
             lock (_store)
@@ -130,7 +137,7 @@ namespace Talrotro.Stubs.AppDataService
             return "<?xml version=\"1.0\" encoding=\"utf-8\"?><soap:Envelope xmlns:soap=\"" + SoapNamespace + "\"><soap:Body>" + body + "</soap:Body></soap:Envelope>";
         }
 
-        private static string Escape(string text)
+        internal static string Escape(string text)
         {
             return System.Security.SecurityElement.Escape(text);
         }
@@ -138,7 +145,7 @@ namespace Talrotro.Stubs.AppDataService
 
     public static class Program
     {
-        /// <summary>appdata-service [--port N]: serves on 127.0.0.1, port N or 8290, until stopped.</summary>
+        /// <summary>web-services [--port N]: serves on 127.0.0.1, port N or 8290, until stopped.</summary>
         public static int Main(string[] args)
         {
             int port = 8290;
@@ -147,9 +154,9 @@ namespace Talrotro.Stubs.AppDataService
                 if (args[i] == "--port")
                     port = int.Parse(args[i + 1]);
             }
-            AppDataServer server = new AppDataServer(port);
+            LocalWebServices server = new LocalWebServices(port);
             server.Start();
-            Console.WriteLine("Application data service stand-in listening on 127.0.0.1:{0}", port);
+            Console.WriteLine("Web services stand-in listening on 127.0.0.1:{0}", port);
             Thread.Sleep(Timeout.Infinite);
             return 0;
         }

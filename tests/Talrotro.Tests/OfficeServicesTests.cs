@@ -1,0 +1,101 @@
+using System;
+using System.Globalization;
+using Microsoft.Win32;
+using Talrotro.Api;
+using Talrotro.Api.DataTypes;
+using Talrotro.OfficeTools.DataModel;
+using Talrotro.OfficeTools.DataModel.ArdService3;
+using Talrotro.Stubs.WebServices;
+using Talrotro.Util.Report;
+using Xunit;
+
+namespace Talrotro.Tests
+{
+    /// <summary>The office data model's web-service jobs against the stand-in services on this machine.</summary>
+    [Collection("Agent")]
+    public class OfficeServicesTests
+    {
+        private const string ProxyKey = @"SOFTWARE\Talrotro L.P.\Connection Wizard";
+
+        /// <summary>Runs the stand-in services and points the local proxy port setting at them.</summary>
+        private static void WithServices(Action run)
+        {
+            int port = OfficeToolsTests.FreePort();
+            using (LocalWebServices server = new LocalWebServices(port))
+            {
+                server.Start();
+                using (RegistryKey key = Registry.LocalMachine.CreateSubKey(ProxyKey))
+                    key.SetValue("Local HTTP Proxy Port", port);
+                try
+                {
+                    run();
+                }
+                finally
+                {
+                    using (RegistryKey key = Registry.LocalMachine.CreateSubKey(ProxyKey))
+                        key.DeleteValue("Local HTTP Proxy Port", false);
+                }
+            }
+        }
+
+        private static double Number(object cell)
+        {
+            return double.Parse((string)cell, CultureInfo.InvariantCulture);
+        }
+
+        [Fact]
+        public void ReportService_GivesFundamentalsTransparencyAndDescriptions()
+        {
+            WithServices(() =>
+            {
+                Security ibm = new Security("IBM US Equity");
+                IReportData grid;
+                string company;
+                FundamentalRequest fundamentals = new FundamentalRequest();
+                ExtendedDateRange years = new ExtendedDateRange(new ExtendedDate(2022, 1, 1), new ExtendedDate(2023, 12, 31));
+                Assert.Equal(0, fundamentals.Execute(ibm, TemplateLevelEnum.TalrotroFundamentals, 1, DisplayOrderEnum.Chronological, PeriodicityEnum.Annually,
+                    null, FilingStatusEnum.Original, CalendarTypeEnum.Fiscal, null, years, out grid, out company));
+
+                Assert.Equal("IBM Corp", company);
+                Assert.Equal(4, grid.Columns);
+                Assert.Equal(8, grid.Rows);
+                Assert.Equal(new object[] { "Date:", "", "12/31/2022", "12/31/2023" }, new[] { grid[0, 0], grid[1, 0], grid[2, 0], grid[3, 0] });
+                Assert.Equal(new object[] { "Gross Profit", "GROSS_PROFIT", "Original" }, new[] { grid[0, 4], grid[1, 4], grid[3, 1] });
+                Assert.Equal(Number(grid[3, 2]) - Number(grid[3, 3]), Number(grid[3, 4]), 2);
+                object revenue2023 = grid[3, 2];
+                Assert.Equal("1|3|4", fundamentals.TransparencyMarker().Execute()[3, 4]);
+                Assert.Equal("FY", fundamentals.TransparencyMarker().Execute()[3, 1]);
+
+                // An as-reported grid has no mnemonic column.
+                fundamentals.Execute(ibm, TemplateLevelEnum.AsReportedData, 1, DisplayOrderEnum.ReverseChronological, PeriodicityEnum.Quarterly,
+                    "USD", FilingStatusEnum.Original, CalendarTypeEnum.Fiscal, ConsolidationLevelEnum.Consolidated, years, out grid, out company);
+                Assert.Equal(9, grid.Columns);
+                Assert.Equal("12/31/2023", grid[1, 0]);
+
+                // Without a report: the error grid, with the company's short name from market data.
+                Assert.Equal(102, fundamentals.Execute(ibm, TemplateLevelEnum.TalrotroFundamentals, 9, DisplayOrderEnum.Chronological, PeriodicityEnum.Annually,
+                    null, FilingStatusEnum.Original, CalendarTypeEnum.Fiscal, null, years, out grid, out company));
+                Assert.Equal("IBM Equity", company);
+                Assert.Equal(new object[] { 2, 4, 102, "Unknown template 9" }, new[] { grid.Columns, grid.Rows, grid[1, 2], grid[1, 3] });
+                Assert.Equal("9|0|5", fundamentals.TransparencyMarker().Execute()[0, 5]);
+
+                string baseUrl;
+                string[] labels, formulas, texts;
+                Assert.Equal(0, new TransparencyRequest().Execute(ibm, TemplateLevelEnum.TalrotroFundamentals, 1, null, FilingStatusEnum.Original,
+                    ConsolidationLevelEnum.Parent, "3", "2023", "FY", out baseUrl, out labels, out formulas, out texts));
+                Assert.EndsWith("/transparency/1/3", baseUrl);
+                Assert.Equal(new[] { "Revenue", "Cost of Revenue" }, labels);
+                Assert.Equal(new[] { "+", "-" }, formulas);
+                Assert.Equal(revenue2023, texts[0]);
+
+                string description;
+                Assert.Equal(0, new FieldDescriptionRequest().Execute(ibm, TemplateLevelEnum.TalrotroFundamentals, 1, null, FilingStatusEnum.Original,
+                    ConsolidationLevelEnum.Parent, "3", "2023", "FY", out description));
+                Assert.Equal("Gross Profit: Revenue less cost of revenue. ", description);
+                Assert.Equal(105, new FieldDescriptionRequest().Execute(ibm, TemplateLevelEnum.TalrotroFundamentals, 1, null, FilingStatusEnum.Original,
+                    ConsolidationLevelEnum.Parent, "99", "", "", out description));
+                Assert.Equal("", description);
+            });
+        }
+    }
+}

@@ -1,8 +1,10 @@
 using System;
 using System.Globalization;
+using System.Linq;
 using Microsoft.Win32;
 using Talrotro.Api;
 using Talrotro.Api.DataTypes;
+using Talrotro.Api.FieldsProxy;
 using Talrotro.OfficeTools.DataModel;
 using Talrotro.OfficeTools.DataModel.ArdService3;
 using Talrotro.Stubs.WebServices;
@@ -96,6 +98,30 @@ namespace Talrotro.Tests
                     ConsolidationLevelEnum.Parent, "99", "", "", out description));
                 Assert.Equal("", description);
             });
+        }
+
+        [Fact]
+        public void FieldsService_SearchesAndLooksUpTheFieldTable()
+        {
+            using (IFieldsServiceProxy fields = FieldServiceProxyFactory.GetFieldsServiceProxy())
+            {
+                FieldsServiceDesktopResponse found = fields.EndFieldsSearch(fields.BeginFieldsSearch(
+                    new FieldsSearchSpecification { SearchText = "price bid", CategoryName = "Pricing" }, null, null));
+                Assert.Contains("BID", found.Fields.Select(f => f.Mnemonic));
+                Assert.All(found.Fields, f => Assert.Equal("Pricing", f.CategoryName));
+
+                FieldsServiceDesktopResponse categories = fields.EndCategorySearch(fields.BeginCategorySearch(new CategorySearchSpecification { SearchText = "info" }, null, null));
+                Assert.Equal(new[] { "Security Info" }, categories.Categories.Select(c => c.Name));
+
+                FieldsServiceDesktopResponse looked = null;
+                using (System.Threading.ManualResetEvent done = new System.Threading.ManualResetEvent(false))
+                {
+                    fields.BeginFieldsLookup(new FieldLookupSpecification { Mnemonics = new[] { "px_last", "NO_SUCH" } }, ar => { looked = fields.EndFieldsLookup(ar); done.Set(); }, null);
+                    Assert.True(done.WaitOne(5000));
+                }
+                Assert.Equal("Closing price", looked.Fields.Single().Description);
+                Assert.Equal("Unknown field: NO_SUCH", looked.Error);
+            }
         }
     }
 }

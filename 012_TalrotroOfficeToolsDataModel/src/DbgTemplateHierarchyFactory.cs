@@ -230,7 +230,7 @@ namespace Talrotro.OfficeTools.DataModel
         /// <summary>
         /// Returns the existing category for the key, or adds a new one and returns it.
         /// </summary>
-        private static DbgTemplateCategory UpdateInsert(Dictionary<string, DbgTemplateCategory> dict, string category)
+        internal static DbgTemplateCategory UpdateInsert(Dictionary<string, DbgTemplateCategory> dict, string category)
         {
             DbgTemplateCategory ret;
             dict.TryGetValue(category, out ret);

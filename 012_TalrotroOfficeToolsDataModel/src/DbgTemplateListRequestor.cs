@@ -129,11 +129,11 @@ namespace Talrotro.OfficeTools.DataModel
 					{
 						if(String.IsNullOrEmpty(category.sub))
 						{
-							model.Categories[category.main].Templates.Add(dbgTemplate);
+							DbgTemplateHierarchyFactory.UpdateInsert(model.Categories, category.main).Templates.Add(dbgTemplate);
 						}
 						else
 						{
-							model.Categories[category.main].SubCategories[category.sub].Templates.Add(dbgTemplate);
+							DbgTemplateHierarchyFactory.UpdateInsert(DbgTemplateHierarchyFactory.UpdateInsert(model.Categories, category.main).SubCategories, category.sub).Templates.Add(dbgTemplate);
 						}
 					}
 						catch (Exception ex)

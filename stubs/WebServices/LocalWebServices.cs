@@ -4,7 +4,8 @@
 // - application data persistence: keeps each application's keyed data blocks in memory for as long
 //   as it runs: GetData returns them, UpdateData sets them (a block without data removes its key),
 //   GetUserInformation tells the user the process runs as;
-// - the report service (ReportService.cs).
+// - the report service (ReportService.cs);
+// - the template service (TemplateService.cs).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -90,6 +91,8 @@ namespace Talrotro.Stubs.WebServices
             XmlElement call = (XmlElement)request.SelectSingleNode("/soap:Envelope/soap:Body/*", ns);
             if (call.NamespaceURI == ReportService.Namespace)
                 return Envelope(ReportService.Answer(call, _port));
+            if (call.NamespaceURI == TemplateService.Namespace)
+                return Envelope(TemplateService.Answer(call));
             string appDataId = call.SelectSingleNode("s:appDataId", ns) == null ? null : call.SelectSingleNode("s:appDataId", ns).InnerText;
             StringBuilder body = new StringBuilder();
             lock (_store)

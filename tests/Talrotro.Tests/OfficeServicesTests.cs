@@ -7,6 +7,7 @@ using Talrotro.Api.DataTypes;
 using Talrotro.Api.FieldsProxy;
 using Talrotro.OfficeTools.DataModel;
 using Talrotro.OfficeTools.DataModel.ArdService3;
+using Talrotro.OfficeTools.DataModel.Xltsvsvc;
 using Talrotro.Stubs.WebServices;
 using Talrotro.Util.Report;
 using Xunit;
@@ -122,6 +123,62 @@ namespace Talrotro.Tests
                 Assert.Equal("Closing price", looked.Fields.Single().Description);
                 Assert.Equal("Unknown field: NO_SUCH", looked.Error);
             }
+        }
+    
+        [Fact]
+        public void TemplateService_GivesTheTemplateTree()
+        {
+            WithServices(() =>
+            {
+                DbgTemplateHeirarchy model = new DbgTemplateHeirarchy();
+#pragma warning disable 618
+                new DbgTemplateListRequestor().RequestTemplates(model, CultureInfo.GetCultureInfo("en-US"));
+                Assert.Equal(new[] { "EQ_FUNDAMENTALS", "GOVT_CURVE" }, model.Templates.Select(t => t.name));
+                Assert.Equal("EQ_FUNDAMENTALS", model.Categories["Equity"].SubCategories["Fundamentals"].Templates.Single().name);
+                Assert.Equal("GOVT_CURVE", model.Categories["Currency"].Templates.Single().name);
+                DbgTemplate curve = model.TemplatesByName["GOVT_CURVE"];
+                Assert.Equal(new[] { "Economist", "Portfolio Manager / Pension Fund" }, curve.players);
+                Assert.Equal(new[] { Talrotro.OfficeTools.DataModel.DbgService.ModelType.MonitorsTradeToolsPositions }, curve.modelTypes);
+                Assert.Equal(new DateTime(2024, 5, 15), curve.date);
+
+                // Another language's list isn't there.
+                Assert.Throws<TemplateRequestException>(() => new DbgTemplateListRequestor().RequestTemplates(new DbgTemplateHeirarchy(), CultureInfo.GetCultureInfo("de-DE")));
+#pragma warning restore 618
+            });
+        }
+
+        [Fact]
+        public void TemplateMetadata_IsFiledByAssetClassAndArea()
+        {
+            localizedTemplateMetadata_t library = new localizedTemplateMetadata_t
+            {
+                assetClasses = new[] { new reference_t { id = "420837", label = "Aktien" }, new reference_t { id = "420840", label = "Derivate" } },
+                roles = new[] { new reference_t { label = "Analyst", englishLabel = "Fundamental Analyst" } },
+                templateMetadata = new[]
+                {
+                    new templateMetadata_t { name = "EQ_SCREEN", title = "Screen", date = "03/01/2024", keywords = new[] { "stock\\20screen" },
+                        ASSET_CLASSES_LABELS_STRING = "420837", AOI_LABEL_STRING = "Screening, Ideen", ROLE_LABEL_STRING = "Analyst, Händler", version = 3 },
+                    new templateMetadata_t { name = "OPT_VOL", title = "Volatility", date = "04/02/2024", keywords = new[] { "DLIB" },
+                        ASSET_CLASSES_LABELS_STRING = "420840", AOI_LABEL_STRING = "Optionen", ROLE_LABEL_STRING = "", version = 1 },
+                }
+            };
+
+            DbgTemplateHeirarchy model = new DbgTemplateHeirarchy();
+            DbgTemplateHierarchyFactory.PopulateHierarchy(library, model);
+            Assert.Equal(new[] { "Ideen", "Screening" }, model.Categories["420837"].SubCategories.Keys.OrderBy(k => k));
+            Assert.Equal("Aktien", model.FindDisplayName("420837"));
+            Assert.Equal("unknown", model.FindDisplayName("unknown"));
+            DbgTemplate screen = model.TemplatesByName["EQ_SCREEN"];
+            Assert.Equal(new[] { "stock screen" }, screen.keywords);
+            Assert.Equal(new[] { "Fundamental Analyst", "Händler" }, screen.players);
+            Assert.Equal(new[] { "Fundamental Analyst", "Händler" }, model.Players.Keys);
+
+            // Derivatives: only the library's derivatives templates, filed by area alone.
+            DbgTemplateHeirarchy derivatives = new DbgTemplateHeirarchy();
+            DbgTemplateHierarchyFactory.PopulateHierarchy(library, derivatives, true);
+            Assert.Equal(new[] { "OPT_VOL" }, derivatives.Templates.Select(t => t.name));
+            Assert.Equal(new[] { "Optionen" }, derivatives.Categories.Keys);
+            Assert.Equal(0, derivatives.Templates[0].arrayIndex);
         }
     }
 }

@@ -1,4 +1,4 @@
-namespace Talrotro.OfficeTools.DataModel.DbgSevice
+namespace Talrotro.OfficeTools.DataModel.DbgService
 {
     using System.CodeDom.Compiler;
     using System.Xml.Serialization;
@@ -141,6 +141,9 @@ namespace Talrotro.OfficeTools.DataModel.DbgSevice
 
         /// <remarks/>
         Other,
+
+        /// <summary>A template of the template metadata service, which gives no model type.</summary>
+        NotApplicable,
     }
 
     /// <remarks/>
@@ -200,9 +203,5 @@ namespace Talrotro.OfficeTools.DataModel.DbgSevice
         /// <remarks/>
         dat,
     }
-
-    /// <remarks/>
-    [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "2.0.50727.1433")]
-    public delegate void GetDbgTemplatesCompletedEventHandler(object sender, GetDbgTemplatesCompletedEventArgs e);
 
 }

@@ -1,4 +1,4 @@
-namespace Talrotro.OfficeTools.DataModel.DbgSevice {
+namespace Talrotro.OfficeTools.DataModel.DbgService {
     [System.CodeDom.Compiler.GeneratedCodeAttribute("xsd", "2.0.50727.42")]
     [System.SerializableAttribute()]
     [System.Diagnostics.DebuggerStepThroughAttribute()]

@@ -5,7 +5,7 @@ using System.Web.Services;
 using System.Web.Services.Protocols;
 using System.Xml.Serialization;
 
-namespace Talrotro.OfficeTools.DataModel.DbgSevice
+namespace Talrotro.OfficeTools.DataModel.DbgService
 {
     
     [System.CodeDom.Compiler.GeneratedCodeAttribute("System.Web.Services", "2.0.50727.1433")]

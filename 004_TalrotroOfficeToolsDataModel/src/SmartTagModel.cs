@@ -18,16 +18,16 @@ namespace Talrotro.OfficeTools.DataModel
         /// <summary>
         /// Only these sectors get menus, and their order sets the order menus are built in.
         /// </summary>
-        public static MARKETSECTOR[] CURRENT_USABLE_SECTORS = new MARKETSECTOR[]{ MARKETSECTOR.GOVT, 
-                                                                                  MARKETSECTOR.CORP,
-                                                                                  MARKETSECTOR.MBS,
-                                                                                  MARKETSECTOR.MMKT,
-                                                                                  MARKETSECTOR.MUNI,
-                                                                                  MARKETSECTOR.PFD,
-                                                                                  MARKETSECTOR.EQTY,
-                                                                                  MARKETSECTOR.COMB,
-                                                                                  MARKETSECTOR.INDEX,
-                                                                                  MARKETSECTOR.CURR };
+        public static MARKETSECTOR[] CURRENT_USABLE_SECTORS = new MARKETSECTOR[]{ MARKETSECTOR.Govt, 
+                                                                                  MARKETSECTOR.Corp,
+                                                                                  MARKETSECTOR.Mtge,
+                                                                                  MARKETSECTOR.M_Mkt,
+                                                                                  MARKETSECTOR.Muni,
+                                                                                  MARKETSECTOR.Pfd,
+                                                                                  MARKETSECTOR.Equity,
+                                                                                  MARKETSECTOR.Comdty,
+                                                                                  MARKETSECTOR.Index,
+                                                                                  MARKETSECTOR.Curncy };
 
         #region Constants
         private const string FALSE = "0";
@@ -70,7 +70,7 @@ namespace Talrotro.OfficeTools.DataModel
             SmartTagMenu recommendedFunctions = SmartTagMenuSerializer.RecommendedFunctions;
             SmartTagMenu menu = SmartTagMenuWebServiceSerializer.DeserilializeSmartTagMenu();
             // The model starts on the equity sector.
-            SmartTagModel model = new SmartTagModel(MARKETSECTOR.EQTY, menu, defaultMenus, recommendedFunctions, settingReader);
+            SmartTagModel model = new SmartTagModel(MARKETSECTOR.Equity, menu, defaultMenus, recommendedFunctions, settingReader);
             model.enabled = (new SmartTagEnableDisableConfig(settingReader, app)).Enabled;
             return model;
         }
@@ -314,25 +314,25 @@ namespace Talrotro.OfficeTools.DataModel
         {
             switch (marketSector)
             {
-                case MARKETSECTOR.COMB:
+                case MARKETSECTOR.Comdty:
                     return menu.ComdtyMenuItem;
-                case MARKETSECTOR.CORP:
+                case MARKETSECTOR.Corp:
                     return menu.CorpMenuItem;
-                case MARKETSECTOR.CURR:
+                case MARKETSECTOR.Curncy:
                     return menu.CurncyMenuItem;
-                case MARKETSECTOR.EQTY:
+                case MARKETSECTOR.Equity:
                     return menu.EquityMenuItem;
-                case MARKETSECTOR.GOVT:
+                case MARKETSECTOR.Govt:
                     return menu.GovtMenuItem;
-                case MARKETSECTOR.INDEX:
+                case MARKETSECTOR.Index:
                     return menu.IndexMenuItem;
-                case MARKETSECTOR.MMKT:
+                case MARKETSECTOR.M_Mkt:
                     return menu.MMktMenuItem;
-                case MARKETSECTOR.MBS:
+                case MARKETSECTOR.Mtge:
                     return menu.MtgeMenuItem;
-                case MARKETSECTOR.MUNI:
+                case MARKETSECTOR.Muni:
                     return menu.MuniMenuItem;
-                case MARKETSECTOR.PFD:
+                case MARKETSECTOR.Pfd:
                     return menu.PfdMenuItem;
                 default:
                     return null;
@@ -346,34 +346,34 @@ namespace Talrotro.OfficeTools.DataModel
         {
             switch (marketSector)
             {
-                case MARKETSECTOR.COMB:
+                case MARKETSECTOR.Comdty:
                     menu.ComdtyMenuItem = menuItems;
                     break;
-                case MARKETSECTOR.CORP:
+                case MARKETSECTOR.Corp:
                     menu.CorpMenuItem = menuItems;
                     break;
-                case MARKETSECTOR.CURR:
+                case MARKETSECTOR.Curncy:
                     menu.CurncyMenuItem = menuItems;
                     break;
-                case MARKETSECTOR.EQTY:
+                case MARKETSECTOR.Equity:
                     menu.EquityMenuItem = menuItems;
                     break;
-                case MARKETSECTOR.GOVT:
+                case MARKETSECTOR.Govt:
                     menu.GovtMenuItem = menuItems;
                     break;
-                case MARKETSECTOR.INDEX:
+                case MARKETSECTOR.Index:
                     menu.IndexMenuItem = menuItems;
                     break;
-                case MARKETSECTOR.MMKT:
+                case MARKETSECTOR.M_Mkt:
                     menu.MMktMenuItem = menuItems;
                     break;
-                case MARKETSECTOR.MBS:
+                case MARKETSECTOR.Mtge:
                     menu.MtgeMenuItem = menuItems;
                     break;
-                case MARKETSECTOR.MUNI:
+                case MARKETSECTOR.Muni:
                     menu.MuniMenuItem = menuItems;
                     break;
-                case MARKETSECTOR.PFD:
+                case MARKETSECTOR.Pfd:
                     menu.PfdMenuItem = menuItems;
                     break;
             }

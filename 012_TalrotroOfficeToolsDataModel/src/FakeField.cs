@@ -1,6 +1,6 @@
 using System;
 
-using Talrotro.Util.Api.DataTypes;
+using Talrotro.Api.Metadata;
 
 namespace Talrotro.OfficeTools.DataModel
 {

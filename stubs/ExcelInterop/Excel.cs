@@ -22,7 +22,7 @@ namespace Microsoft.Office.Interop.Excel
         }
 
         /// <summary>Runs a macro of an open workbook; the workbooks here hold no macros, so it does nothing.</summary>
-        public object Run(object macro)
+        public object Run(object macro, params object[] args)
         {
             return null;
         }

@@ -68,6 +68,41 @@ namespace Talrotro.Tests
         }
 
         [Fact]
+        public void FundamentalsModel_TellsWhichPartChanged()
+        {
+            FundamentalsFieldsModel model = new FundamentalsFieldsModel();
+            var changes = new System.Collections.Generic.List<FundamentalsFieldsModelProperty>();
+            model.UpdateModel += (sender, e) => changes.Add(((FundamentalsFieldsModelEventArgs)e).Property);
+
+            model.TemplateHeirarchy = new System.Collections.Generic.List<FundamentalsTemplateHeirarchy>();
+            model.SelectedTemplates.Add(new SelectedFundamentalsTemplate { Template = new FundamentalsTemplate { Id = 1, Name = "Income" } });
+
+            Assert.Equal(new[] { FundamentalsFieldsModelProperty.TemplateHeirarchy, FundamentalsFieldsModelProperty.SelectedTemplates }, changes.ToArray());
+            Assert.Equal("Income", model.SelectedTemplates.Templates.Single().Template.Name);
+        }
+
+        [Fact]
+        public void SmartTagModel_EditsAUserMenuAndResetsItToTheDefault()
+        {
+            SmartTagMenu defaults = SmartTagMenuSerializer.DefaultMenu;
+            SmartTagModel model = new SmartTagModel(Talrotro.Api.DataTypes.MARKETSECTOR.Equity, null, defaults, SmartTagMenuSerializer.RecommendedFunctions, new Setting<bool>());
+            Assert.Equal(defaults.EquityMenuItem, model.SelectedMenu.MarketSectorMenuItems);
+
+            model.SelectedMenu.Add("Options");
+            model.CurrentMarketSector = Talrotro.Api.DataTypes.MARKETSECTOR.Corp;
+            Assert.Null(model.UserMenus.CorpMenuItem);
+            model.CurrentMarketSector = Talrotro.Api.DataTypes.MARKETSECTOR.Equity;
+            Assert.Equal(defaults.EquityMenuItem.Concat(new[] { "Options" }), model.UserMenus.EquityMenuItem);
+            Assert.Equal(model.UserMenus.EquityMenuItem, model.SelectedMenu.MarketSectorMenuItems);
+
+            model.ResetMenu();
+            Assert.Null(model.UserMenus.EquityMenuItem);
+            Assert.Equal(defaults.EquityMenuItem, model.SelectedMenu.MarketSectorMenuItems);
+            Assert.NotSame(defaults.EquityMenuItem, model.SelectedMenu.MarketSectorMenuItems);
+            Assert.Throws<System.ArgumentException>(() => model.SelectedScreen = 5);
+        }
+
+        [Fact]
         public void Scenarios_GiveTheFieldsOfTheChosenPathAndFilterOverrides()
         {
             var config = new System.Collections.Specialized.NameValueCollection { { "RootMetadataFolder", FieldMetadataTests.CopyShippedFieldTable() } };

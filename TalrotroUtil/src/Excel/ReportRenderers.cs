@@ -130,20 +130,7 @@ namespace Talrotro.Util.Excel
 
 		protected override void Call(System.Action call)
 		{
-			for (int attempt = 1; ; attempt++)
-			{
-				try
-				{
-					call();
-					return;
-				}
-				catch (COMException)
-				{
-					if (attempt >= _retryLimit)
-						throw;
-					Thread.Sleep(_retryInterval);
-				}
-			}
+			new CommandVBA(delegate { call(); }).ExecuteCommandRepeat(_retryLimit, _retryInterval);
 		}
 	}
 

@@ -81,5 +81,23 @@ namespace Talrotro.Util
 		{
 			application.Run("RefreshMenu");
 		}
+
+		/// <summary>Activates the active cell again, so that the spreadsheet looks at it anew.</summary>
+		public static void ActivateActiveCell(Application application)
+		{
+			application.Run("ActivateActiveCell");
+		}
+
+		/// <summary>Turns the spreadsheet's recognition of smart tags on or off.</summary>
+		public static void SetSTRecognize(Application application, bool recognize)
+		{
+			application.Run("SetSTRecognize", recognize);
+		}
+
+		/// <summary>Whether the spreadsheet recognizes smart tags; false where it can't tell.</summary>
+		public static bool GetSTRecognize(Application application)
+		{
+			return Convert.ToBoolean(application.Run("GetSTRecognize"));
+		}
 	}
 }

@@ -209,7 +209,37 @@ namespace Talrotro.Tests
                 Assert.False(yellowKey.DoesTickerIncludeYellowKey("IBM US"));
                 yellowKey.SetYellowKeyByTicker("T 2 05/15/30 Govt");
                 Assert.Equal(Talrotro.Api.DataTypes.MARKETSECTOR.Govt, yellowKey.SelectedMarketSector);
+
+                // The range picker fills the host while a range is picked, then goes back and tells the new range.
+                var box = new System.Windows.Forms.GroupBox();
+                var picker = new WizardControls.RangePicker();
+                var sheet = new Selector();
+                box.Controls.Add(picker);
+                host.Controls.Add(box);
+                picker.Init("Sheet1!A1");
+                picker.Init(sheet, host, box, new WizardControls.WizardErrorProvider());
+                int changes = 0;
+                picker.ValueChanged += (sender, e) => changes++;
+                var button = Find<System.Windows.Forms.Button>(picker, "_pickerButton");
+                button.PerformClick();
+                Assert.True(picker.Collapsed);
+                Assert.Same(host, picker.Parent);
+                Assert.False(host.Controls.Contains(box));
+                sheet.Selected("Sheet1!B2:C5");
+                button.PerformClick();
+                Assert.Same(box, picker.Parent);
+                Assert.Equal("Sheet1!B2:C5", picker.Range);
+                Assert.Equal(1, changes);
+                Assert.Null(sheet.Selected);
             }
+        }
+
+        private sealed class Selector : WizardControls.IRangePickerSelector
+        {
+            public WizardControls.RangeSelectedHandler Selected;
+            public void StartSelector(WizardControls.RangeSelectedHandler rangeSelected) { Selected = rangeSelected; }
+            public void StopSelector() { Selected = null; }
+            public void StartImportRange(string range, WizardControls.RangeImportedHandler rangeImported) { rangeImported(range); }
         }
 
         [Fact]

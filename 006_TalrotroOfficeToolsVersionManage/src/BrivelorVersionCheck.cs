@@ -107,15 +107,15 @@ namespace Talrotro.OfficeTools.VersionManager
 		public void CheckForUpdate(Object sender, EventArgs args)
 		{
 			// Timer callbacks come from a thread-pool thread, so the same handler is re-entered on
-			// the UI thread with this object as sender, which also makes it count as a user
-			// action.
+			// the UI thread with this object as sender, which marks it as the timer's check; any
+			// other sender is the host's menu, a user's request.
 			if (sender == checkTimer)
 			{
 				parent.Invoke(Trigger, new Object[] { this, args });
 				return;
 			}
 
-			bool userAction = (sender == this);
+			bool userAction = (sender != this);
 			bool alreadyActive = notifyForm.Visible;
 
 			// A user request while the message is already showing does nothing, but a timer tick

@@ -5,10 +5,16 @@
 //
 // ToolHost <tool class> <tool id> [parameters...]
 // for example: ToolHost Talrotro.OfficeTools.AboutBox.AboutBox ABOUT
+//
+// The host's menu plug-in, the version check, is started the way the host starts it, with its
+// registry settings, and offered as a menu entry of the host's window while it wants one:
+// ToolHost Talrotro.OfficeTools.VersionManager.BrivelorVersionCheck
 using System;
 using System.Linq;
 using System.Windows.Forms;
 using Talrotro.OfficeTools.CLRHost;
+using Talrotro.OfficeTools.DataModel;
+using Talrotro.OfficeTools.VersionManager;
 
 namespace Talrotro.Examples.ToolHost
 {
@@ -22,9 +28,30 @@ namespace Talrotro.Examples.ToolHost
             }
         }
 
+        private static int RunVersionCheck()
+        {
+            Form spreadsheetWindow = new Form { Text = "Spreadsheet" };
+            BrivelorVersionCheck versionCheck = new BrivelorVersionCheck(spreadsheetWindow, RegistrySettings.CheckForUpdates, RegistrySettings.CheckForUpdateTime,
+                new BrivelorVersionRetriever(RegistrySettings.CurrentVersion, RegistrySettings.WaitingVersion),
+                new BrivelorVersionRetriever(RegistrySettings.CurrentPathName, RegistrySettings.WaitingPathName));
+            MenuStrip menu = new MenuStrip();
+            spreadsheetWindow.Controls.Add(menu);
+            spreadsheetWindow.Shown += delegate
+            {
+                if (versionCheck.DisplayAsMenu)
+                    menu.Items.Add(versionCheck.TriggerText, null, versionCheck.Trigger);
+                versionCheck.Start();
+            };
+            Application.Run(spreadsheetWindow);
+            versionCheck.Stop();
+            return 0;
+        }
+
         [STAThread]
         public static int Main(string[] args)
         {
+            if (args.Length == 1 && args[0] == typeof(BrivelorVersionCheck).FullName)
+                return RunVersionCheck();
             if (args.Length < 2)
             {
                 Console.Error.WriteLine("ToolHost <tool class> <tool id> [parameters...]");

@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
@@ -255,6 +256,45 @@ namespace Talrotro.Tests
             comparer.Updated();
             Assert.Equal("3.1.0.0", current.Value);
             Assert.False(comparer.IsUpdateWaiting);
+        }
+
+        [Fact]
+        public void VersionCheck_TellsOfAStagedUpdateAndTheUserOfNone()
+        {
+            Setting<bool> checkForUpdates = new Setting<bool>();
+            Setting<string> checkTime = new Setting<string> { Value = "not a time" }, current = new Setting<string> { Value = "3.0.0.0" }, waiting = new Setting<string> { Value = "" };
+            Func<TimeSpan> untilNextCheck = () => DateTime.Parse(checkTime.Value, System.Globalization.CultureInfo.InvariantCulture) - DateTime.Now;
+            using (System.Windows.Forms.Form parent = new System.Windows.Forms.Form())
+            {
+                parent.Show();
+                var versionCheck = new Talrotro.OfficeTools.VersionManager.BrivelorVersionCheck(parent, checkForUpdates, checkTime,
+                    new Talrotro.OfficeTools.VersionManager.BrivelorVersionRetriever(current, waiting), new Talrotro.OfficeTools.VersionManager.BrivelorVersionRetriever(new Setting<string>(), new Setting<string>()));
+                Assert.False(versionCheck.DisplayAsMenu);
+                versionCheck.Start();
+                Assert.InRange(untilNextCheck(), TimeSpan.FromSeconds(5), TimeSpan.FromSeconds(10));
+                try
+                {
+                    // The timer's check tells nothing when there is no update; the user's does.
+                    versionCheck.CheckForUpdate(versionCheck, EventArgs.Empty);
+                    Assert.DoesNotContain(System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>(), form => form.Visible && form is Talrotro.OfficeTools.VersionManager.NotifyForm);
+                    versionCheck.Trigger(parent, EventArgs.Empty);
+                    var notify = System.Windows.Forms.Application.OpenForms.OfType<Talrotro.OfficeTools.VersionManager.NotifyForm>().Single();
+                    Assert.Equal("No update is available.", Find<System.Windows.Forms.Label>(notify, "labelMsg").Text);
+
+                    waiting.Value = "3.1.0.0";
+                    versionCheck.CheckForUpdate(versionCheck, EventArgs.Empty);
+                    Assert.True(notify.Visible);
+                    Assert.StartsWith("An update is available.", Find<System.Windows.Forms.Label>(notify, "labelMsg").Text);
+                    Assert.InRange(untilNextCheck(), TimeSpan.FromHours(23.9), TimeSpan.FromHours(24));
+                    Assert.True(versionCheck.DisplayAsMenu);
+                    Assert.True(checkForUpdates.Value);
+                    notify.Dispose();
+                }
+                finally
+                {
+                    versionCheck.Stop();
+                }
+            }
         }
 
         [Fact]

@@ -9,6 +9,9 @@
 // The host's menu plug-in, the version check, is started the way the host starts it, with its
 // registry settings, and offered as a menu entry of the host's window while it wants one:
 // ToolHost Talrotro.OfficeTools.VersionManager.BrivelorVersionCheck
+//
+// A wizard control is shown alone in a plain form, as a wizard would hold it:
+// ToolHost WizardControls.MarketPlayerModelTypePicker
 using System;
 using System.Linq;
 using System.Windows.Forms;
@@ -52,12 +55,20 @@ namespace Talrotro.Examples.ToolHost
         {
             if (args.Length == 1 && args[0] == typeof(BrivelorVersionCheck).FullName)
                 return RunVersionCheck();
+            Type type = args.Length == 0 ? null : typeof(ToolBase).Assembly.GetType(args[0], true);
+            if (type != null && !typeof(ITool).IsAssignableFrom(type) && typeof(Control).IsAssignableFrom(type))
+            {
+                Form wizard = new Form { Text = type.Name };
+                wizard.Controls.Add((Control)Activator.CreateInstance(type));
+                Application.Run(wizard);
+                return 0;
+            }
             if (args.Length < 2)
             {
-                Console.Error.WriteLine("ToolHost <tool class> <tool id> [parameters...]");
+                Console.Error.WriteLine("ToolHost <tool class> <tool id> [parameters...] | ToolHost <version check or wizard control class>");
                 return 2;
             }
-            ITool tool = (ITool)Activator.CreateInstance(typeof(ToolBase).Assembly.GetType(args[0], true));
+            ITool tool = (ITool)Activator.CreateInstance(type);
             tool.OnDeactivateAction += parameters => Application.ExitThread();
             Form spreadsheetWindow = new Form { Text = "Spreadsheet", ShowInTaskbar = false };
             spreadsheetWindow.Show();

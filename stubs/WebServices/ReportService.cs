@@ -101,14 +101,25 @@ namespace Talrotro.Stubs.WebServices
             throw new ArgumentException("No line " + mnemonic);
         }
 
-        private static string Report(XmlElement call)
+        /// <summary>The request's ticker and template, or the error header when either is unknown.</summary>
+        private static string Find(XmlElement call, out string ticker, out Line[] template)
         {
-            string ticker = Ticker(Text(call, "Security"));
-            Line[] template;
+            ticker = Ticker(Text(call, "Security"));
+            template = null;
             if (ticker == null)
                 return Error(101, "Unknown security " + Text(call, "Security"));
             if (!Templates.TryGetValue(int.Parse(Text(call, "TemplateId")), out template))
                 return Error(102, "Unknown template " + Text(call, "TemplateId"));
+            return null;
+        }
+
+        private static string Report(XmlElement call)
+        {
+            string ticker;
+            Line[] template;
+            string error = Find(call, out ticker, out template);
+            if (error != null)
+                return error;
             int perYear;
             switch (Text(call, "Periodicity"))
             {
@@ -173,12 +184,11 @@ namespace Talrotro.Stubs.WebServices
 
         private static string GenData(XmlElement call, int port)
         {
-            string ticker = Ticker(Text(call, "Security"));
+            string ticker;
             Line[] template;
-            if (ticker == null)
-                return Error(101, "Unknown security " + Text(call, "Security"));
-            if (!Templates.TryGetValue(int.Parse(Text(call, "TemplateId")), out template))
-                return Error(102, "Unknown template " + Text(call, "TemplateId"));
+            string error = Find(call, out ticker, out template);
+            if (error != null)
+                return error;
             int fieldId;
             if (!int.TryParse(Text(call, "FieldId"), out fieldId) || fieldId < 1 || fieldId > template.Length)
                 return Error(105, "Unknown field " + Text(call, "FieldId"));

@@ -66,6 +66,9 @@ namespace Talrotro.OfficeTools.DataModel.Basv
         public const string Name = "xlfpsvc";
         public const byte MajorVersion = 1;
 
+        /// <summary>The table, read on the first request that finds it.</summary>
+        private static readonly Lazy<List<FieldInformation>> Fields = new Lazy<List<FieldInformation>>(Table, System.Threading.LazyThreadSafetyMode.PublicationOnly);
+
         /// <summary>The table's fields; a line is category id|category|sub id|sub category|id|description|mnemonic|...</summary>
         private static List<FieldInformation> Table()
         {
@@ -82,7 +85,7 @@ namespace Talrotro.OfficeTools.DataModel.Basv
 
         public static FieldsServiceDesktopResponse Answer(FieldsServiceDesktopRequest request)
         {
-            List<FieldInformation> table = Table();
+            List<FieldInformation> table = Fields.Value;
             FieldsServiceDesktopResponse response = new FieldsServiceDesktopResponse();
             CategorySearchSpecification categorySearch = request.Item as CategorySearchSpecification;
             FieldsSearchSpecification fieldsSearch = request.Item as FieldsSearchSpecification;

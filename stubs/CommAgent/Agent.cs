@@ -293,12 +293,21 @@ namespace Talrotro.Stubs.CommAgent
             w.Write(10 * 3600);
             w.Write(valid);                              // low flags
             w.Write(11 * 3600);
-            w.Write(500);                                // bid size
-            w.Write(700);                                // ask size
-            for (int i = 0; i < 8; i++)
-                w.Write((float)last);                    // the values last set
-            for (int i = 0; i < 4; i++)
-                w.Write(0);
+            w.Write(MarketData.Size(security, "bid", now));
+            w.Write(MarketData.Size(security, "ask", now));
+            // The values last set, which the API reads for the header fields.
+            w.Write((float)open);
+            w.Write((float)Math.Max(open, last) * 1.01f);
+            w.Write((float)Math.Min(open, last) * 0.99f);
+            w.Write((float)last);
+            w.Write((float)(last - spread));
+            w.Write((float)(last + spread));
+            w.Write((float)MarketData.Yield(security, last - spread));
+            w.Write((float)MarketData.Yield(security, last + spread));
+            w.Write(MarketData.Volume(security, now.Date));
+            w.Write(MarketData.Volume(security, now.Date) / 100);
+            w.Write(MarketData.Size(security, "bid", now));
+            w.Write(MarketData.Size(security, "ask", now));
             w.Write(int.Parse(now.ToString("yyyyMMdd")));
         }
 
@@ -441,7 +450,7 @@ namespace Talrotro.Stubs.CommAgent
                         w.Write(MarketData.IsKnown(security) ? days.Count : 0);
                 }
                 if (compression == (int)CompressionType.ZLIB)
-                    w.Write(CDEHelper.Compress(points.GetBuffer(), (int)points.Length));
+                    w.Write(Zlib.Compress(points.GetBuffer(), (int)points.Length));
                 else
                     w.Write(points.GetBuffer(), 0, (int)points.Length);
             });
@@ -505,7 +514,7 @@ namespace Talrotro.Stubs.CommAgent
                 w.Write(compression);
                 w.Write(flags & (int)IntraDayType.BTimeSeriesBARS);
                 if (compression == (int)CompressionType.ZLIB)
-                    w.Write(CDEHelper.Compress(ticks.GetBuffer(), (int)ticks.Length));
+                    w.Write(Zlib.Compress(ticks.GetBuffer(), (int)ticks.Length));
                 else
                     w.Write(ticks.GetBuffer(), 0, (int)ticks.Length);
             });
@@ -569,7 +578,7 @@ namespace Talrotro.Stubs.CommAgent
                 w.Write(compression);
                 w.Write(count);
                 if (compression == (int)CompressionType.ZLIB)
-                    w.Write(CDEHelper.Compress(ticks.GetBuffer(), (int)ticks.Length));
+                    w.Write(Zlib.Compress(ticks.GetBuffer(), (int)ticks.Length));
                 else
                     w.Write(ticks.GetBuffer(), 0, (int)ticks.Length);
             });

@@ -78,6 +78,18 @@ namespace Talrotro.Stubs.CommAgent
             return 100000 + (int)(900000 * Hash(security + time.ToString("yyyyMMddHHmm")));
         }
 
+        /// <summary>The size quoted on one side ("bid" or "ask") in a minute: 100 to 1000.</summary>
+        public static int Size(string security, string side, DateTime time)
+        {
+            return 100 * (1 + (int)(9 * Hash(security + side + time.ToString("yyyyMMddHHmm"))));
+        }
+
+        /// <summary>The yield at a price: the security's yearly payout over the price, in percent.</summary>
+        public static double Yield(string security, double price)
+        {
+            return Math.Round(100 * (0.5 + 5 * Hash(security + "payout")) / price, 4);
+        }
+
         public static string Currency(string security)
         {
             string[] words = security.Trim().Split(' ');

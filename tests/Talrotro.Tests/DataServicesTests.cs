@@ -128,7 +128,7 @@ namespace Talrotro.Tests
 				WriteDouble(pw, day % 100 + 0.5);
 			}
 			pw.Flush();
-			byte[] compressed = CDEHelper.Compress(points.GetBuffer(), (int)points.Length);
+			byte[] compressed = Talrotro.Stubs.CommAgent.Zlib.Compress(points.GetBuffer(), (int)points.Length);
 
 			var reply = (HistoryReplyMessage)Read(Reply(12, 95, w =>
 			{
@@ -150,7 +150,7 @@ namespace Talrotro.Tests
 		[Fact]
 		public void CompressedBodyThatFailsItsChecksumIsRejected()
 		{
-			byte[] compressed = CDEHelper.Compress(new byte[] { 1, 2, 3, 4 }, 4);
+			byte[] compressed = Talrotro.Stubs.CommAgent.Zlib.Compress(new byte[] { 1, 2, 3, 4 }, 4);
 			compressed[compressed.Length - 1] ^= 1;
 			Assert.Throws<InvalidDataException>(() => new CDEHelper(4).GetDecompressedStream(new MemoryStream(compressed), compressed.Length));
 		}

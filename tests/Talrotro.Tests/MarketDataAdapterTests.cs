@@ -44,6 +44,20 @@ namespace Talrotro.Tests
     {
     }
 
+    public class TerminalMonitorTests
+    {
+        [Fact]
+        public void WithoutTheTerminalsUserInfoKey_TheUserIsLoggedOff()
+        {
+            Assert.Null(Microsoft.Win32.Registry.LocalMachine.OpenSubKey(@"Software\Talrotro L.P.\User Info"));
+            long uuid;
+#pragma warning disable 618
+            Assert.Equal(TerminalMonitor.LogonStatus.LoggedOff, TerminalMonitor.Instance.GetLogonStatus(out uuid));
+#pragma warning restore 618
+            Assert.Equal(TerminalMonitor.InvalidUuid, uuid);
+        }
+    }
+
     [Collection("Agent")]
     public class MarketDataAdapterTests
     {
@@ -108,6 +122,37 @@ namespace Talrotro.Tests
             });
 
             Assert.Equal("IBM Equity", Points(reply, "IBM US Equity", "NAME")[0].Value);
+        }
+
+        [Fact]
+        public void StaticRequest_EndsWithItsValueOnTheRequestsEvent()
+        {
+            MarketDataAdapter.Startup();
+            try
+            {
+                RequestForStatic request = new RequestForStatic();
+                request.Securities.Add(new Security("IBM US Equity"));
+                request.Fields.Add(MarketDataAdapter.FieldTable["NAME"]);
+                object last = null;
+                ManualResetEvent replied = new ManualResetEvent(false);
+                request.ReplyEvent += reply =>
+                {
+                    foreach (SecurityDataItem item in reply.GetSecurityDataItems())
+                        foreach (FieldDataItem field in item.FieldsData)
+                            last = field.DataPoints[0].Value;
+                    replied.Set();
+                };
+
+                MarketDataAdapter.SendRequest(request);
+                Assert.True(replied.WaitOne(10000));
+                Thread.Sleep(1000);
+
+                Assert.Equal("IBM Equity", last);
+            }
+            finally
+            {
+                MarketDataAdapter.Shutdown();
+            }
         }
 
         [Fact]

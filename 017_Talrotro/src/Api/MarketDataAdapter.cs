@@ -705,7 +705,7 @@ namespace Talrotro.Api {
             if (bSynchronous) {
                 // In synchronous mode, the field list comes only from the first security's cache
                 // entry, and that list is used for the snapshot of all securities.
-                Hashtable secProp = (Hashtable)securityCache.SecuritiesFieldsMap[securities[0]];
+                HybridDictionary secProp = (HybridDictionary)securityCache.SecuritiesFieldsMap[securities[0]];
                 ArrayList flds = new ArrayList();
                 foreach (DictionaryEntry de in secProp) {
                     flds.Add((ApiDataTypes.Field)de.Key);
@@ -2086,7 +2086,7 @@ namespace Talrotro.Api {
                 }
             }
 
-            // In tick-stream mode, response-type replies bypass the interceptor and the
+            // In tick-stream mode, tick replies bypass the interceptor and the
             // per-request callback and go only to ReplyEvent.
             if (reply is BaseTickReply &&
             (requestMapper_.IsTickStreamMode)) {

@@ -1000,7 +1000,7 @@ namespace Talrotro.Api
                     REG_WINTRV_USERINFO, false))
                 {
                     // A missing key means no terminal user info, so the status is LoggedOff.
-                    if (wintrvUserInfo == null)
+                    if (wintrvUserInfo.Key == null)
                     {
                         _logonStatus = LogonStatus.LoggedOff;
                     }

@@ -318,8 +318,8 @@ namespace Talrotro.Api.Requests
                             states[(int)CategorySubscription.CategoryNames.Core] != CategorySubscription.SubscriptionState.StopMonitorReplyWaiting &&
                             states[(int)CategorySubscription.CategoryNames.Core] != CategorySubscription.SubscriptionState.MarkedForStopMonitor)
                         {
-                            // LastPriceTick is covered by LAST_PRICE, so the field can appear
-                            // twice when both categories are active.
+                            // The core category is also covered by LAST_PRICE, so the field can
+                            // appear twice when it and the bid/ask filtered category are active.
                             realRequestForActual.Fields.Add(MarketDataAdapter.FieldTable["LAST_PRICE"]);
                         }
                     }

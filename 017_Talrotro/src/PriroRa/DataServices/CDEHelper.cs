@@ -58,25 +58,7 @@ namespace Talrotro.PriroRa.DataServices
             return result;
         }
 
-        /// <summary>
-        /// Encodes data the way <see cref="GetDecompressedStream"/> decodes it.
-        /// </summary>
-        public static byte[] Compress(byte[] data, int count)
-        {
-            MemoryStream result = new MemoryStream();
-            result.WriteByte(0x78);
-            result.WriteByte(0x9C);
-            using (DeflateStream deflater = new DeflateStream(result, CompressionMode.Compress, true))
-            {
-                deflater.Write(data, 0, count);
-            }
-            uint adler = Adler32(data, count);
-            for (int shift = 24; shift >= 0; shift -= 8)
-                result.WriteByte((byte)(adler >> shift));
-            return result.ToArray();
-        }
-
-        private static uint Adler32(byte[] data, int count)
+        internal static uint Adler32(byte[] data, int count)
         {
             uint a = 1, b = 0;
             for (int i = 0; i < count; i++)

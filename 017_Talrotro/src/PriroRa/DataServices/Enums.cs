@@ -45,8 +45,6 @@ namespace Talrotro.PriroRa.DataServices
 	{
 		public double Price;
 		public int Size;
-		public int Type;
-		public int OgnalTradeIdnType;
 	}
 
 	internal struct BID_BEST

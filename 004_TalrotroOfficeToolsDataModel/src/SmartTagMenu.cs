@@ -13,7 +13,8 @@ namespace Talrotro.OfficeTools.DataModel
     [XmlRoot("SmartTagMenu", Namespace = SmartTagMenuSerializer.Namespace)]
     public class SmartTagMenu
     {
-        public int Screen { get; set; }
+        /// <summary>The screen, 1 to 4; a new user's menus open in the first, as the shipped defaults do.</summary>
+        public int Screen { get; set; } = 1;
         public string[] GovtMenuItem { get; set; }
         public string[] CorpMenuItem { get; set; }
         public string[] MtgeMenuItem { get; set; }

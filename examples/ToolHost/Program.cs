@@ -10,7 +10,8 @@
 // registry settings, and offered as a menu entry of the host's window while it wants one:
 // ToolHost Talrotro.OfficeTools.VersionManager.BrivelorVersionCheck
 //
-// A wizard control is shown alone in a plain form, as a wizard would hold it:
+// A wizard control is shown alone in a plain form, as a wizard would hold it; the range picker
+// takes the range typed in the box below it while collapsed:
 // ToolHost WizardControls.MarketPlayerModelTypePicker
 using System;
 using System.Linq;
@@ -18,6 +19,7 @@ using System.Windows.Forms;
 using Talrotro.OfficeTools.CLRHost;
 using Talrotro.OfficeTools.DataModel;
 using Talrotro.OfficeTools.VersionManager;
+using WizardControls;
 
 namespace Talrotro.Examples.ToolHost
 {
@@ -28,6 +30,36 @@ namespace Talrotro.Examples.ToolHost
             public void AsyncInvokeAction(IAsyncInvokeReturn callback, string[] parameters)
             {
                 callback.AsyncInvokeActionReturned(parameters);
+            }
+        }
+
+        /// <summary>Hands on the range typed in a box while the range picker listens.</summary>
+        private sealed class TypedSelection : IRangePickerSelector
+        {
+            private RangeSelectedHandler _rangeSelected;
+
+            public TypedSelection(TextBox selection)
+            {
+                selection.TextChanged += delegate
+                {
+                    if (_rangeSelected != null)
+                        _rangeSelected(selection.Text);
+                };
+            }
+
+            public void StartSelector(RangeSelectedHandler rangeSelected)
+            {
+                _rangeSelected = rangeSelected;
+            }
+
+            public void StopSelector()
+            {
+                _rangeSelected = null;
+            }
+
+            public void StartImportRange(string range, RangeImportedHandler rangeImported)
+            {
+                rangeImported(range);
             }
         }
 
@@ -59,7 +91,21 @@ namespace Talrotro.Examples.ToolHost
             if (type != null && !typeof(ITool).IsAssignableFrom(type) && typeof(Control).IsAssignableFrom(type))
             {
                 Form wizard = new Form { Text = type.Name };
-                wizard.Controls.Add((Control)Activator.CreateInstance(type));
+                Control control = (Control)Activator.CreateInstance(type);
+                RangePicker picker = control as RangePicker;
+                if (picker != null)
+                {
+                    // The wizard's part: the picker in its group box, the window it collapses
+                    // into, and a box below standing for the spreadsheet's selection.
+                    GroupBox box = new GroupBox { Text = "Range", Location = new System.Drawing.Point(10, 10), Size = new System.Drawing.Size(200, 50) };
+                    TextBox selection = new TextBox { Text = "Sheet1!A1:B5", Location = new System.Drawing.Point(10, 80), Width = 200 };
+                    picker.Location = new System.Drawing.Point(10, 20);
+                    box.Controls.Add(picker);
+                    wizard.Controls.Add(selection);
+                    picker.Init(new TypedSelection(selection), wizard, box, null);
+                    control = box;
+                }
+                wizard.Controls.Add(control);
                 Application.Run(wizard);
                 return 0;
             }

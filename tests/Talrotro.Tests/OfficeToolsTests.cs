@@ -88,6 +88,7 @@ namespace Talrotro.Tests
             SmartTagMenu defaults = SmartTagMenuSerializer.DefaultMenu;
             SmartTagModel model = new SmartTagModel(Talrotro.Api.DataTypes.MARKETSECTOR.Equity, null, defaults, SmartTagMenuSerializer.RecommendedFunctions, new Setting<bool>());
             Assert.Equal(defaults.EquityMenuItem, model.SelectedMenu.MarketSectorMenuItems);
+            Assert.Equal(defaults.Screen, model.UserMenus.Screen);
 
             model.SelectedMenu.Add("Options");
             model.CurrentMarketSector = Talrotro.Api.DataTypes.MARKETSECTOR.Corp;
@@ -138,7 +139,7 @@ namespace Talrotro.Tests
 
                 var labels = about.Controls[0].Controls.Cast<System.Windows.Forms.Control>().ToDictionary(c => c.Name, c => c.Text);
                 Assert.EndsWith(" - Build " + Talrotro.OfficeTools.BuildInfo.BuildInfoUtil.Version.Build, labels["_versionLabel"]);
-                Assert.Equal("Market data build", labels["_serialNumber"]);
+                Assert.Equal("Market Data", labels["_serialNumber"]);
                 about.DeactivateAction();
                 Assert.NotNull(closedWith);
             }
@@ -279,12 +280,12 @@ namespace Talrotro.Tests
                     Assert.DoesNotContain(System.Windows.Forms.Application.OpenForms.Cast<System.Windows.Forms.Form>(), form => form.Visible && form is Talrotro.OfficeTools.VersionManager.NotifyForm);
                     versionCheck.Trigger(parent, EventArgs.Empty);
                     var notify = System.Windows.Forms.Application.OpenForms.OfType<Talrotro.OfficeTools.VersionManager.NotifyForm>().Single();
-                    Assert.Equal("No update is available.", Find<System.Windows.Forms.Label>(notify, "labelMsg").Text);
+                    Assert.StartsWith("Your version of Talrotro for Excel is up to date.", Find<System.Windows.Forms.Label>(notify, "labelMsg").Text);
 
                     waiting.Value = "3.1.0.0";
                     versionCheck.CheckForUpdate(versionCheck, EventArgs.Empty);
                     Assert.True(notify.Visible);
-                    Assert.StartsWith("An update is available.", Find<System.Windows.Forms.Label>(notify, "labelMsg").Text);
+                    Assert.StartsWith("Your version of Talrotro for Excel is out of date.", Find<System.Windows.Forms.Label>(notify, "labelMsg").Text);
                     Assert.InRange(untilNextCheck(), TimeSpan.FromHours(23.9), TimeSpan.FromHours(24));
                     Assert.True(versionCheck.DisplayAsMenu);
                     Assert.True(checkForUpdates.Value);

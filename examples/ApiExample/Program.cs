@@ -3,8 +3,10 @@
 // prints each reply.
 using System;
 using System.Threading;
+using System.Xml;
 using Talrotro.Api;
 using Talrotro.Api.DataTypes;
+using Talrotro.Api.RemoteAPIDiagnosticsLib;
 
 namespace Talrotro.Examples.ApiExample
 {
@@ -15,6 +17,8 @@ namespace Talrotro.Examples.ApiExample
         /// </summary>
         public static int Main(string[] args)
         {
+            if (args.Length == 1 && args[0] == "diagnostics")
+                return Diagnostics();
             MarketDataAdapter.StatusEvent += (status, description) => Console.WriteLine("status: {0} {1}", status, description);
             MarketDataAdapter.Startup();
             try
@@ -63,6 +67,28 @@ namespace Talrotro.Examples.ApiExample
                 MarketDataAdapter.Shutdown();
             }
             return 0;
+        }
+
+        /// <summary>
+        /// ApiExample diagnostics: registers with the remote API diagnostics agent (or its stand-in,
+        /// stubs/ApiDiagAgent), answers its inquiry in the inquiry's own document, and stops.
+        /// </summary>
+        private static int Diagnostics()
+        {
+            ManualResetEvent answered = new ManualResetEvent(false);
+            RAPIDiagnostics diagnostics = RAPIDiagnostics.getRAPIDiagnostics();
+            int componentId;
+            diagnostics.Init("ApiExample", (sender, e) =>
+            {
+                XmlElement answer = e.XmlDoc.CreateElement("ANSWER");
+                answer.InnerText = e.XmlDoc.GetElementsByTagName("COMMAND")[0].InnerText + " of component " + e.ComponentId + ": running";
+                e.XmlDoc.DocumentElement.AppendChild(answer);
+                answered.Set();
+            }, out componentId);
+            bool done = answered.WaitOne(30000);
+            diagnostics.Exit();
+            Console.WriteLine(done ? "answered the agent's inquiry as component " + componentId : "no inquiry came");
+            return done ? 0 : 1;
         }
 
         private static void Print(string what, Reply reply)

@@ -8,6 +8,7 @@ using System.Threading;
 using System.Xml;
 using Talrotro.Api;
 using Talrotro.Api.DataTypes;
+using Talrotro.Api.RemoteAPIDiagnosticsLib;
 using Xunit;
 
 namespace Talrotro.Tests
@@ -42,6 +43,44 @@ namespace Talrotro.Tests
     [CollectionDefinition("Agent")]
     public class AgentCollection : ICollectionFixture<AgentFixture>
     {
+    }
+
+    public class RemoteApiDiagnosticsTests
+    {
+        [Fact]
+        public void RegistersWithTheAgentAndAnswersItsInquiry()
+        {
+            Process agent = Process.Start(new ProcessStartInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "apidagent.exe"))
+            {
+                UseShellExecute = false,
+                RedirectStandardOutput = true
+            });
+            Func<string> line = () =>
+            {
+                var read = agent.StandardOutput.ReadLineAsync();
+                Assert.True(read.Wait(10000));
+                return read.Result;
+            };
+            try
+            {
+                Assert.StartsWith("listening on 127.0.0.1:", line());
+                RAPIDiagnostics diagnostics = RAPIDiagnostics.getRAPIDiagnostics();
+                int id;
+                diagnostics.Init("Tests", (sender, e) =>
+                    e.XmlDoc.DocumentElement.AppendChild(e.XmlDoc.CreateElement("ANSWER")).InnerText = "to " + e.XmlDoc.GetElementsByTagName("COMMAND")[0].InnerText, out id);
+
+                Assert.Equal("registered: <APID_MSG_DATA><COMMAND>Register</COMMAND><NAME>Tests</NAME><ID>" + id + "</ID></APID_MSG_DATA>", line());
+                line();
+                Assert.Equal("answer: <APID_MSG_DATA><COMMAND>Status</COMMAND><ANSWER>to Status</ANSWER></APID_MSG_DATA>", line());
+                diagnostics.Exit();
+                Assert.Equal("disconnected", line());
+            }
+            finally
+            {
+                if (!agent.HasExited)
+                    agent.Kill();
+            }
+        }
     }
 
     public class TerminalMonitorTests

@@ -4,8 +4,6 @@
 // "TalrotroRemoteApiDiagnosticsAgentSemaphore", through stubs/Kernel32 under Mono), prints the
 // registration of the first component that connects, sends it one XML inquiry in the library's
 // message format, prints the answer, and ends when the component disconnects.
-//
-// apidagent [--port N]
 using System;
 using System.IO;
 using System.Net;
@@ -24,12 +22,11 @@ namespace Talrotro.Stubs.ApiDiagAgent
         [DllImport("Kernel32.dll", SetLastError = true)]
         private static extern bool CloseHandle(IntPtr handle);
 
-        public static int Main(string[] args)
+        public static int Main()
         {
-            int port = args.Length >= 2 && args[0] == "--port" ? int.Parse(args[1]) : 0;
-            TcpListener listener = new TcpListener(IPAddress.Loopback, port);
+            TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();
-            port = ((IPEndPoint)listener.LocalEndpoint).Port;
+            int port = ((IPEndPoint)listener.LocalEndpoint).Port;
             IntPtr semaphore = CreateSemaphore(IntPtr.Zero, port, 65535, "TalrotroRemoteApiDiagnosticsAgentSemaphore");
             if (semaphore == IntPtr.Zero)
             {

@@ -262,6 +262,11 @@ namespace Talrotro.Stubs.CommAgent
             double last = MarketData.Price(security, now);
             double open = MarketData.Price(security, now.Date);
             double spread = MarketData.Spread(security);
+            float high = (float)Math.Max(open, last) * 1.01f;
+            float low = (float)Math.Min(open, last) * 0.99f;
+            int volume = MarketData.Volume(security, now.Date);
+            int bidSize = MarketData.Size(security, "bid", now);
+            int askSize = MarketData.Size(security, "ask", now);
             byte[] valid = { 0x40, 0, 0, 0 };
             byte[] key = new byte[32];
             Encoding.ASCII.GetBytes(security, 0, Math.Min(security.Length, 31), key, 0);
@@ -271,16 +276,16 @@ namespace Talrotro.Stubs.CommAgent
             w.Write(0);                                  // format
             w.Write(key);
             w.Write((float)open);
-            w.Write((float)Math.Max(open, last) * 1.01f);
-            w.Write((float)Math.Min(open, last) * 0.99f);
+            w.Write(high);
+            w.Write(low);
             w.Write((float)last);
             w.Write(valid);                              // flags of the last price
             w.Write((float)(last - spread));
             w.Write((float)(last + spread));
             w.Write((float)(last * 1.1));                // limit up
             w.Write((float)(last * 0.9));                // limit down
-            w.Write(MarketData.Volume(security, now.Date));
-            w.Write(MarketData.Volume(security, now.Date) / 100);
+            w.Write(volume);
+            w.Write(volume / 100);
             w.Write(9 * 3600);                           // time start
             w.Write(16 * 3600);                          // time end
             w.Write(0);                                  // open interest
@@ -293,21 +298,21 @@ namespace Talrotro.Stubs.CommAgent
             w.Write(10 * 3600);
             w.Write(valid);                              // low flags
             w.Write(11 * 3600);
-            w.Write(MarketData.Size(security, "bid", now));
-            w.Write(MarketData.Size(security, "ask", now));
+            w.Write(bidSize);
+            w.Write(askSize);
             // The values last set, which the API reads for the header fields.
             w.Write((float)open);
-            w.Write((float)Math.Max(open, last) * 1.01f);
-            w.Write((float)Math.Min(open, last) * 0.99f);
+            w.Write(high);
+            w.Write(low);
             w.Write((float)last);
             w.Write((float)(last - spread));
             w.Write((float)(last + spread));
             w.Write((float)MarketData.Yield(security, last - spread));
             w.Write((float)MarketData.Yield(security, last + spread));
-            w.Write(MarketData.Volume(security, now.Date));
-            w.Write(MarketData.Volume(security, now.Date) / 100);
-            w.Write(MarketData.Size(security, "bid", now));
-            w.Write(MarketData.Size(security, "ask", now));
+            w.Write(volume);
+            w.Write(volume / 100);
+            w.Write(bidSize);
+            w.Write(askSize);
             w.Write(int.Parse(now.ToString("yyyyMMdd")));
         }
 

@@ -1,9 +1,10 @@
 /*
  * Stand-in for the named-semaphore calls of the Windows library kernel32.dll that the remote API
  * diagnostics library (016) makes, and CreateSemaphore for the diagnostics agent's stand-in
- * (stubs/ApiDiagAgent). Built with the machine's C compiler under the names the DllImports ask
- * for (Kernel32.dll, kernel32.dll). A Windows semaphore "Name" is the POSIX named semaphore
- * "/Name"; a handle is a small positive number indexing this process's table of open semaphores.
+ * (stubs/ApiDiagAgent). Built with the machine's C compiler as Kernel32.dll beside the program,
+ * whose .config maps kernel32.dll's calls to it under Mono. A Windows semaphore "Name" is the
+ * POSIX named semaphore "/Name"; a handle is a small positive number indexing this process's
+ * table of open semaphores.
  * A Windows semaphore ends with its last handle, a POSIX one only when unlinked: closing the
  * creator's handle unlinks it, and creating one replaces one left by a process that ended.
  */

@@ -219,6 +219,7 @@ namespace WizardControls
 				Dock = System.Windows.Forms.DockStyle.None;
 				Location = _saveLocation;
 				Size = _saveSize;
+				PerformLayout();
 				BringToFront();
 				Focus();
 				if (_errorProvider != null)

@@ -1,7 +1,9 @@
 // Stand-in for the spreadsheet's interop assembly (Microsoft.Office.Interop.Excel), which NuGet
 // doesn't serve and which needs the spreadsheet program itself. It holds only the members that the
 // project calls, over workbooks kept in memory: an application with its workbooks, their sheets,
-// and ranges whose values and number formats can be read and written.
+// and ranges whose values and number formats can be read and written. Of the add-in's macros it
+// keeps only the smart-tag recognize flag (SetSTRecognize stores it, GetSTRecognize returns it;
+// recognized until told otherwise); every other macro does nothing.
 using System;
 using System.Collections.Generic;
 
@@ -21,9 +23,15 @@ namespace Microsoft.Office.Interop.Excel
             get { return Workbooks.Active; }
         }
 
-        /// <summary>Runs a macro of an open workbook; the workbooks here hold no macros, so it does nothing.</summary>
+        private bool smartTagsRecognized = true;
+
+        /// <summary>Runs a macro of an open workbook; only the smart-tag recognize flag is kept.</summary>
         public object Run(object macro, params object[] args)
         {
+            if ("SetSTRecognize".Equals(macro))
+                smartTagsRecognized = Convert.ToBoolean(args[0]);
+            else if ("GetSTRecognize".Equals(macro))
+                return smartTagsRecognized;
             return null;
         }
     }

@@ -216,6 +216,7 @@ namespace Talrotro.Tests
                 var box = new System.Windows.Forms.GroupBox();
                 var picker = new WizardControls.RangePicker();
                 var sheet = new Selector();
+                picker.Location = new System.Drawing.Point(10, 20);
                 box.Controls.Add(picker);
                 host.Controls.Add(box);
                 picker.Init("Sheet1!A1");
@@ -223,6 +224,7 @@ namespace Talrotro.Tests
                 int changes = 0;
                 picker.ValueChanged += (sender, e) => changes++;
                 var button = Find<System.Windows.Forms.Button>(picker, "_pickerButton");
+                var size = picker.Size;
                 button.PerformClick();
                 Assert.True(picker.Collapsed);
                 Assert.Same(host, picker.Parent);
@@ -233,6 +235,9 @@ namespace Talrotro.Tests
                 Assert.Equal("Sheet1!B2:C5", picker.Range);
                 Assert.Equal(1, changes);
                 Assert.Null(sheet.Selected);
+                // Expanded, it is laid out as before, its button inside it, so it can be collapsed again.
+                Assert.Equal(size, picker.Size);
+                Assert.True(new System.Drawing.Rectangle(System.Drawing.Point.Empty, picker.Size).Contains(button.Bounds));
             }
         }
 

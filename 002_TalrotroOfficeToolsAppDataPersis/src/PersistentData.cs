@@ -121,6 +121,8 @@ namespace Talrotro.OfficeTools.AppDataPersistence
       foreach (DictionaryEntry o in objects)
       {
         ObjectData data = (ObjectData) o.Value;        
+        if (data.Modified && data.Object == null)
+          data.Data = null;
         data.Modified = false;
       }
     }

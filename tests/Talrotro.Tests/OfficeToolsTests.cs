@@ -44,6 +44,11 @@ namespace Talrotro.Tests
                 IPersistentData reloaded = PersistentData.Factory(id, url);
                 Assert.Equal(1, reloaded.Count);
                 Assert.Equal(new[] { "PX_LAST", "NAME" }, (string[])reloaded["fields"]);
+
+                // A loaded value set to null and saved reads back as null.
+                reloaded["fields"] = null;
+                reloaded.PersistToDatabase();
+                Assert.Null(reloaded["fields"]);
             }
         }
 

@@ -272,9 +272,9 @@ namespace Talrotro.Rtd.Framework
         {
             var report = request.Report;
             ExcelAddress origin = report.Address;
-            // Passing 0x0 clears any size argument and appends none, so the error formula returns
+            // Passing 1x1 clears any size argument and appends none, so the error formula returns
             // to the single-cell form.
-            ExcelFormula dataFormula = UpdatedFormula(report.ReportKey, report.Formula, 0, 0);
+            ExcelFormula dataFormula = UpdatedFormula(report.ReportKey, report.Formula, 1, 1);
             IReportData reportData = new ReportDataSubstitute(data, 0, 0, dataFormula.ToString());
             // Padding to the last requested size clears the table area the report previously
             // occupied.

@@ -104,17 +104,19 @@ namespace Talrotro.Rtd.Framework.MarketData
         }
 
         /// <summary>
-        /// Runs on the reply thread; all exceptions are logged and swallowed, so on failure the
-        /// receiver gets neither data nor error.
+        /// Runs on the reply thread; exceptions are logged, and on failure the receiver is sent an
+        /// error.
         /// </summary>
         private void ProcessReplyCallback(Reply reply)
         {
+            IReportReceiver receiver = null;
+            object state = null;
             try
             {
                 LOGGER.Trace("Received history reply for {0}/{1}", reply.Request.RequestId, reply.Request.Securities[0]);
                 object[] stateCtx = (object[])reply.Request.State;
-                IReportReceiver receiver = (IReportReceiver)stateCtx[0];
-                object state = stateCtx[1];
+                receiver = (IReportReceiver)stateCtx[0];
+                state = stateCtx[1];
                 IHistoryDataProvider dataProvider = (IHistoryDataProvider)stateCtx[2];
 
                 RtdException error = CheckFieldErrors(reply, dataProvider);
@@ -134,6 +136,8 @@ namespace Talrotro.Rtd.Framework.MarketData
             catch (Exception ex)
             {
                 LOGGER.ErrorException("unexpected exception in reply thread", ex);
+                if (receiver != null)
+                    receiver.OnReportError(new RtdException.NaUnknown(ex), state);
             }
         }
 

@@ -35,7 +35,7 @@ namespace Talrotro.Rtd.Ipc
 
         /// <summary>
         /// Exceptions contribute only their Message; any other non-string value goes through
-        /// ToString, so a null value throws here.
+        /// ToString, and a null value stays null.
         /// </summary>
         private string GetStringData(object data)
         {
@@ -51,7 +51,7 @@ namespace Talrotro.Rtd.Ipc
                 }
                 else
                 {
-                    stringData = data.ToString();
+                    stringData = data != null ? data.ToString() : null;
                 }    
             }
 

@@ -113,11 +113,12 @@ namespace Talrotro.Tests
             receiver.OnDataTick(3, new DateTime(2026, 12, 14));
             receiver.OnDataTick(4, new RtdException.InvalidSecurity(null));
             receiver.OnDataTick(5, true);
+            receiver.OnDataTick(6, null);
             needData.Set();
             Assert.True(hasData.WaitOne(5000));
             receiver.StopReceiver();
 
-            Assert.Equal(new[] { "double 2 [1,1,0,3]", "date 3", "text IBM,#N/A Sec,True" }, flushes);
+            Assert.Equal(new[] { "double 2 [1,1,0,4]", "date 3", "text IBM,#N/A Sec,True," }, flushes);
         }
 
         private static string Header(int length, int[] counts)

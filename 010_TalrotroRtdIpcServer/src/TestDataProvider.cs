@@ -69,14 +69,17 @@ namespace Talrotro.Rtd.IpcServer
 
         public void Refresh(params int[] topicIdList)
         {
-            for (int i = 0; i < topicIdList.Length; i++)
+            lock (lockObject)
             {
-                int topicId = topicIdList[i];
-                bool temp;
-                // Resetting the flag to false lets SendReply send a static topic one more value.
-                if (staticReply.TryGetValue(topicId, out temp))
+                for (int i = 0; i < topicIdList.Length; i++)
                 {
-                    staticReply[topicId] = false;
+                    int topicId = topicIdList[i];
+                    bool temp;
+                    // Resetting the flag to false lets SendReply send a static topic one more value.
+                    if (staticReply.TryGetValue(topicId, out temp))
+                    {
+                        staticReply[topicId] = false;
+                    }
                 }
             }
         }

@@ -16,7 +16,7 @@ namespace Talrotro.OfficeTools.DataModel
 	        try
 			{
 			    // The reader is not closed if deserialization throws.
-			    StreamReader s = new StreamReader("C:\\dev\\SVN\\Office Tools\\Trunk\\Talrotro.OfficeTools.DataModel\\Schema\\ArdTemplates.xml");
+			    StreamReader s = new StreamReader(Path.Combine(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Schema"), "ArdTemplates.xml"));
                 XmlSerializer xmlSerializer2 = new XmlSerializer(typeof(ArdTemplateFields));
                 ardTemplateFields = (ArdTemplateFields)xmlSerializer2.Deserialize(s);
 			    s.Close();

@@ -124,9 +124,9 @@ namespace Talrotro.OfficeTools.DataModel
                     }
                 }
 
-                // players is only set late in the try. If an earlier step threw it is null, and
-                // this loop throws outside the catch.
-                foreach (string player in dbgTemplate.players)
+                // players is only set late in the try. If an earlier step threw it is null, so an
+                // empty array stands in for it.
+                foreach (string player in dbgTemplate.players ?? new string[0])
                 {
                     if (!model.Players.ContainsKey(player))
                     {
@@ -188,9 +188,9 @@ namespace Talrotro.OfficeTools.DataModel
                     // Will almost certainly file because of no title, no bitmap etc etc but reporting will give this away
                 }
 
-                // Unlike the overload above, this has no null guard, so a template whose Markets
-                // held no path with at least one entry throws here.
-                foreach (Category category in dbgTemplate.categories)
+                // categories stays null when Markets held no path with at least one entry, so an
+                // empty array stands in for it.
+                foreach (Category category in dbgTemplate.categories ?? new Category[0])
                 {
                     try
                     {
@@ -217,7 +217,7 @@ namespace Talrotro.OfficeTools.DataModel
                     }
                 }
 
-                foreach (string player in dbgTemplate.players)
+                foreach (string player in dbgTemplate.players ?? new string[0])
                 {
                     if (!model.Players.ContainsKey(player))
                     {

@@ -123,7 +123,7 @@ namespace Talrotro.OfficeTools.DataModel
 					// Will almost certainly file because of no title, no bitmap etc etc but reporting will give this away
 				}
                 	
-				foreach(Category category in dbgTemplate.categories)
+				foreach(Category category in dbgTemplate.categories ?? new Category[0])
 				{
 					try
 					{

@@ -45,9 +45,8 @@ namespace Talrotro.OfficeTools.DataModel
             request.ServerGenData.ReportGenCommonParams.Currency = currency;
             request.ServerGenData.ReportGenCommonParams.FilingStatus = new FilingStatus();
             request.ServerGenData.ReportGenCommonParams.FilingStatus.Value = filingStatus;
-            // The consolidationLevel argument is never copied into the request; Parent is always
-            // sent.
-            request.ServerGenData.ReportGenCommonParams.ApplicableConsolidationLevel = ConsolidationLevelEnum.Parent;
+            // The consolidationLevel argument is copied into the request as given.
+            request.ServerGenData.ReportGenCommonParams.ApplicableConsolidationLevel = consolidationLevel;
             request.ServerGenData.FieldId = fieldId;
             request.ServerGenData.FiscalYear = fiscalYear;
             request.ServerGenData.FiscalPeriod = fiscalPeriod;

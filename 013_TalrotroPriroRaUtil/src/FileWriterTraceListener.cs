@@ -76,6 +76,14 @@ namespace Talrotro.PriroRa.Util
 			// selected yet. SwitchIfNeeded selects one on the first write.
 			if (initData == null || initData.CompareTo("") == 0)
 			{
+				try
+				{
+					CreateDirsIfNeeded();
+				}
+				catch (Exception)
+				{
+					// ignore should be good
+				}
 				return;
 			}
 

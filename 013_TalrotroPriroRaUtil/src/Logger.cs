@@ -125,6 +125,9 @@ namespace Talrotro.PriroRa.Util
 
 			lock (_timerLock)
 			{
+				if (_timer == null)
+					return;
+
 				_level = _productionLevel;
 				_timer.Dispose();
 				_timer = null;

@@ -1,5 +1,6 @@
 using System;
 using System.Net;
+using System.Net.Sockets;
 
 namespace Talrotro.PriroRa.Util
 {
@@ -47,7 +48,10 @@ namespace Talrotro.PriroRa.Util
 		/// <returns></returns>
 		public static Int32 GetIPv4Address(IPAddress address)
 		{
-			byte[] bytearraay_IP = (address != null ? address : LocalIPAddresses[0]).GetAddressBytes();
+			IPAddress ip = address != null ? address : Array.Find(LocalIPAddresses, a => a.AddressFamily == AddressFamily.InterNetwork);
+			if (ip != null && ip.IsIPv4MappedToIPv6)
+				ip = ip.MapToIPv4();
+			byte[] bytearraay_IP = ip.GetAddressBytes();
 			int IntegerValue32bit = BitConverter.ToInt32(bytearraay_IP, 0);
 			return IntegerValue32bit;
 		}

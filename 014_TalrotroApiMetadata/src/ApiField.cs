@@ -54,7 +54,7 @@ namespace Talrotro.Api.Metadata
             get
             {
                 TestAndLoadLevel2Data();
-                if (null == _level2Data.CategoryIds || _level2Data.CategoryIds.Length == 0) return null;
+                if (null == _level2Data || null == _level2Data.CategoryIds || _level2Data.CategoryIds.Length == 0) return null;
                 return _fieldFactory.GetCategoryName(_level2Data.CategoryIds[0]);
             }
         }
@@ -65,7 +65,7 @@ namespace Talrotro.Api.Metadata
         public Int16[] GetCategoryIds()
         {
             TestAndLoadLevel2Data();
-            return _level2Data.CategoryIds;
+            return null == _level2Data ? null : _level2Data.CategoryIds;
         }
         /// <summary>
         /// Maps each category id to its name in the same order as GetCategoryIds; null when there
@@ -74,7 +74,7 @@ namespace Talrotro.Api.Metadata
         public String[] GetCategoryNames()
         {
             TestAndLoadLevel2Data();
-            if (null == _level2Data.CategoryIds || _level2Data.CategoryIds.Length == 0) return null;
+            if (null == _level2Data || null == _level2Data.CategoryIds || _level2Data.CategoryIds.Length == 0) return null;
             String[] results = new String[_level2Data.CategoryIds.Length];
             for (int i = 0; i < _level2Data.CategoryIds.Length; i++)
                 results[i] = _fieldFactory.GetCategoryName(_level2Data.CategoryIds[i]);
@@ -369,8 +369,7 @@ namespace Talrotro.Api.Metadata
         }
         /// <summary>
         /// Unlike levels 3 and 4, a null result is passed to CompareExchange as well, which leaves
-        /// the field null. The accessors that then read _level2Data.CategoryIds throw
-        /// NullReferenceException.
+        /// the field null. The accessors then return null.
         /// </summary>
         private void TestAndLoadLevel2Data()
         {

@@ -68,11 +68,19 @@ namespace Talrotro.Api.Metadata
                 PersistUserPreferences();
 
                 base.Dispose();
-                // The cache is walked here without the lock, so a lookup still running on another
-                // thread can race with the clear.
-                foreach (ApiField field in _inMemoryFieldCache.Values)
-                    field.Dispose();
-                _inMemoryFieldCache.Clear();
+                // The cache is walked under the writer lock, so an insert still running on another
+                // thread waits until the clear is done.
+                _inMemoryFieldCacheLock.AcquireWriterLock(_maxLockWait);
+                try
+                {
+                    foreach (ApiField field in _inMemoryFieldCache.Values)
+                        field.Dispose();
+                    _inMemoryFieldCache.Clear();
+                }
+                finally
+                {
+                    _inMemoryFieldCacheLock.ReleaseWriterLock();
+                }
             }
         }
 

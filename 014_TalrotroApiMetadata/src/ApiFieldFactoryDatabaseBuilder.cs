@@ -1638,9 +1638,9 @@ namespace Talrotro.Api.Metadata
             File.Move(tempDatabaseFileName, metadataBinaryFileName);
 
             // Exceptions are non-null if nonzero size
-            if (exList.Count > 0)
+            if (null != exList)
             {
-                // We just don't write a file at all if there were no exceptions.
+                // The file is written even when there were no exceptions, since the database checks expect it.
                 using (Stream ex = File.Open(databaseExceptionFileName, FileMode.Create, FileAccess.Write, FileShare.None))
                 {
                     // Native .NET binary serialization

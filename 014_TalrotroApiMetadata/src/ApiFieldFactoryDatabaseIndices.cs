@@ -266,6 +266,7 @@ namespace Talrotro.Api.Metadata
 
             // Offset into Index File Seek-Points (Seek and set _currentbucket instance)
             int seekOffset = _mnemonicIndexFileOffsets[slotIndex];
+            List<ApiFieldFactoryMnemonicIndexItem> loadedBucket = null;
             lock (_mnemonicIndexStreamLock)
             {
                 try
@@ -273,7 +274,8 @@ namespace Talrotro.Api.Metadata
                     _mnemonicIndexStream.Seek(seekOffset, SeekOrigin.Begin);
                     // Replaces the cached bucket, so lookups that alternate between buckets reload
                     // one each time.
-                    _currentMnemonicIndexItem = _formatter.Deserialize(_mnemonicIndexStream) as List<ApiFieldFactoryMnemonicIndexItem>;
+                    loadedBucket = _formatter.Deserialize(_mnemonicIndexStream) as List<ApiFieldFactoryMnemonicIndexItem>;
+                    _currentMnemonicIndexItem = loadedBucket;
                 }
                 catch (ArgumentException ex)
                 {
@@ -283,13 +285,13 @@ namespace Talrotro.Api.Metadata
                 }
             }
             
-            if(_currentMnemonicIndexItem != null)
+            if(loadedBucket != null)
             {
                 // Look for mnemonic within the bucket
-                int index = _currentMnemonicIndexItem.BinarySearch(new ApiFieldFactoryMnemonicIndexItem(mnmeonic, null));
+                int index = loadedBucket.BinarySearch(new ApiFieldFactoryMnemonicIndexItem(mnmeonic, null));
                 if (index >= 0)
                 {
-                    offsetsReturn = _currentMnemonicIndexItem[index].Offsets;
+                    offsetsReturn = loadedBucket[index].Offsets;
                 }
             }
 
@@ -319,12 +321,14 @@ namespace Talrotro.Api.Metadata
 
             //Offset into Index File Seek-Points (Seek and set _currentbucket instance)
             int seekOffset = _apiIdIndexFileOffsets[slotIndex];
+            List<ApiFieldFactoryApiIdIndexItem> loadedBucket = null;
             lock (_apiIdIndexStreamLock)
             {
                 try
                 {
                     _apiIdIndexStream.Seek(seekOffset, System.IO.SeekOrigin.Begin);
-                    _currentApiIdIndexItem = _formatter.Deserialize(_apiIdIndexStream) as List<ApiFieldFactoryApiIdIndexItem>;
+                    loadedBucket = _formatter.Deserialize(_apiIdIndexStream) as List<ApiFieldFactoryApiIdIndexItem>;
+                    _currentApiIdIndexItem = loadedBucket;
                 }
                 catch (ArgumentException ex)
                 {
@@ -334,13 +338,13 @@ namespace Talrotro.Api.Metadata
                 }
             }
 
-            if(_currentApiIdIndexItem != null)
+            if(loadedBucket != null)
             {
                 // Look for apiId within the bucket
-                int index = _currentApiIdIndexItem.BinarySearch(new ApiFieldFactoryApiIdIndexItem(apiId, null));
+                int index = loadedBucket.BinarySearch(new ApiFieldFactoryApiIdIndexItem(apiId, null));
                 if (index >= 0)
                 {
-                    offsetsReturn = _currentApiIdIndexItem[index].Offsets;
+                    offsetsReturn = loadedBucket[index].Offsets;
                 }
             }
 

@@ -63,6 +63,10 @@ namespace Talrotro.Tests
 			Assert.Throws<ArgumentException>(() => table["NO_SUCH_FIELD"]);
 			Assert.Throws<NotSupportedException>(() => LegacyFieldTable.ReadOnly(table).EmptyTables());
 
+			// An optional file that can't be read leaves the fields table loaded.
+			table.LoadAll(Path.Combine(folder, "bbfields.tbl"), Path.Combine(folder, "missing.ovr"), Path.Combine(folder, "bbfields.ext"));
+			Assert.Equal("PX_LAST", table["PX_LAST"].Mnemonic);
+
 			// A table that can't be read falls back to the embedded backup rows.
 			table.LoadAll(Path.Combine(folder, "missing.tbl"), "", "");
 			Assert.Equal("API_MACHINE", table[0x1EC8].Mnemonic);

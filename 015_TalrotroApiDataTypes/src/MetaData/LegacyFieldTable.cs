@@ -310,22 +310,38 @@ namespace Talrotro.Api.DataTypes.MetaData
         public virtual void LoadAll( String fieldsFileName, String overridesFileName, String extendedFileName )
 		{
 			// Init replaces both tables and re-derives TextEncoding from the current thread
-			// culture. An encoding set before this call does not survive it.
+			// culture. The encoding in effect before this call is restored after it.
+			Encoding encoding = _tableEncoding;
 			Init( _initialTableSize );
+			_tableEncoding = encoding;
 			try
 			{
 				LoadFieldsFile( new FileDataDictionary( fieldsFileName, this.TextEncoding ), new string[0], new Int32[0] );
-				// An empty string skips the optional file. A null name is not equal to
-				// String.Empty, so StreamReader throws and the embedded backup is used.
-				if( extendedFileName != String.Empty )
+				// A null or empty name skips the optional file. A failure in an optional file is
+				// logged and the loaded fields are kept.
+				if( !String.IsNullOrEmpty( extendedFileName ) )
 				{
 					// Extended descriptions and overrides both look fields up by id, so they must
 					// run after the fields file.
-					LoadExtendedFile( new FileDataDictionary( extendedFileName, null ) );
+					try
+					{
+						LoadExtendedFile( new FileDataDictionary( extendedFileName, null ) );
+					}
+					catch( Exception extEx )
+					{
+						Logger.WriteLine( string.Format( "Legacy FieldTable extended file load failed {0}", extEx.ToString() ) );
+					}
 				}
-				if( overridesFileName != String.Empty )
+				if( !String.IsNullOrEmpty( overridesFileName ) )
 				{
-					LoadOverridesFile( new FileDataDictionary( overridesFileName, null ) );
+					try
+					{
+						LoadOverridesFile( new FileDataDictionary( overridesFileName, null ) );
+					}
+					catch( Exception ovrEx )
+					{
+						Logger.WriteLine( string.Format( "Legacy FieldTable overrides file load failed {0}", ovrEx.ToString() ) );
+					}
 				}
 			}
 			catch( Exception ex )
@@ -998,6 +1014,11 @@ namespace Talrotro.Api.DataTypes.MetaData
 			public override IField GetField(string fieldIdentifier)
 			{
 				return _fieldTable.GetField(fieldIdentifier);
+			}
+
+			public override IField GetActiveField(int fieldIdentifier)
+			{
+				return _fieldTable.GetActiveField(fieldIdentifier);
 			}
 
 			public override void LoadAll()

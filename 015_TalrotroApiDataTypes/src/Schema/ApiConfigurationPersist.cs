@@ -244,8 +244,19 @@ namespace Talrotro.Api.DataTypes.Schema
         // the config read only works off of files for ease of use.
         xmlWriter = new XmlTextWriter(writer);
         // The outer element is rewritten under the schema namespace, so the input node's own name
-        // and namespace are ignored; only its children are kept.
+        // and namespace are ignored; its children and its file and CustomerAlias attributes are kept.
         xmlWriter.WriteStartElement("TalrotroApi",ns);
+        if (null != configNode.Attributes)
+        {
+          foreach (string attrName in new string[] { "file", "CustomerAlias" })
+          {
+            XmlAttribute attr = configNode.Attributes[attrName];
+            if (null != attr)
+            {
+              xmlWriter.WriteAttributeString(attrName, attr.Value);
+            }
+          }
+        }
         // Inner XML is copied verbatim with no escaping, so it must already be well-formed for the
         // reader below.
         xmlWriter.WriteRaw(configNode.InnerXml);

@@ -159,7 +159,7 @@ namespace Talrotro.Api.RemoteAPIDiagnosticsLib
                 tempBuff[i] = 0;
             }
             byte[] b = Encoding.ASCII.GetBytes(ToComponentName);
-            System.Buffer.BlockCopy(b, 0, tempBuff, 0, ToComponentName.Length);
+            System.Buffer.BlockCopy(b, 0, tempBuff, 0, Math.Min(b.Length, tempBuff.Length));
             bw.Write(tempBuff);
             bw.Write(ToComponentId);
 
@@ -169,7 +169,7 @@ namespace Talrotro.Api.RemoteAPIDiagnosticsLib
                 tempBuff[i] = 0;
             }
             b = Encoding.ASCII.GetBytes(FromComponentName);
-            System.Buffer.BlockCopy(b, 0, tempBuff, 0, FromComponentName.Length);
+            System.Buffer.BlockCopy(b, 0, tempBuff, 0, Math.Min(b.Length, tempBuff.Length));
             bw.Write(tempBuff);
             bw.Write(FromComponentId);
 

@@ -51,7 +51,14 @@ namespace Talrotro.Api.RemoteAPIDiagnosticsLib
 
             try
             {
-                rc = _apidSocket.Receive(buffer, 0, 8, System.Net.Sockets.SocketFlags.None);
+                int got = 0;
+                while (got < 8)
+                {
+                    rc = _apidSocket.Receive(buffer, got, 8 - got, System.Net.Sockets.SocketFlags.None);
+                    if (rc <= 0)
+                        return 0;
+                    got += rc;
+                }
             }
             catch (SocketException se)
             {
@@ -66,7 +73,14 @@ namespace Talrotro.Api.RemoteAPIDiagnosticsLib
                 return 0;
             }
             int len = packetlength - 8;
-            rc = _apidSocket.Receive(buffer, 8, len, System.Net.Sockets.SocketFlags.None);
+            int read = 0;
+            while (read < len)
+            {
+                rc = _apidSocket.Receive(buffer, 8 + read, len - read, System.Net.Sockets.SocketFlags.None);
+                if (rc <= 0)
+                    return 0;
+                read += rc;
+            }
             return packetlength;
         }
         public void Close()

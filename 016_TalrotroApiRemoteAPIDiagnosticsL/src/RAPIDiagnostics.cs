@@ -79,6 +79,8 @@ namespace Talrotro.Api.RemoteAPIDiagnosticsLib
             if (_instanceFlag == true)
                 return null;
 
+            _instanceFlag = true;
+
             return new RAPIDiagnostics();   
         }
         public int Init(string ComponentName, ApidCallBack dlgOnApidData, out int ComponentId)
@@ -100,6 +102,7 @@ namespace Talrotro.Api.RemoteAPIDiagnosticsLib
         {
             SetTerminateThreadFlag(true);
             _apidThread.Join(3000); 
+            _instanceFlag = false;
         }
         # endregion 
         
@@ -131,7 +134,15 @@ namespace Talrotro.Api.RemoteAPIDiagnosticsLib
                         TcpPort = GetPortFromSemaphore();
                         if ( TcpPort > 0 )
                         {
-                            _ApidSocket.ConnectToRemote("127.0.0.1", TcpPort);
+                            try
+                            {
+                                _ApidSocket.ConnectToRemote("127.0.0.1", TcpPort);
+                            }
+                            catch (SocketException)
+                            {
+                                Thread.Sleep(2000); // wait 2 seconds before checking again
+                                break;
+                            }
                             if (_ApidSocket.Connected)
                             {
                                 SendRegistrationMessage();

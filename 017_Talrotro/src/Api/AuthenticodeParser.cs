@@ -127,7 +127,7 @@ namespace Talrotro.Api
             }
             // A copy is returned so callers cannot change the cached list. If extraction failed
             // part way, the copy holds only the certificates parsed before the failure.
-            return new ArrayList(_certs);
+            return _certs == null ? new ArrayList() : new ArrayList(_certs);
         }
 
         /// <summary>
@@ -329,7 +329,7 @@ namespace Talrotro.Api
             try
             {
                 // we're going to read the DOS header plus the 'MZ' signature
-                byte[] data = new byte[160];
+                byte[] data = new byte[176];
 
                 // The first 64 bytes are the DOS header. The signature at offset 0 must be "MZ"
                 // (0x5A4D), and the dword at offset 60 points to the PE signature.
@@ -347,17 +347,18 @@ namespace Talrotro.Api
                 }
 
                 stream.Position = peSigOffset;
-                // The 160 bytes read from the PE signature cover, for a PE32 optional header, the
-                // checksum at +88 and the certificate-table directory entry at +152 and +156.
-                stream.Read(data, 0, 160);
+                // The 176 bytes read from the PE signature cover the checksum at +88 and the
+                // certificate-table directory entry, at +152 for PE32 or +168 for PE32+.
+                stream.Read(data, 0, 176);
                 // verify this is a PE file
                 if (BitConverter.ToUInt16(data, 0) != 0x4550)
                 {
                     return false;
                 }
 
-                int winCertOffset = BitConverter.ToInt32(data, 152);
-                int winCertSize = BitConverter.ToInt32(data, 156);
+                int certDirOffset = BitConverter.ToUInt16(data, 24) == 0x20b ? 168 : 152;
+                int winCertOffset = BitConverter.ToInt32(data, certDirOffset);
+                int winCertSize = BitConverter.ToInt32(data, certDirOffset + 4);
 
                 // need to grab this before we parse/hash data
                 if (winCertOffset <= 0 || winCertSize <= 0)
@@ -385,12 +386,12 @@ namespace Talrotro.Api
                 // The 4-byte checksum field is skipped. For example, with the PE signature at 0x80
                 // the file is hashed over 0 to 0xD8, and again from 0xDC.
                 sh.HashRange(0, peChecksumOffset);
-                // The 60 bytes after the checksum run up to the certificate-table entry at +152.
+                // The bytes after the checksum run up to the certificate-table entry.
                 // The 8-byte entry itself is then skipped.
-                sh.HashRange(afterChecksumOffset, 60);
+                sh.HashRange(afterChecksumOffset, certDirOffset - 92);
 
                 // hash the rest of the file up to the certificate table
-                int stubOffset = peSigOffset + 160;
+                int stubOffset = peSigOffset + certDirOffset + 8;
                 // Everything after the headers is hashed except winCertSize bytes at the end. This
                 // assumes the certificate table is the last thing in the file.
                 int stubSize = sh.Length - stubOffset - winCertSize;
@@ -514,12 +515,16 @@ namespace Talrotro.Api
             try
             {
                 // _certs is set before anything that can throw, so a failed extraction is never
-                // retried.
+                // retried. An extraction before the signature is parsed is not kept.
                 _certs = new ArrayList();
                 _signerCert = null;
 
                 if (_sdCertificates == null || _sdCertificates.Value == null)
                 {
+                    if (_signedData == null)
+                    {
+                        _certs = null;
+                    }
                     return;
                 }
                 int idx = 0;

@@ -166,14 +166,15 @@ namespace Talrotro.Api
 
 		public override string ToString()
 		{
-			// The value is shown only when no error is set; otherwise the error's text is used.
+			// The value is shown only when no error is set; otherwise the error's text is used,
+			// or empty text when neither is set.
 			if (_value != null && _replyError == null)
 			{
 				return _value.ToString();
 			}
 			else
 			{
-				return _replyError.ToString();
+				return _replyError != null ? _replyError.ToString() : String.Empty;
 			}
 		}
 

@@ -171,9 +171,6 @@ namespace Talrotro.Api
                     "timeout");
             }
 
-            // Closes any sockets still in the list before a new run starts.
-            Cleanup();
-
             DateTime beforeTime = DateTime.Now;
             if (!_connectBarrier.WaitOne(timeout, false))
             {
@@ -181,6 +178,9 @@ namespace Talrotro.Api
                     "Timed out waiting for a previous " +
                     "call to complete.");
             }
+
+            // Closes any sockets still in the list before a new run starts.
+            Cleanup();
 
             DateTime afterTime = DateTime.Now;
             TimeSpan delta = afterTime - beforeTime;
@@ -514,6 +514,7 @@ namespace Talrotro.Api
                         string host = null;
                         int port = 0;
                         int iFieldCount = 0;
+                        bool isClient = false;
 
                         // The Talrotro BBComm Route file consists of 
                         // local and remote routes.  (i.e. Local to here 
@@ -536,7 +537,15 @@ namespace Talrotro.Api
                             {
                                 iFieldCount++;
                                 
-                                if (iFieldCount == 2)
+                                if (iFieldCount == 1)
+                                {
+                                    isClient = String.Compare(field, "TcpClientIP", true) == 0;
+                                }
+                                else if (!isClient)
+                                {
+                                    break;
+                                }
+                                else if (iFieldCount == 2)
                                 {
                                     host = field;
                                 }
@@ -550,6 +559,11 @@ namespace Talrotro.Api
                         // A line with fewer than two fields leaves host null. CreateConnection
                         // then logs it and returns null, so the line is skipped. The file fails
                         // only if no route survives.
+                        if (!isClient)
+                        {
+                            continue;
+                        }
+
                         ConnectionState cs = CreateConnection(host, port);
                         
                         if (cs != null) 

@@ -59,8 +59,8 @@ namespace Talrotro.Api
 		
 		internal MarketReply(MarketReply obj) : base(obj)
 		{	
-			// The security map gets new outer storage, but each security's inner field map is
-			// shared with the source.
+			// The security map gets new outer storage, and each security's inner field map is
+			// copied from the source.
 			_mapSecurities = new HybridDictionary(obj._securityCapacity);
 			_mapSecurities.Clear();
 			// The invalid-field table comes from the field initialiser, so it is already empty
@@ -71,7 +71,17 @@ namespace Talrotro.Api
 			{
 				foreach (Object security in obj._mapSecurities.Keys)
 				{
-					_mapSecurities.Add(security, obj._mapSecurities[security]);
+					HybridDictionary sourceFields = (HybridDictionary)obj._mapSecurities[security];
+					HybridDictionary copiedFields = null;
+					if (sourceFields != null)
+					{
+						copiedFields = new HybridDictionary(obj._fieldCapacity);
+						foreach (DictionaryEntry entry in sourceFields)
+						{
+							copiedFields.Add(entry.Key, entry.Value);
+						}
+					}
+					_mapSecurities.Add(security, copiedFields);
 				}
 			}
 
@@ -85,6 +95,7 @@ namespace Talrotro.Api
 			}
 
 			_replyError = obj._replyError;
+			_securitiesData = obj._securitiesData;
 			_recordUpdatedSecuritiesAndFields = obj._recordUpdatedSecuritiesAndFields;
 			// The record-keeping maps are shared with the source, so updates recorded through
 			// either reply show in both.
@@ -355,8 +366,7 @@ namespace Talrotro.Api
 
 			if (_mapField != null)
 			{
-				// Clears the cached field map, which is also the live entry for _cachedSecurity
-				// and is shared with clones.
+				// Clears the cached field map, which is also the live entry for _cachedSecurity.
 				_mapField.Clear();
 			}
 			_mapField = null;

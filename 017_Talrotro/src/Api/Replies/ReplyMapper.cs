@@ -76,9 +76,9 @@ namespace Talrotro.Api.Replies
         /// </summary>
         public void ClearAllRTSubscriptions()
         {
-            lock(_mapMonIdToClientRequests)
+            lock(_mapSecurityToMonId)
             {
-                lock(_mapSecurityToMonId)
+                lock(_mapMonIdToClientRequests)
                 {
                     _mapMonIdToClientRequests.Clear();
                     _mapSecurityToMonId.Clear();
@@ -758,9 +758,8 @@ namespace Talrotro.Api.Replies
                 while(objSubscriptionList.MoveNext())
                 {
                     ArrayList securities = (ArrayList)objSubscriptionList.Value;
-                    // BinarySearch finds the security reliably only if the list is sorted by
-                    // Security's comparison.
-                    int index = securities.BinarySearch(security);
+                    // IndexOf scans the whole list, so the security is found in any order.
+                    int index = securities.IndexOf(security);
                     if (index >= 0)
                     {
                         return (long)objSubscriptionList.Key;

@@ -1534,13 +1534,14 @@ namespace Talrotro.Api.Replies
                             // Check if market data messages should be passed outside as an event.
                             if (this._requestMapper.IsTickStreamMode)
                             {
-                                // In tick stream mode, the same event is raised once for each
-                                // security in the list, not once per tick.
+                                // In tick stream mode, one event covering every security in the
+                                // list is raised once per tick.
                                 SmartTickReply strr = this._rtTransformer.TransformAtomicDataForTickStream(
                                         (Security[]) securities.ToArray(typeof(Security)),
                                         (int) asrtdrMsg.SequenceNumber,
                                         (SelfDescriptionTick) asrtdrMsg.Ticks[i]);
                                 this._marketDataAdapter.ProcessReplyEvent(strr);
+                                break;
                             }
                             else
                             {

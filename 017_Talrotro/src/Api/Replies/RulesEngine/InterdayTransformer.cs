@@ -122,6 +122,7 @@ namespace Talrotro.Api.Replies.RulesEngine
                 }
 
                 dataPointsCollection = new DataPointsCollection();
+                dates.Clear();
 
                 requestSecurity = serverRequest.Request.Securities[securityIndex];
 
@@ -193,9 +194,9 @@ namespace Talrotro.Api.Replies.RulesEngine
                         //
                         if( dates[histField.Date] == null )
                         {
-                            // The dates table is created once per call and is not reset per
+                            // The dates table is created once per call and is reset per
                             // security. A date is added to a security's date series only if no
-                            // earlier point in this reply used it.
+                            // earlier point of this security used it.
                             dates[histField.Date] = histField.Date;
 
                             dataPointsCollection.Add(

@@ -58,6 +58,7 @@ namespace Talrotro.Api.Replies.RulesEngine
                 while (_queueIntradayData.Count > 0)
                 {
                     RawIntradayData rawData = (RawIntradayData)_queueIntradayData.Dequeue();
+                    _rawIntradayCol = new DataPointsCollection[14];
                     IntradayReply intradayReply = TransformRawIntradayReply(rawData, true/*condCodeRequested*/);
                     // Reverse this reply for reverse chronological order
                     if ( rawData.ServerRequest.Request.ReverseChronological )
@@ -1003,11 +1004,17 @@ namespace Talrotro.Api.Replies.RulesEngine
                         // others are decoded at once, with code reading turned off.
                         if (!_isMetadataLoaded && bCondCodeOrAllPriceCodeRequested) // RDS 00561789, 00562367 : except for when we have not asked for conditioncode/allpricecondcode then lets go ahead and process the request rather than waiting
                         {
+                            bool bFlushNow;
                             lock (_queueIntradayData)
                             {
                                 // The queue lock is shared with FlushRepliesToServerRequest. This
                                 // keeps an enqueue from racing with a flush.
                                 _queueIntradayData.Enqueue(rawData);
+                                bFlushNow = _isMetadataLoaded;
+                            }
+                            if (bFlushNow)
+                            {
+                                FlushRepliesToServerRequest();
                             }
                         }
                         else

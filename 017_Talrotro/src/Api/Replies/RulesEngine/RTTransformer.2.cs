@@ -685,8 +685,17 @@ namespace Talrotro.Api.Replies.RulesEngine
 
                                     // Leading blanks and a leading '+' carry no value. They are
                                     // skipped so that iPos points at the sign or the first digit.
-                                    while (strValue[iPos] == ' ' || strValue[iPos] == '+')
+                                    while (iPos < strValue.Length && (strValue[iPos] == ' ' || strValue[iPos] == '+'))
                                         iPos++;
+
+                                    if (iPos == strValue.Length)
+                                    {
+                                        data.Add(new DataPoint(new ReplyError(AvailableErrorCode.NANA), null, -1));
+                                        reply.SetValue(security, field, data);
+                                        if (_mapSecurityExtras[security] != null & cacheable)
+                                            _securityCache.SetValue(security, field, data);
+                                        continue;
+                                    }
 
                                     //
                                     //(1) There is a '.' in the string, we need to double it.
@@ -814,7 +823,7 @@ namespace Talrotro.Api.Replies.RulesEngine
                                         continue;
                                     }
 
-                                    numerator = strValue[iPos] - 128 + 1;
+                                    numerator = strValue[iPos] == '+' ? 32 : strValue[iPos] - 128 + 1;
                                     prefix += numerator / (denominator * 64);
                                     fValue = iPositive * prefix;
                                     data.Add(new DataPoint(null, fValue, -1));

@@ -132,7 +132,7 @@ namespace Talrotro.Api.Replies.RulesEngine
                     switch (baseTick.TickType) {
                         case Talrotro.PriroRa.DataServices.MetaData.TickType.bTickBID_YIELD:
 							field = FastLookField(96); 
-							values = GetSecurityCacheValue(securityExtras._rtID, security, field, ((ClassicTick)baseTick).TickValues.AskYield.Yield, TransformOperation.Replace);
+							values = GetSecurityCacheValue(securityExtras._rtID, security, field, ((ClassicTick)baseTick).TickValues.BidYield.Yield, TransformOperation.Replace);
 							_securityCache.SetValue(security, field, values);								
 							serverReply.SetValue(security, field, values);
 							break;
@@ -2319,7 +2319,7 @@ namespace Talrotro.Api.Replies.RulesEngine
                                 values);
 
                             field = FastLookField(EDFieldIds.DFE_YLD_YTM_BID_CLOCAL_POS_NEG_24);
-                            if (prev_yield > maturity)
+                            if (prev_yield > close)
                             {
                                 values =
                                     GetSecurityCacheValue(
@@ -2337,7 +2337,7 @@ namespace Talrotro.Api.Replies.RulesEngine
                                     field,
                                     values);
                             }
-                            if (prev_yield < maturity)
+                            if (prev_yield < close)
                             {
                                 values =
                                     GetSecurityCacheValue(
@@ -3230,7 +3230,7 @@ namespace Talrotro.Api.Replies.RulesEngine
                             field = FastLookField(EDFieldIds.DFE_YLD_YTM_BID_POS_NEG);
                             // The direction is set only when there was a prior bid yield and the
                             // value changed.
-                            if (values[0].Value is Double && bid != dFieldNAVal && (double)values[0].Value != bid)
+                            if (bid != dFieldNAVal && ((ClassicTick) baseTick).TickValues.BidYield.Yield != bid)
                             {
                                 if (bid > ((ClassicTick) baseTick).TickValues.BidYield.Yield)
                                 {
@@ -3380,7 +3380,7 @@ namespace Talrotro.Api.Replies.RulesEngine
                             field = FastLookField(EDFieldIds.DFE_YLD_YTM_ASK_POS_NEG);
                             // The direction is set only when there was a prior ask yield and the
                             // value changed.
-                            if (values[0].Value is Double && ask != dFieldNAVal && (double)values[0].Value != ask)
+                            if (ask != dFieldNAVal && ((ClassicTick) baseTick).TickValues.AskYield.Yield != ask)
                             {
                                 if (ask > ((ClassicTick) baseTick).TickValues.AskYield.Yield)
                                 {
@@ -4004,7 +4004,7 @@ namespace Talrotro.Api.Replies.RulesEngine
                                 securityExtras._rtID,
                                 security,
                                 field,
-                                ((ClassicTick) baseTick).TickValues.BidMktMaker.Price,
+                                ((ClassicTick) baseTick).TickValues.AskMktMaker.Price,
                                 TransformOperation.Replace);
                             _securityCache.SetValue(
                                 security,
@@ -4020,7 +4020,7 @@ namespace Talrotro.Api.Replies.RulesEngine
                                 securityExtras._rtID,
                                 security,
                                 field,
-                                (double)((ClassicTick) baseTick).TickValues.BidMktMaker.Size,
+                                (double)((ClassicTick) baseTick).TickValues.AskMktMaker.Size,
                                 TransformOperation.Replace);
                             _securityCache.SetValue(
                                 security,
@@ -4036,7 +4036,7 @@ namespace Talrotro.Api.Replies.RulesEngine
                                 securityExtras._rtID,
                                 security,
                                 field,
-                                (double)((ClassicTick) baseTick).TickValues.BidMktMaker.Size,
+                                (double)((ClassicTick) baseTick).TickValues.AskMktMaker.Size,
                                 TransformOperation.Replace);
                             _securityCache.SetValue(
                                 security,

@@ -115,15 +115,19 @@ namespace Talrotro.Api.Replies.RulesEngine
 				bool timeValueEncountered = false;
 				// Date 1/1/1 marks a time-only value; remember that now because the shift below
 				// can move the day.
-				if ((dt.Year == 1) && (dt.Month == 1) && (dt.Day == 1)) timeValueEncountered = true;
-				// A negative offset applied to an early time on 1/1/1 falls before
-				// DateTime.MinValue and throws. The catch below then returns MinValue.
+				if ((dt.Year == 1) && (dt.Month == 1) && (dt.Day == 1))
+				{
+					timeValueEncountered = true;
+					dt = new DateTime(2, 2, 2, dt.Hour, dt.Minute, dt.Second);
+				}
+				// Time-only values were moved to 2/2/2 above, so a negative offset on an early
+				// time stays above DateTime.MinValue.
 				dt += ts;
 				// When an exchange date is supplied, only the shifted clock time is kept and the
 				// date is taken from the exchange.
 				if (exchangeDate != DateTime.MinValue)
 					dt = new DateTime (exchangeDate.Year, exchangeDate.Month, exchangeDate.Day, dt.Hour, dt.Minute, dt.Second);
-				else  if (timeValueEncountered && dt.Day != 1)
+				else  if (timeValueEncountered)
 					dt = new DateTime(1, 1, 1, dt.Hour, dt.Minute, dt.Second);
 			}
 			catch(ArgumentOutOfRangeException)

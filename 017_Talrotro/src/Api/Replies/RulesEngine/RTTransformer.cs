@@ -199,7 +199,7 @@ namespace Talrotro.Api.Replies.RulesEngine
             switch (field.DataType)
             {
                 case FieldDataType.Char:
-                    return dpc[0].ReplyError.DisplayName;
+                    return (dpc != null && dpc.Count > 0) ? dpc[0].ReplyError.DisplayName : new ReplyError(AvailableErrorCode.NAAvailable).DisplayName;
                 case FieldDataType.Int:
                     return lFieldNAVal;
                 case FieldDataType.Real:
@@ -227,7 +227,7 @@ namespace Talrotro.Api.Replies.RulesEngine
 
             if(type.FullName == "System.String" || type.FullName == "string")
             {
-                return dpc[0].ReplyError.DisplayName;
+                return (dpc != null && dpc.Count > 0) ? dpc[0].ReplyError.DisplayName : new ReplyError(AvailableErrorCode.NAAvailable).DisplayName;
             }
             if(type.FullName == "System.Int64" || type.FullName == "System.Int32" || type.FullName == "System.Int16" || type.FullName == "int" || type.FullName == "long")
             {
@@ -356,7 +356,7 @@ namespace Talrotro.Api.Replies.RulesEngine
                     // Only the write is locked; reads of _mapFields above take no lock.
                     lock (_mapFields)
                     {
-                        _mapFields.Add(mnemonic, field);
+                        _mapFields[mnemonic] = field;
                     }
                 }
             }
@@ -400,7 +400,7 @@ namespace Talrotro.Api.Replies.RulesEngine
                 // types never match each other, so the two overloads do not interfere.
                 lock (_mapFields)
                 {
-                    _mapFields.Add(refId, field);
+                    _mapFields[refId] = field;
                 }
             }
             return field;

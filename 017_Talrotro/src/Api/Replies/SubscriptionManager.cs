@@ -93,6 +93,7 @@ namespace Talrotro.Api.Replies
                 StopMonitorRequest stopMonitorRequest = null;
 
                 lock (_subscriptionSubscriberIds)
+                lock (_subscriptionStates)
                 {
                     Hashtable subscriberIds = _subscriptionSubscriberIds[(int)category];
                     if (subscriberIds == null)
@@ -158,6 +159,7 @@ namespace Talrotro.Api.Replies
             {
                 bool shouldSend = false;
                 lock (_subscriptionSubscriberIds)
+                lock (_subscriptionStates)
                 {
                     Hashtable subscriberIds = _subscriptionSubscriberIds[(int)category];
                     if (subscriberIds != null)
@@ -395,7 +397,10 @@ namespace Talrotro.Api.Replies
                     subscription = new CategorySubscription(monId);
                     _mapMonIdToCategorySubscription[monId] = subscription;
                 }
-                subscription.SubscriptionStates[(int)categoryName] = subscriptionState;
+                lock (subscription.SubscriptionStates)
+                {
+                    subscription.SubscriptionStates[(int)categoryName] = subscriptionState;
+                }
             }
         }
 
@@ -450,13 +455,16 @@ namespace Talrotro.Api.Replies
         /// </summary>
         public CategorySubscription GetCategorySubscription(long monId)
         {
-            CategorySubscription subscription = (CategorySubscription)_mapMonIdToCategorySubscription[monId];
-            if (subscription == null)
+            lock (_mapMonIdToCategorySubscription)
             {
-                subscription = new CategorySubscription(monId);
-                _mapMonIdToCategorySubscription[monId] = subscription;
+                CategorySubscription subscription = (CategorySubscription)_mapMonIdToCategorySubscription[monId];
+                if (subscription == null)
+                {
+                    subscription = new CategorySubscription(monId);
+                    _mapMonIdToCategorySubscription[monId] = subscription;
+                }
+                return subscription;
             }
-            return subscription;
         }
 
         /// <summary>
@@ -490,6 +498,7 @@ namespace Talrotro.Api.Replies
                 }
 
                 lock (_mapSubscriptions)
+                lock (_mapSubscriptionHandleToMonId)
                 {
                     subscriberIds = (Queue)_mapSubscriptions[oldMonId];
                     if (subscriberIds != null)
@@ -497,6 +506,10 @@ namespace Talrotro.Api.Replies
                         // Found a subscription. Move data to the new monId
                         _mapSubscriptions[newMonId] = subscriberIds;
                         _mapSubscriptions.Remove(oldMonId);
+                        foreach (long handle in subscriberIds)
+                        {
+                            _mapSubscriptionHandleToMonId[handle] = newMonId;
+                        }
                     }
                 }
             }
@@ -505,8 +518,9 @@ namespace Talrotro.Api.Replies
             {
                 Queue subscriptionHandles = null;
 
-                // The handle map lock is taken first, then the stopped map lock, then the
-                // subscriptions lock.
+                // The subscriptions lock is taken first, then the handle map lock, then the
+                // stopped map lock.
+                lock (_mapSubscriptions)
                 lock (_mapSubscriptionHandleToMonId)
                 {
                     _mapSubscriptionHandleToMonId[subscriptionHandle] = monId;
@@ -540,12 +554,12 @@ namespace Talrotro.Api.Replies
                                 subscriptionHandles = new Queue();
                                 _mapSubscriptions[monId] = subscriptionHandles;
                             }
+                            // Handles are FIFO: after adding 10 and then 11 for one id, RemoveSubscriber
+                            // returns 10 first.
+                            subscriptionHandles.Enqueue(subscriptionHandle);
                         }
                     }
                 }
-                // Handles are FIFO: after adding 10 and then 11 for one id, RemoveSubscriber
-                // returns 10 first.
-                subscriptionHandles.Enqueue(subscriptionHandle);
             }
 
             /// <summary>

@@ -21,7 +21,7 @@ namespace Talrotro.Api
         /// A reply with no error until one is assigned. The request container is attached later.
         /// </summary>
         internal Reply(Int64 requestID) { _replyError = null; _requestID = requestID; }
-        internal Reply(Reply obj) { _requestID = obj._requestID; _replyError = obj._replyError; _requestContainer = obj._requestContainer; _isIncomplete = obj._isIncomplete; }
+        internal Reply(Reply obj) { _requestID = obj._requestID; _replyError = obj._replyError; _requestContainer = obj._requestContainer; _isIncomplete = obj._isIncomplete; _replyType = obj._replyType; }
 
         internal Int64 RequestID
         {
@@ -568,7 +568,7 @@ namespace Talrotro.Api
         /// </summary>
         private bool ConstructBulkDataTableByInspection(DataTable dt, DataPointsCollection points)
         {
-            if (points[0].IsError)      //error in bulk data
+            if (points.Count == 0 || points[0].IsError)      //error in bulk data
                 return false;
             if (!(points[0].HasChildren))    //check incase the first bulk element has errors
             {

@@ -584,8 +584,9 @@ namespace Talrotro.Api {
 							}
 							else 
 							{
-								fld_data_coll.Add(
-									new FieldDataItem(field, coll));
+								if (!this.Request.IsTopicSubscriptionRequest)
+									fld_data_coll.Add(
+										new FieldDataItem(field, coll));
 								if(field.IsBulkData)
 									isBulkyItem = true;
 							}
@@ -1185,6 +1186,9 @@ namespace Talrotro.Api {
 								else
 									coll = this._rtCache.GetValue(sec, field);
 							}
+							else
+								coll = this._rtCache.GetValue(
+									new Security(sec.FullName), field);
 
 							if(coll != null)
 							{

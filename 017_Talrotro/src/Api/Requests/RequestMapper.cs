@@ -869,7 +869,7 @@ namespace Talrotro.Api.Requests
                                 childsreq.Request.Fields.Clear();
                             }
                         }
-                        else
+                        else if (reqs[i].Request.Fields.Count != 0)
                         {
                             _collServerRequest.Add(reqs[i]);
                         }

@@ -2,6 +2,8 @@ namespace Talrotro.Api.Requests.Server
 {
     sealed internal class IntradayRequestFactory : ServerRequestFactory
     {
+        private readonly bool _isRaw;
+
         public IntradayRequestFactory()
         {
             RegisterFactory(this);
@@ -14,6 +16,7 @@ namespace Talrotro.Api.Requests.Server
         /// </summary>
         public IntradayRequestFactory(bool isRaw)
         {
+            _isRaw = isRaw;
             RegisterFactory(this);
             if(isRaw)
             {
@@ -33,7 +36,7 @@ namespace Talrotro.Api.Requests.Server
 
         public override void NotifyConstraintUpdate()
         {
-            this.SetConstraints("Intraday");
+            this.SetConstraints(_isRaw ? "IntradayRaw" : "Intraday");
         }
     }
 }

@@ -27,8 +27,8 @@ namespace Talrotro.Api.Requests.Server {
         /// </summary>
         /// <param name="obj"></param>
         public RealTimeRequest(RealTimeRequest obj) : base(obj) {
-            // The copy constructor does not copy _enumVWAPStatus, so a clone starts with the
-            // default value rather than NoVWAP or VanillaVWAP.
+            // The copy constructor copies _enumVWAPStatus, so a clone keeps the VWAP status.
+            _enumVWAPStatus = obj._enumVWAPStatus;
             _isCoreSubscriptionPresent = obj._isCoreSubscriptionPresent;
             _isTickStream = obj._isTickStream;
         }
@@ -78,12 +78,11 @@ namespace Talrotro.Api.Requests.Server {
                     return RequiresMarketDepth;
                 case CategorySubscription.CategoryNames.Greeks:
                     return RequiresGreek;
-                // Both VWAP categories use the same check, so a request needing either one reports
-                // true for both.
+                // Each VWAP category uses its own check.
                 case CategorySubscription.CategoryNames.TalrotroVWAP:
-                    return RequiresCustomVWAP;
+                    return RequiresTalrotroVWAP;
                 case CategorySubscription.CategoryNames.MarketDefinedVWAP:
-                    return RequiresCustomVWAP;
+                    return RequiresMarketDefinedVWAP;
                 case CategorySubscription.CategoryNames.BidAskFiltered:
                     return RequiresBidAskFiltered;
                 case CategorySubscription.CategoryNames.BidAskOnly:
@@ -133,9 +132,7 @@ namespace Talrotro.Api.Requests.Server {
         /// </summary>
         public bool RequiresMarketDepth {
             get {
-                // Market depth is reported only for bid/ask filtered requests, even if depth
-                // fields are present.
-                if(!Request.IsBidAskFilteredRequest) return false;
+                // Market depth is reported whenever depth fields are present.
                 foreach(Field f in Request.Fields) {
                     if(f.IsMarketDepth) {return true;}
                 }

@@ -85,6 +85,8 @@ namespace Talrotro.Api.Requests.Server
         {
             _enhancedRequest = obj._enhancedRequest;
             _enhancedType = obj._enhancedType;
+            _monIds = obj._monIds == null ? null : (long[])obj._monIds.Clone();
+            _subscriptionHandles = obj._subscriptionHandles == null ? null : (long[])obj._subscriptionHandles.Clone();
         }
 
         /// <summary>

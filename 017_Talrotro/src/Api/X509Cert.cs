@@ -411,7 +411,7 @@ namespace Talrotro.Api
 
         public static explicit operator X509Certificate(X509Cert certificate)
         {
-            return new X509Certificate(certificate._cert.Value);
+            return new X509Certificate(certificate.GetEncodedCert());
         }
 
         #endregion
@@ -523,6 +523,36 @@ namespace Talrotro.Api
             {
                 throw new Exception("Invalid X.509 Format", e);
             }
+        }
+
+        private byte[] GetEncodedCert()
+        {
+            byte[] content = _cert.Value;
+            int len = content.Length;
+            int lenBytes = 0;
+            for (int n = len; n > 0; n >>= 8)
+            {
+                lenBytes++;
+            }
+
+            int header = len < 0x80 ? 2 : 2 + lenBytes;
+            byte[] encoded = new byte[header + len];
+            encoded[0] = (byte)_cert.Tag;
+            if (len < 0x80)
+            {
+                encoded[1] = (byte)len;
+            }
+            else
+            {
+                encoded[1] = (byte)(0x80 | lenBytes);
+                for (int i = 0; i < lenBytes; i++)
+                {
+                    encoded[header - 1 - i] = (byte)(len >> (8 * i));
+                }
+            }
+
+            Array.Copy(content, 0, encoded, header, len);
+            return encoded;
         }
 
         private byte[] TrimFirstZero(byte[] data)

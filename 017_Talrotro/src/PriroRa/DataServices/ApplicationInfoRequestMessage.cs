@@ -28,9 +28,8 @@ namespace Talrotro.PriroRa.DataServices
             if ((null != this.XmlDocText) && (this.XmlDocText.Length > 0))
             {
                 NetworkOrderWriter writer = new NetworkOrderWriter(this.MessageBody, false);
-                // ASCII encoding turns any non-ASCII character into a question mark, so the bytes
-                // sent are only UTF-8 for pure ASCII text.
-                byte[] utf8Buffer = Encoding.ASCII.GetBytes(this.XmlDocText);
+                // The document text is sent as UTF-8 bytes.
+                byte[] utf8Buffer = Encoding.UTF8.GetBytes(this.XmlDocText);
 
                 // Two fixed 32-bit words precede the document text; the server reads the text
                 // after them.

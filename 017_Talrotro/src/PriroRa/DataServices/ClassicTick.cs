@@ -104,9 +104,8 @@ namespace Talrotro.PriroRa.DataServices
                     if (LongFlags.Length != 0 && LongFlags[1] >= LocOfTimeLong
                         && (LongFlags[2] & TaggedDataPairBit) != 0)
                     {
-                        // This indexes LongData byte-wise, so it reads the single byte at index 2
-                        // rather than a 4-byte word.
-                        TickValues.Trade.Time = LongData[LocOfTimeLong - 1];
+                        // The time is the third 4-byte word of LongData.
+                        TickValues.Trade.Time = System.BitConverter.ToInt32(LongData, (LocOfTimeLong - 1) * 4);
                     }
                     break;
                 }

@@ -201,7 +201,7 @@ namespace Talrotro.Stubs.CommAgent
             int kind = body.ReadInt32();
             if (kind != 3)
             {
-                Send(conn, msg.CorrelationID, msg.PacketServiceCode, w => { w.Write(1); w.Write(28); w.Write(1); });
+                Send(conn, msg.CorrelationID, msg.PacketServiceCode, w => { w.Write(1); w.Write((int)ClientReportRequestIDs.ReportVersionInfo); w.Write(1); });
                 return;
             }
             if (!FromDesktop(msg))

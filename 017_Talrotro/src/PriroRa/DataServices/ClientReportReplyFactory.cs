@@ -42,7 +42,7 @@ namespace Talrotro.PriroRa.DataServices
         int isOnePhase = reader.ReadInt32();
         reader.BaseMemoryStream.Position = reader.BaseMemoryStream.Position - 3*sizeof(int);
 
-        if (requestId == 28)
+        if (requestId == (int) ReportRequestIDs.ReportVersionInfo)
         {
           return new VersionReplyMessage();
         }

@@ -102,6 +102,8 @@ namespace Talrotro.PriroRa.DataServices
 						}
 					}
 					_metaData[i] = new Mappings(maps);
+					_metaData[i].MetadataID = metaID;
+					_metaData[i].MetaType = mtype;
 				}
 			}
 		}

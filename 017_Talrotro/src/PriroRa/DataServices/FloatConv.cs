@@ -78,7 +78,7 @@ namespace Talrotro.PriroRa.DataServices
 			if (f > 0)
 				ret = Math.Floor(f * round_to + 0.5) / round_to;
 			else
-				ret = Math.Floor(f * round_to - 0.5) / round_to;
+				ret = Math.Ceiling(f * round_to - 0.5) / round_to;
 
 			return ret;
 		}

@@ -1734,9 +1734,9 @@ namespace Talrotro.PriroRa.DataServices.Replies.HeaderReplies.Decoded
                     // settle takes the same already scaled value.
                     header.price_settle = header.price_last;
                     }
-                    // The mask 0x03 is tested first. Any value with bit 0x01 set already matches
-                    // it, so the later 0x01 branch is never reached and such values give -1.
-                    if ((raw_header.Flags_last[2] & 0x03) != 0) 
+                    // Within mask 0x03, only bit 0x02 alone gives -1. Any value with bit 0x01 set
+                    // reaches the later 0x01 branch and gives 1.
+                    if ((raw_header.Flags_last[2] & 0x03) == 0x02) 
                     {
                         header.tick_direction = -1;
                     }

@@ -11,7 +11,7 @@ namespace Talrotro.PriroRa.DataServices.Replies.HeaderReplies.Decoded {
         public XHeaderXReplyV14() {
         }
 		public override int GetSize() {
-            int size = base.GetSize() + 4;
+            int size = base.GetSize() + 8;
             return size;
         }
 		/// <summary>

@@ -32,6 +32,10 @@ namespace Talrotro.PriroRa.DataServices.Replies.HeaderReplies.Decoded
 		public override void Serialize(NetworkOrderWriter writer)
 		{
       base.Serialize(writer);
+      writer.Write(price_bid_indicative);
+      writer.Write(yield_bid_indicative);
+      writer.Write(price_ask_indicative);
+      writer.Write(yield_ask_indicative);
 			// The flags go out before the two trade prices, and readers rely on this order.
 			writer.Write(LSE_flags);
       writer.Write(price_AT_trade);

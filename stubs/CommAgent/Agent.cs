@@ -253,7 +253,7 @@ namespace Talrotro.Stubs.CommAgent
         }
 
         /// <summary>
-        /// The fixed part of a header (212 bytes): id, scale, format, key, the day's prices with
+        /// The fixed part of a header (204 bytes): id, scale, format, key, the day's prices with
         /// their valid flags, sizes and times.
         /// </summary>
         private static void WriteHeaderBase(NetworkOrderWriter w, string security)

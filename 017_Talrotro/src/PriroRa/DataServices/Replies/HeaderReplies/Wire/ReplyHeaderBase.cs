@@ -192,7 +192,7 @@ namespace Talrotro.PriroRa.DataServices.Replies.HeaderReplies.Wire
 		last_set_t_date = reader.ReadInt32();
 		// Assigned rather than added, so each read restarts the count and a derived class adds its
 		// own bytes after calling this.
-		deserialized_byte_count = 212;
+		deserialized_byte_count = 204;
 	}
 	#region NestedClass
 	public byte[] Objectid

@@ -30,14 +30,14 @@ namespace Talrotro.PriroRa.DataServices.Replies.HeaderReplies.Wire
             // the call must stay at the top.
             base.Serialize(writer);
 
-            writer.Write(this.last_set_t_price_open);
-            writer.Write(this.last_set_t_price_high);
-            writer.Write(this.last_set_t_price_low);
-            writer.Write(this.last_set_t_price_last);
-            writer.Write(this.last_set_t_price_bid);
-            writer.Write(this.last_set_t_price_ask);
-            writer.Write(this.last_set_t_bid_yield);
-            writer.Write(this.last_set_t_ask_yield);
+            writer.Write((float)this.last_set_t_price_open);
+            writer.Write((float)this.last_set_t_price_high);
+            writer.Write((float)this.last_set_t_price_low);
+            writer.Write((float)this.last_set_t_price_last);
+            writer.Write((float)this.last_set_t_price_bid);
+            writer.Write((float)this.last_set_t_price_ask);
+            writer.Write((float)this.last_set_t_bid_yield);
+            writer.Write((float)this.last_set_t_ask_yield);
             writer.Write(this.last_set_t_volume_total);
             writer.Write(this.last_set_t_ticks_total);
             writer.Write(this.last_set_t_size_bid);
@@ -112,13 +112,13 @@ namespace Talrotro.PriroRa.DataServices.Replies.HeaderReplies.Wire
 
             // The yields are written in the same order they are read: open, high, low, last, bid,
             // ask, then yesterday's last.
-            writer.Write(this.yield_set_t_yield_open);
-            writer.Write(this.yield_set_t_yield_high);
-            writer.Write(this.yield_set_t_yield_low);
-            writer.Write(this.yield_set_t_yield_last);
-            writer.Write(this.yield_set_t_yield_bid);
-            writer.Write(this.yield_set_t_yield_ask);
-            writer.Write(this.yield_set_t_yest_yield_last);
+            writer.Write((float)this.yield_set_t_yield_open);
+            writer.Write((float)this.yield_set_t_yield_high);
+            writer.Write((float)this.yield_set_t_yield_low);
+            writer.Write((float)this.yield_set_t_yield_last);
+            writer.Write((float)this.yield_set_t_yield_bid);
+            writer.Write((float)this.yield_set_t_yield_ask);
+            writer.Write((float)this.yield_set_t_yest_yield_last);
 
         }
 
@@ -253,7 +253,7 @@ namespace Talrotro.PriroRa.DataServices.Replies.HeaderReplies.Wire
         public override void Serialize(NetworkOrderWriter writer)
         {
             base.Serialize(writer);
-            writer.Write(this.price_mid);
+            writer.Write((float)this.price_mid);
         }
 
         public override void Deserialize(HostOrderReader reader)
@@ -297,8 +297,8 @@ namespace Talrotro.PriroRa.DataServices.Replies.HeaderReplies.Wire
         public override void Serialize(NetworkOrderWriter writer)
         {
             base.Serialize(writer);
-            writer.Write(this.price_AT_trade);
-            writer.Write(this.last_trade);
+            writer.Write((float)this.price_AT_trade);
+            writer.Write((float)this.last_trade);
         }
 
         public override void Deserialize(HostOrderReader reader)

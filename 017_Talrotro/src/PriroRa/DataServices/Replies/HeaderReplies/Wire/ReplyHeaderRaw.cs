@@ -30,14 +30,14 @@ namespace Talrotro.PriroRa.DataServices.Replies.HeaderReplies.Wire
 		public override void Serialize(NetworkOrderWriter writer)
 		{
 			base.Serialize(writer);
-			writer.Write(last_set_t_price_open);
-			writer.Write(last_set_t_price_high);
-			writer.Write(last_set_t_price_low);
-			writer.Write(last_set_t_price_last);
-			writer.Write(last_set_t_price_bid);
-			writer.Write(last_set_t_price_ask);
-			writer.Write(last_set_t_bid_yield);
-			writer.Write(last_set_t_ask_yield);
+			writer.Write((float)last_set_t_price_open);
+			writer.Write((float)last_set_t_price_high);
+			writer.Write((float)last_set_t_price_low);
+			writer.Write((float)last_set_t_price_last);
+			writer.Write((float)last_set_t_price_bid);
+			writer.Write((float)last_set_t_price_ask);
+			writer.Write((float)last_set_t_bid_yield);
+			writer.Write((float)last_set_t_ask_yield);
 			writer.Write(last_set_t_volume_total);
 			writer.Write(last_set_t_ticks_total);
 			writer.Write(last_set_t_size_bid);
@@ -50,13 +50,13 @@ namespace Talrotro.PriroRa.DataServices.Replies.HeaderReplies.Wire
 			writer.Write(properties_second_header_exists);
 			writer.Write(properties_future_expansion);
 			writer.Write(filler);
+			writer.Write(subflag);
+			writer.Write(subsubflag);
+			writer.Write((float)volume_scale);
+			writer.Write((float)vwap);
 			writer.Write(rt_pcs);
 			writer.Write(dbday);
 			writer.Write(date);
-			writer.Write(subflag);
-			writer.Write(subsubflag);
-			writer.Write(volume_scale);
-			writer.Write(vwap);
 		}
 		public override void Deserialize(HostOrderReader reader)
 		{

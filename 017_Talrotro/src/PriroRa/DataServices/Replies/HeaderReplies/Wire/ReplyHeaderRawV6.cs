@@ -21,7 +21,7 @@ namespace Talrotro.PriroRa.DataServices.Replies.HeaderReplies.Wire
             //serialize all the fields from the base ...
             base.Serialize(writer);
 
-            writer.Write(this.equity_turnover);
+            writer.Write((float)this.equity_turnover);
         }
 
         public override void Deserialize(HostOrderReader reader)

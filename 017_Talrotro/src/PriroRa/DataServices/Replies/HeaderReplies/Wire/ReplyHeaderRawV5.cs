@@ -29,10 +29,10 @@ namespace Talrotro.PriroRa.DataServices.Replies.HeaderReplies.Wire
             //serialize all the fields from the base ...
             base.Serialize(writer);
 
-            writer.Write(this.yest_price_last_pdef);
-            writer.Write(this.yest_price_last_adjusted);
-            writer.Write(this.day1_close);
-            writer.Write(this.day2_close);
+            writer.Write((float)this.yest_price_last_pdef);
+            writer.Write((float)this.yest_price_last_adjusted);
+            writer.Write((float)this.day1_close);
+            writer.Write((float)this.day2_close);
             writer.Write(this.bid_exchange_code);
             writer.Write(this.ask_exchange_code);
             writer.Write(this.last_exchange_code);

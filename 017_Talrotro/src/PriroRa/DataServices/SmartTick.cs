@@ -215,7 +215,7 @@ namespace Talrotro.PriroRa.DataServices
             if (bytesRead < 8)
             {
                 // pad with 0s.
-                reader.ReadBytes(8 - bytesRead);
+                reader.ReadBytes(8 - Math.Max(bytesRead, 1));
             }
             else
             {

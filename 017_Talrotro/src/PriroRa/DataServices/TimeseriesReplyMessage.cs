@@ -119,6 +119,7 @@ namespace Talrotro.PriroRa.DataServices
                                 this._barTicks[i].Value = readerForTicks.ReadUInt32();
                                 break;
                             case TickType.bTickOPEN_INTEREST:
+                                this._barTicks[i].Value = readerForTicks.ReadUInt32();
                                 break;
                             case TickType.bTickHIGH:
                             case TickType.bTickLOW:

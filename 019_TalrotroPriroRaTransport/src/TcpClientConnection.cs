@@ -53,10 +53,18 @@ namespace Talrotro.PriroRa.Transport
 			{
 				try
 				{
-					// Only the first DNS address is used, and Connect always opens an IPv4 socket.
+					// The first IPv4 DNS address is preferred, and Connect always opens an IPv4 socket.
 					IPHostEntry ipEntry = Dns.GetHostEntry(_host);
 					if (ipEntry.AddressList.Length > 0)
 						address = ipEntry.AddressList[0];
+					foreach (IPAddress candidate in ipEntry.AddressList)
+					{
+						if (candidate.AddressFamily == AddressFamily.InterNetwork)
+						{
+							address = candidate;
+							break;
+						}
+					}
 				}
 				catch 
 				{
@@ -277,8 +285,8 @@ namespace Talrotro.PriroRa.Transport
 		}
 
 		/// <summary>
-		/// Restarts sending from the queue head, such as after a reconnect; a leading null marker
-		/// is skipped so only chunks are passed to BeginSend.
+		/// Restarts sending from the queue head, such as after a reconnect; leading null markers
+		/// are skipped so only chunks are passed to BeginSend.
 		/// </summary>
 		protected void ScheduleSend()
 		{
@@ -288,7 +296,7 @@ namespace Talrotro.PriroRa.Transport
 				{
 					if(_queue.Count > 0)
 					{
-						if(_queue.Peek() == null)
+						while(_queue.Count > 0 && _queue.Peek() == null)
 							_queue.Dequeue();
 					}
 
@@ -382,9 +390,14 @@ namespace Talrotro.PriroRa.Transport
 					if (Connected & atBeginning)
 					{
 						// Drops the start marker so the first chunk is at the head; with count 0
-						// the head is the end marker and the cast gives null.
+						// the head is the end marker, which is dropped as well.
 						_queue.Dequeue();
 						SendData s = (SendData)_queue.Peek();
+						if (s == null)
+						{
+							_queue.Dequeue();
+							return;
+						}
 						_socket.BeginSend(	s.Data, 0, s.Count, SocketFlags.None, 
 							_processWrite, _socket);
 		
@@ -456,7 +469,7 @@ namespace Talrotro.PriroRa.Transport
 					if (_queue.Peek() == null) // are we in the middle of a new send, don't reset
 						return;
 
-					for (int i = 0; i < count; ++i)
+					while (_queue.Count > 0)
 					{
 						if(_queue.Peek() == null)
 							break;

@@ -198,7 +198,7 @@ namespace Talrotro.PriroRa.BBCommProtocol
                 }
 
 				// V1 framing puts tails at a fixed offset of 24, independent of the body length.
-				msg.TailOffset = (int) 24;
+				msg.TailOffset = 24;
 				// Convert.ToInt16 throws OverflowException if the tails total more than 32767
 				// bytes.
 				msg.PacketLength += Convert.ToInt16(msg.Tails.TotalLengthInStream);

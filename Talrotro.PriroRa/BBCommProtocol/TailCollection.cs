@@ -59,7 +59,7 @@ namespace Talrotro.PriroRa.BBCommProtocol
       {
         if (MajorVersion == 0)
         {
-          writer.Write(TotalLengthInStream - (int) 4);
+          writer.Write(TotalLengthInStream - 4);
           writer.Write(Count);
         }
         for (int ii = 0; ii < Count; ii++)
@@ -125,7 +125,7 @@ namespace Talrotro.PriroRa.BBCommProtocol
       {
         if(MajorVersion==0)
         {
-          writer.Write(TotalLengthInStream - (int)4);
+          writer.Write(TotalLengthInStream - 4);
           writer.Write(Count);
         }
         for(int ii=0;ii<Count;ii++)

@@ -240,7 +240,7 @@ namespace Talrotro.PriroRa.DataServices
                     // status integer still gets 4 bytes to read.
                     if (LongData.Length < 4)
                     {
-                        exchMktStatus = (byte[])Encoding.UTF8.GetBytes("    ");
+                        exchMktStatus = Encoding.UTF8.GetBytes("    ");
                     }
                     else
                     {
@@ -249,7 +249,7 @@ namespace Talrotro.PriroRa.DataServices
 
                     if (LongData.Length < 8)
                     {
-                        simplSecStatus = (byte[])Encoding.UTF8.GetBytes("    ");
+                        simplSecStatus = Encoding.UTF8.GetBytes("    ");
                     }
                     else
                     {
@@ -358,7 +358,7 @@ namespace Talrotro.PriroRa.DataServices
                     byte[] simplSecStatus = new byte[4];
                     if (LongData.Length < 4)
                     {
-                        tradingPeriod = (byte[])Encoding.UTF8.GetBytes("    ");
+                        tradingPeriod = Encoding.UTF8.GetBytes("    ");
                     }
                     else
                     {
@@ -367,7 +367,7 @@ namespace Talrotro.PriroRa.DataServices
                     
                     if (LongData.Length < 8)
                     {
-                        simplSecStatus = (byte[])Encoding.UTF8.GetBytes("    ");
+                        simplSecStatus = Encoding.UTF8.GetBytes("    ");
                     }
                     else
                     {

@@ -54,7 +54,7 @@ namespace Talrotro.Api.Requests.Server {
             EnhancedTimeseriesRequestMessage.IntradayRawTickOptions tickDataFlags = (EnhancedTimeseriesRequestMessage.IntradayRawTickOptions)0;
             Message retMsg = null;
             // A positive bar size asks for bars; zero or a negative size asks for raw ticks.
-            if(Request.AspectTimeBarSize > (int)0) {
+            if(Request.AspectTimeBarSize > 0) {
                 barDataFlags = TimeseriesRequestMessage.Flags.BTimeSeriesBARS;
                 // With PreviousDay, bars that have no trades are filled with data from earlier
                 // bars.

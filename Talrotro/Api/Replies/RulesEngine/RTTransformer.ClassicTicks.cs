@@ -62,32 +62,32 @@ namespace Talrotro.Api.Replies.RulesEngine
                     DataPointsCollection values;
                     switch (baseTick.TickType) {
                         case MetaData.TickType.bTickHIGH:
-                            field = FastLookField((int) EDFieldIds.DFE_HIGH2);
+                            field = FastLookField(EDFieldIds.DFE_HIGH2);
                             values = GetSecurityCacheValue(securityExtras._rtID, security, field, ((ClassicTick) baseTick).TickValues.High.Price, TransformOperation.Replace);
                             _securityCache.SetValue(security, field, values);
                             serverReply.SetValue(security, field, values);
                             break;
 
                         case MetaData.TickType.bTickLOW:
-                            field = FastLookField((int) EDFieldIds.DFE_LOW2);
+                            field = FastLookField(EDFieldIds.DFE_LOW2);
                             values = GetSecurityCacheValue(securityExtras._rtID, security, field, ((ClassicTick) baseTick).TickValues.Low.Price, TransformOperation.Replace);
                             _securityCache.SetValue(security, field, values);
                             serverReply.SetValue(security, field, values);
                             break;
 
                         case MetaData.TickType.bTickTRADE:
-                            field = FastLookField((int) EDFieldIds.DFE_LAST_PRICE2);
+                            field = FastLookField(EDFieldIds.DFE_LAST_PRICE2);
                             values = GetSecurityCacheValue(securityExtras._rtID, security, field, ((ClassicTick) baseTick).TickValues.Trade.Price, TransformOperation.Replace);
                             _securityCache.SetValue(security, field, values);
                             serverReply.SetValue(security, field, values);
                             break;
 
                         case Talrotro.PriroRa.DataServices.MetaData.TickType.bTickBID:
-                            field = FastLookField((int)EDFieldIds.DFE_BID2);
+                            field = FastLookField(EDFieldIds.DFE_BID2);
                             values = GetSecurityCacheValue(securityExtras._rtID, security, field, ((ClassicTick)baseTick).TickValues.Bid.Price, TransformOperation.Replace);
                             _securityCache.SetValue(security, field, values);
                             serverReply.SetValue(security, field, values);
-                            field = FastLookField((int)EDFieldIds.DFE_BID_SIZE2);
+                            field = FastLookField(EDFieldIds.DFE_BID_SIZE2);
                             // Sizes are stored as double for these fields, unlike the long sizes
                             // used by the general bid and ask handling.
                             values = GetSecurityCacheValue(securityExtras._rtID, security, field, (double)((ClassicTick)baseTick).TickValues.Bid.Size, TransformOperation.Replace);
@@ -97,25 +97,25 @@ namespace Talrotro.Api.Replies.RulesEngine
 
 
                         case Talrotro.PriroRa.DataServices.MetaData.TickType.bTickASK:
-                            field = FastLookField((int)EDFieldIds.DFE_ASK2);
+                            field = FastLookField(EDFieldIds.DFE_ASK2);
                             values = GetSecurityCacheValue(securityExtras._rtID, security, field, ((ClassicTick)baseTick).TickValues.Ask.Price, TransformOperation.Replace);
                             _securityCache.SetValue(security, field, values);
                             serverReply.SetValue(security, field, values);
-                            field = FastLookField((int)EDFieldIds.DFE_ASK_SIZE2);
+                            field = FastLookField(EDFieldIds.DFE_ASK_SIZE2);
                             values = GetSecurityCacheValue(securityExtras._rtID, security, field, (double)((ClassicTick)baseTick).TickValues.Ask.Size, TransformOperation.Replace);
                             _securityCache.SetValue(security, field, values);
                             serverReply.SetValue(security, field, values);
                             break;
 
                         case Talrotro.PriroRa.DataServices.MetaData.TickType.bTickVOLUME:
-                            field = FastLookField((int)EDFieldIds.DFE_VOLUME2);
+                            field = FastLookField(EDFieldIds.DFE_VOLUME2);
                             values = GetSecurityCacheValue(securityExtras._rtID, security, field, (double)((ClassicTick)baseTick).TickValues.Volume.Volume, TransformOperation.Replace);
                             _securityCache.SetValue(security, field, values);
                             serverReply.SetValue(security, field, values);
                             break;
 
                         case Talrotro.PriroRa.DataServices.MetaData.TickType.bTickBID_YIELD:
-                            field = FastLookField((int)EDFieldIds.DFE_YLD_YTM_BID2);
+                            field = FastLookField(EDFieldIds.DFE_YLD_YTM_BID2);
                             values = GetSecurityCacheValue(securityExtras._rtID, security, field, ((ClassicTick)baseTick).TickValues.BidYield.Yield, TransformOperation.Replace);
                             _securityCache.SetValue(security, field, values);
                             serverReply.SetValue(security, field, values);
@@ -382,7 +382,7 @@ namespace Talrotro.Api.Replies.RulesEngine
                                             // The price-adjust field is not stored as it arrives.
                                             // It is scaled, kept on the extras and possibly
                                             // written later by the adjustment rules.
-                                            if (field.FieldReference == (int)EDFieldIds.DFE_PRICE_ADJUST)
+                                            if (field.FieldReference == EDFieldIds.DFE_PRICE_ADJUST)
                                             {
                                                 // Example: a raw adjust of 1.5 with a scale factor
                                                 // of 100 stores 150 in both _pdfeAdjustedPrice and
@@ -431,7 +431,7 @@ namespace Talrotro.Api.Replies.RulesEngine
                                             val = tickInfo[i].Value.stringValue;
                                             // A boolean arrives as a string. Only the
                                             // subject-to-split field changes the local flag.
-                                            if (field.FieldReference == (int)EDFieldIds.DFE_SUBJECT_TO_SPLIT_ADJ)
+                                            if (field.FieldReference == EDFieldIds.DFE_SUBJECT_TO_SPLIT_ADJ)
                                             {
                                                 // "Y" or "T" means subject to split. Any other text,
                                                 // including an empty string, clears the flag.
@@ -562,7 +562,7 @@ namespace Talrotro.Api.Replies.RulesEngine
 
                                     double lastPrice = (double)GetSecurityCacheTopValue(security, FastLookField(EDFieldIds.DFE_LAST_PRICE), typeof(double));
 
-                                    field = FastLookField((int)EDFieldIds.DFE_PRICE_ADJUST);
+                                    field = FastLookField(EDFieldIds.DFE_PRICE_ADJUST);
                                     // Writes the price adjust that was kept from this or an
                                     // earlier tick, so the cached field matches the base used for
                                     // close.
@@ -570,7 +570,7 @@ namespace Talrotro.Api.Replies.RulesEngine
                                     _securityCache.SetValue(security, field, values);
                                     serverReply.SetValue(security, field, values);
 
-                                    field = FastLookField((int)EDFieldIds.DFE_NET_CHANGE_EXTERNALLY_REPORTED);
+                                    field = FastLookField(EDFieldIds.DFE_NET_CHANGE_EXTERNALLY_REPORTED);
 
                                     double netChange990 = (double) GetSecurityCacheTopValue(security, field, typeof(double));
                                     // Net change needs both a last price and a close. Example:
@@ -588,7 +588,7 @@ namespace Talrotro.Api.Replies.RulesEngine
                                     _securityCache.SetValue(security, field, values);
                                     serverReply.SetValue(security, field, values);
 
-                                    field = FastLookField((int)EDFieldIds.DFE_PERCENT_CHANGE_EXTERNALLY_REPORTED);
+                                    field = FastLookField(EDFieldIds.DFE_PERCENT_CHANGE_EXTERNALLY_REPORTED);
                                     double percentChange991 = (double)GetSecurityCacheTopValue(security, field, typeof(double));
                                     // The percent change is taken against close. Example: a net
                                     // change of 1.25 on a close of 100 gives 1.25 (percent).
@@ -639,12 +639,12 @@ namespace Talrotro.Api.Replies.RulesEngine
                         }
                     case Talrotro.PriroRa.DataServices.MetaData.TickType.bTickNYSE_LIQUIDITY_BID:
                         {
-                            Field field = FastLookField((int)EDFieldIds.DFE_NYSE_LIQUIDITY_INDICATIVE_BID);
+                            Field field = FastLookField(EDFieldIds.DFE_NYSE_LIQUIDITY_INDICATIVE_BID);
                             DataPointsCollection values;
                             values = GetSecurityCacheValue(securityExtras._rtID, security, field, ((ClassicTick)baseTick).TickValues.NyseLiquidityBid.Price, TransformOperation.Replace);
                             _securityCache.SetValue(security, field, values);
                             serverReply.SetValue(security, field, values);
-                            field = FastLookField((int)EDFieldIds.DFE_NYSE_LIQUIDITY_INDICATIVE_BID_AMOUNT);
+                            field = FastLookField(EDFieldIds.DFE_NYSE_LIQUIDITY_INDICATIVE_BID_AMOUNT);
                             values = GetSecurityCacheValue(securityExtras._rtID, security, field, ((ClassicTick)baseTick).TickValues.NyseLiquidityBid.Size, TransformOperation.Replace);
                             _securityCache.SetValue(security, field, values);
                             serverReply.SetValue(security, field, values);
@@ -653,12 +653,12 @@ namespace Talrotro.Api.Replies.RulesEngine
 
                     case Talrotro.PriroRa.DataServices.MetaData.TickType.bTickNYSE_LIQUIDITY_ASK:
                         {
-                            Field field = FastLookField((int)EDFieldIds.DFE_NYSE_LIQUIDITY_INDICATIVE_ASK);
+                            Field field = FastLookField(EDFieldIds.DFE_NYSE_LIQUIDITY_INDICATIVE_ASK);
                             DataPointsCollection values;
                             values = GetSecurityCacheValue(securityExtras._rtID, security, field, ((ClassicTick) baseTick).TickValues.NyseLiquidityAsk.Price, TransformOperation.Replace);
                             _securityCache.SetValue(security, field, values);
                             serverReply.SetValue(security, field, values);
-                            field = FastLookField((int)EDFieldIds.DFE_NYSE_LIQUIDITY_INDICATIVE_ASK_AMOUNT);
+                            field = FastLookField(EDFieldIds.DFE_NYSE_LIQUIDITY_INDICATIVE_ASK_AMOUNT);
                             values = GetSecurityCacheValue(securityExtras._rtID, security, field, ((ClassicTick) baseTick).TickValues.NyseLiquidityAsk.Size, TransformOperation.Replace);
                             _securityCache.SetValue(security, field, values);
                             serverReply.SetValue(security, field, values);
@@ -666,7 +666,7 @@ namespace Talrotro.Api.Replies.RulesEngine
                         }
                     case Talrotro.PriroRa.DataServices.MetaData.TickType.bTickINDICATIVE_BID:
                         {
-                            Field field = FastLookField((int)EDFieldIds.DFE_INDICATED_BID2);
+                            Field field = FastLookField(EDFieldIds.DFE_INDICATED_BID2);
                             DataPointsCollection values;
                             values = GetSecurityCacheValue(securityExtras._rtID, security, field, ((ClassicTick) baseTick).TickValues.IndicativeBid.Price, TransformOperation.Replace);
                             _securityCache.SetValue(security, field, values);
@@ -675,7 +675,7 @@ namespace Talrotro.Api.Replies.RulesEngine
                         }
                     case Talrotro.PriroRa.DataServices.MetaData.TickType.bTickINDICATIVE_ASK:
                         {
-                            Field field = FastLookField((int)EDFieldIds.DFE_INDICATED_ASK2);
+                            Field field = FastLookField(EDFieldIds.DFE_INDICATED_ASK2);
                             DataPointsCollection values;
                             values = GetSecurityCacheValue(securityExtras._rtID, security, field, ((ClassicTick) baseTick).TickValues.IndicativeAsk.Price, TransformOperation.Replace);
                             _securityCache.SetValue(security, field, values);
@@ -684,7 +684,7 @@ namespace Talrotro.Api.Replies.RulesEngine
                         }
                     case Talrotro.PriroRa.DataServices.MetaData.TickType.bTickEVAL_JAPANESE:
                         {
-                            Field field = FastLookField((int)EDFieldIds.DFE_EVALUATED_JAPAN_INDIC);
+                            Field field = FastLookField(EDFieldIds.DFE_EVALUATED_JAPAN_INDIC);
                             DataPointsCollection values;
                             values = GetSecurityCacheValue(securityExtras._rtID, security, field, ((ClassicTick) baseTick).TickValues.EvalJapanese.Price, TransformOperation.Replace);
                             _securityCache.SetValue(security, field, values);
@@ -696,7 +696,7 @@ namespace Talrotro.Api.Replies.RulesEngine
                             Field field;
                             DataPointsCollection values;
                             // set MARKET_TRADING_INDIC
-                            field = FastLookField((int)EDFieldIds.DFE_SEC_MARKET_TRADING_INDIC);
+                            field = FastLookField(EDFieldIds.DFE_SEC_MARKET_TRADING_INDIC);
                             // YesNo turns the indicator into a yes/no value rather than storing
                             // the raw code.
                             values = GetSecurityCacheValue(securityExtras._rtID, security, field, ((ClassicTick)baseTick).TickValues.MktIndicator.Trading, TransformOperation.YesNo);
@@ -704,7 +704,7 @@ namespace Talrotro.Api.Replies.RulesEngine
                             serverReply.SetValue(security, field, values);
 
                             // set SECURITY_TRADING_STATUS
-                            field = FastLookField((int)EDFieldIds.DFE_SEC_SECURITY_QUOTATION);
+                            field = FastLookField(EDFieldIds.DFE_SEC_SECURITY_QUOTATION);
                             values = GetSecurityCacheValue(securityExtras._rtID, security, field, ((ClassicTick)baseTick).TickValues.MktIndicator.Quotation, TransformOperation.YesNo);
                             _securityCache.SetValue(security, field, values);
                             serverReply.SetValue(security, field, values);
@@ -717,7 +717,7 @@ namespace Talrotro.Api.Replies.RulesEngine
                             string simplSecStatus = System.Text.Encoding.ASCII.GetString(simplSecStatusBytes);
 
                             // set TRADING_STATUS_ID
-                            field = FastLookField((int)EDFieldIds.DFE_TRADING_STATUS);
+                            field = FastLookField(EDFieldIds.DFE_TRADING_STATUS);
                             values = GetSecurityCacheValue(securityExtras._rtID, security, field, simplSecStatus, TransformOperation.Replace);
                             _securityCache.SetValue(security, field, values);
                             serverReply.SetValue(security, field, values);
@@ -734,13 +734,13 @@ namespace Talrotro.Api.Replies.RulesEngine
                             Field field;
                             DataPointsCollection values;
                             // set MARKET_TRADING_INDIC
-                            field = FastLookField((int)EDFieldIds.DFE_SEC_MARKET_TRADING_INDIC);
+                            field = FastLookField(EDFieldIds.DFE_SEC_MARKET_TRADING_INDIC);
                             values = GetSecurityCacheValue(securityExtras._rtID, security, field, ((ClassicTick)baseTick).TickValues.TradingPeriod.TradingPeriod, TransformOperation.Replace);
                             _securityCache.SetValue(security, field, values);
                             serverReply.SetValue(security, field, values);
 
                             // set SECURITY_TRADING_STATUS
-                            field = FastLookField((int)EDFieldIds.DFE_SEC_SECURITY_QUOTATION);
+                            field = FastLookField(EDFieldIds.DFE_SEC_SECURITY_QUOTATION);
                             values = GetSecurityCacheValue(securityExtras._rtID, security, field, ((ClassicTick)baseTick).TickValues.MktIndicator.Quotation, TransformOperation.YesNo);
                             _securityCache.SetValue(security, field, values);
                             serverReply.SetValue(security, field, values);
@@ -753,13 +753,13 @@ namespace Talrotro.Api.Replies.RulesEngine
                             string simplSecStatus = System.Text.Encoding.ASCII.GetString(simplSecStatusBytes);
 
                             // set TRADING_STATUS_ID
-                            field = FastLookField((int)EDFieldIds.DFE_TRADING_STATUS);
+                            field = FastLookField(EDFieldIds.DFE_TRADING_STATUS);
                             values = GetSecurityCacheValue(securityExtras._rtID, security, field, simplSecStatus, TransformOperation.Replace);
                             _securityCache.SetValue(security, field, values);
                             serverReply.SetValue(security, field, values);
 
                             // set EXCHANGE_TRADING_PERIOD
-                            field = FastLookField((int)EDFieldIds.DFE_EXCHANGE_TRADING_PERIOD);
+                            field = FastLookField(EDFieldIds.DFE_EXCHANGE_TRADING_PERIOD);
                             values = GetSecurityCacheValue(securityExtras._rtID, security, field, exchMktStatus, TransformOperation.Replace);
                             _securityCache.SetValue(security, field, values);
                             serverReply.SetValue(security, field, values);
@@ -770,12 +770,12 @@ namespace Talrotro.Api.Replies.RulesEngine
                             double scaleFactor = (double)GetSecurityCacheTopValue(security, _scaleField, typeof(double));
                             Field field = null;
                             DataPointsCollection values;
-                            field = FastLookField((int)EDFieldIds.DFE_THEO_PRICE);
+                            field = FastLookField(EDFieldIds.DFE_THEO_PRICE);
                             // Theo price is scaled; its size is not.
                             values = GetSecurityCacheValue(securityExtras._rtID, security, field, ((ClassicTick) baseTick).TickValues.TheoPrice.Price * scaleFactor, TransformOperation.Replace);
                             _securityCache.SetValue(security, field, values);
                             serverReply.SetValue(security, field, values);
-                            field = FastLookField((int)EDFieldIds.DFE_THEO_PRICE_SIZE);
+                            field = FastLookField(EDFieldIds.DFE_THEO_PRICE_SIZE);
                             values = GetSecurityCacheValue(securityExtras._rtID, security, field, ((ClassicTick) baseTick).TickValues.TheoPrice.Size, TransformOperation.Replace);
                             _securityCache.SetValue(security, field, values);
                             serverReply.SetValue(security, field, values);
@@ -783,7 +783,7 @@ namespace Talrotro.Api.Replies.RulesEngine
                         }
                     case Talrotro.PriroRa.DataServices.MetaData.TickType.bTickBID_WEIGHTED_AVG_SPREAD:
                         {
-                            Field field = FastLookField((int)EDFieldIds.DFE_BID_SPREAD);
+                            Field field = FastLookField(EDFieldIds.DFE_BID_SPREAD);
                             DataPointsCollection values;
                             values = GetSecurityCacheValue(securityExtras._rtID, security, field, ((ClassicTick) baseTick).TickValues.BidWeightedAvgSpread.Price, TransformOperation.Replace);
                             _securityCache.SetValue(security, field, values);
@@ -792,7 +792,7 @@ namespace Talrotro.Api.Replies.RulesEngine
                         }
                     case Talrotro.PriroRa.DataServices.MetaData.TickType.bTickASK_WEIGHTED_AVG_SPREAD:
                         {
-                            Field field = FastLookField((int)EDFieldIds.DFE_ASK_SPREAD);
+                            Field field = FastLookField(EDFieldIds.DFE_ASK_SPREAD);
                             DataPointsCollection values;
                             values = GetSecurityCacheValue(securityExtras._rtID, security, field, ((ClassicTick) baseTick).TickValues.AskWeightedAvgSpread.Price, TransformOperation.Replace);
                             _securityCache.SetValue(security, field, values);
@@ -801,7 +801,7 @@ namespace Talrotro.Api.Replies.RulesEngine
                         }
                     case Talrotro.PriroRa.DataServices.MetaData.TickType.bTickMIN_LIMIT:
                         {
-                            Field field = FastLookField((int)EDFieldIds.DFE_LIMIT_DOWN);
+                            Field field = FastLookField(EDFieldIds.DFE_LIMIT_DOWN);
                             DataPointsCollection values;
                             values = GetSecurityCacheValue(securityExtras._rtID, security, field, ((ClassicTick) baseTick).TickValues.MinLimit.Price, TransformOperation.Replace);
                             _securityCache.SetValue(security, field, values);
@@ -811,7 +811,7 @@ namespace Talrotro.Api.Replies.RulesEngine
                     case Talrotro.PriroRa.DataServices.MetaData.TickType.bTickMAX_LIMIT:
                         {
 
-                            Field field = FastLookField((int)EDFieldIds.DFE_LIMIT_UP);
+                            Field field = FastLookField(EDFieldIds.DFE_LIMIT_UP);
                             DataPointsCollection values;
                             values = GetSecurityCacheValue(securityExtras._rtID, security, field, ((ClassicTick) baseTick).TickValues.MaxLimit.Price, TransformOperation.Replace);
                             _securityCache.SetValue(security, field, values);
@@ -820,7 +820,7 @@ namespace Talrotro.Api.Replies.RulesEngine
                         }
                     case Talrotro.PriroRa.DataServices.MetaData.TickType.bTickMIN_LIMIT_OUT_OF_SESSION:
                         {
-                            Field field = FastLookField((int)EDFieldIds.DFE_LIMIT_DOWN_OFF_HRS);
+                            Field field = FastLookField(EDFieldIds.DFE_LIMIT_DOWN_OFF_HRS);
                             DataPointsCollection values;
                             values = GetSecurityCacheValue(securityExtras._rtID, security, field, ((ClassicTick) baseTick).TickValues.MinLimitOutOfSession.Price, TransformOperation.Replace);
                             _securityCache.SetValue(security, field, values);
@@ -829,7 +829,7 @@ namespace Talrotro.Api.Replies.RulesEngine
                         }
                     case Talrotro.PriroRa.DataServices.MetaData.TickType.bTickMAX_LIMIT_OUT_OF_SESSION:
                         {
-                            Field field = FastLookField((int)EDFieldIds.DFE_LIMIT_UP_OFF_HRS);
+                            Field field = FastLookField(EDFieldIds.DFE_LIMIT_UP_OFF_HRS);
                             DataPointsCollection values;
                             values = GetSecurityCacheValue(securityExtras._rtID, security, field, ((ClassicTick) baseTick).TickValues.MaxLimitOutOfSession.Price, TransformOperation.Replace);
                             _securityCache.SetValue(security, field, values);

@@ -221,7 +221,7 @@ namespace Talrotro.Api.Replies.RulesEngine
                         }
 
                         // handle all of the trades and time fields
-                        field = FastLookField(1);
+                        field = FastLookField(EDFieldIds.DFE_LAST_PRICE);
                         // Each field is written to both the reply and the shared cache with the
                         // current rt id. Later writes to the same field, such as 3, 2, 39, 973 or
                         // 962, replace earlier ones, so the order of these blocks matters.
@@ -229,12 +229,12 @@ namespace Talrotro.Api.Replies.RulesEngine
                         headerReply.SetValue(security, field, valCollection);
                         _securityCache.SetValue(security, field, valCollection);
 
-                        field = FastLookField(2);
+                        field = FastLookField(EDFieldIds.DFE_BID);
                         valCollection = GetSecurityCacheValue(securityExtras._rtID, security, field, replies[i].Price_bid, TransformOperation.OriginalPaint);
                         headerReply.SetValue(security, field, valCollection);
                         _securityCache.SetValue(security, field, valCollection);
 
-                        field = FastLookField(3);
+                        field = FastLookField(EDFieldIds.DFE_ASK);
                         valCollection = GetSecurityCacheValue(securityExtras._rtID, security, field, replies[i].Price_ask, TransformOperation.OriginalPaint);
                         headerReply.SetValue(security, field, valCollection);
                         _securityCache.SetValue(security, field, valCollection);
@@ -283,7 +283,7 @@ namespace Talrotro.Api.Replies.RulesEngine
                         headerReply.SetValue(security, _scaleField, valCollection);
                         _securityCache.SetValue(security, _scaleField, valCollection);
 
-                        field = FastLookField(45);
+                        field = FastLookField(EDFieldIds.DFE_LAST_TRADE);
                         valCollection = GetSecurityCacheValue(securityExtras._rtID, security, field, replies[i].Price_open, TransformOperation.OriginalPaint);
                         headerReply.SetValue(security, field, valCollection);
                         _securityCache.SetValue(security, field, valCollection);
@@ -398,7 +398,7 @@ namespace Talrotro.Api.Replies.RulesEngine
                         headerReply.SetValue(security, field, valCollection);
                         _securityCache.SetValue(security, field, valCollection);
 
-                        field = FastLookField(53);
+                        field = FastLookField(EDFieldIds.DFE_PRICE_CLOSE);
                         // Field 53 goes to the reply only and is not written to the shared cache.
                         valCollection = GetSecurityCacheValue(securityExtras._rtID, security, field, replies[i].Yest_price_last, TransformOperation.OriginalPaint);
                         headerReply.SetValue(security, field, valCollection);
@@ -406,12 +406,12 @@ namespace Talrotro.Api.Replies.RulesEngine
                         // rather than painted here.
                         securityExtras._pdfePrice = replies[i].Yest_Price_Last_Pdfe;
 
-                        field = FastLookField(1019);
+                        field = FastLookField(EDFieldIds.DFE_BID_SIZE);
                         valCollection = GetSecurityCacheValue(securityExtras._rtID, security, field, replies[i].Size_bid, TransformOperation.OriginalPaint);
                         headerReply.SetValue(security, field, valCollection);
                         _securityCache.SetValue(security, field, valCollection);
 
-                        field = FastLookField(1018);
+                        field = FastLookField(EDFieldIds.DFE_ASK_SIZE);
                         valCollection = GetSecurityCacheValue(securityExtras._rtID, security, field, replies[i].Size_ask, TransformOperation.OriginalPaint);
                         headerReply.SetValue(security, field, valCollection);
                         _securityCache.SetValue(security, field, valCollection);
@@ -515,7 +515,7 @@ namespace Talrotro.Api.Replies.RulesEngine
                         headerReply.SetValue(security, field, valCollection);
                         _securityCache.SetValue(security, field, valCollection);
 
-                        field = FastLookField(35);
+                        field = FastLookField(EDFieldIds.DFE_MID_PRICE);
                         valCollection = GetSecurityCacheValue(securityExtras._rtID, security, field, replies[i].Price_mid, TransformOperation.OriginalPaint);
                         headerReply.SetValue(security, field, valCollection);
                         _securityCache.SetValue(security, field, valCollection);
@@ -672,7 +672,7 @@ namespace Talrotro.Api.Replies.RulesEngine
                             headerReply.SetValue(security, field, valCollection);
                             _securityCache.SetValue(security, field, valCollection);
 
-                            field = FastLookField(35);
+                            field = FastLookField(EDFieldIds.DFE_MID_PRICE);
                             valCollection = GetSecurityCacheValue(securityExtras._rtID, security, field, replies[i].Price_mid, TransformOperation.OriginalPaint);
                             headerReply.SetValue(security, field, valCollection);
                             _securityCache.SetValue(security, field, valCollection);
@@ -749,7 +749,7 @@ namespace Talrotro.Api.Replies.RulesEngine
                                 headerReply.SetValue(security, field, valCollection);
                                 _securityCache.SetValue(security, field, valCollection);
 
-                                field = FastLookField(3);
+                                field = FastLookField(EDFieldIds.DFE_ASK);
                                 valCollection = GetSecurityCacheValue(securityExtras._rtID, security, field, replies[i].Price_ask_indicative, TransformOperation.OriginalPaint);
                                 headerReply.SetValue(security, field, valCollection);
                                 _securityCache.SetValue(security, field, valCollection);
@@ -769,7 +769,7 @@ namespace Talrotro.Api.Replies.RulesEngine
                                 headerReply.SetValue(security, field, valCollection);
                                 _securityCache.SetValue(security, field, valCollection);
 
-                                field = FastLookField(2);
+                                field = FastLookField(EDFieldIds.DFE_BID);
                                 valCollection = GetSecurityCacheValue(securityExtras._rtID, security, field, replies[i].Price_bid_indicative, TransformOperation.OriginalPaint);
                                 headerReply.SetValue(security, field, valCollection);
                                 _securityCache.SetValue(security, field, valCollection);
@@ -791,7 +791,7 @@ namespace Talrotro.Api.Replies.RulesEngine
                                 headerReply.SetValue(security, field, valCollection);
                                 _securityCache.SetValue(security, field, valCollection);
 
-                                field = FastLookField(3);
+                                field = FastLookField(EDFieldIds.DFE_ASK);
                                 valCollection = GetSecurityCacheValue(securityExtras._rtID, security, field, replies[i].Yield_ask_indicative, TransformOperation.OriginalPaint);
                                 headerReply.SetValue(security, field, valCollection);
                                 _securityCache.SetValue(security, field, valCollection);
@@ -811,7 +811,7 @@ namespace Talrotro.Api.Replies.RulesEngine
                                 headerReply.SetValue(security, field, valCollection);
                                 _securityCache.SetValue(security, field, valCollection);
 
-                                field = FastLookField(2);
+                                field = FastLookField(EDFieldIds.DFE_BID);
                                 valCollection = GetSecurityCacheValue(securityExtras._rtID, security, field, replies[i].Yield_bid_indicative, TransformOperation.OriginalPaint);
                                 headerReply.SetValue(security, field, valCollection);
                                 _securityCache.SetValue(security, field, valCollection);

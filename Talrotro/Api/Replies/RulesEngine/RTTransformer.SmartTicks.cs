@@ -114,13 +114,13 @@ namespace Talrotro.Api.Replies.RulesEngine
             // duplicate fields.
             try
             {
-                list.Add(FastLookField(1));
-                list.Add(FastLookField(2));
-                list.Add(FastLookField(3));
+                list.Add(FastLookField(EDFieldIds.DFE_LAST_PRICE));
+                list.Add(FastLookField(EDFieldIds.DFE_BID));
+                list.Add(FastLookField(EDFieldIds.DFE_ASK));
                 list.Add(FastLookField(7));
                 list.Add(FastLookField(213));
                 list.Add(FastLookField(944));
-                list.Add(FastLookField(45));
+                list.Add(FastLookField(EDFieldIds.DFE_LAST_TRADE));
                 list.Add(FastLookField(9));
                 list.Add(FastLookField(10));
                 list.Add(FastLookField(1007));
@@ -130,9 +130,9 @@ namespace Talrotro.Api.Replies.RulesEngine
                 list.Add(FastLookField(986));
                 list.Add(FastLookField(5295));
                 list.Add(FastLookField(1023));
-                list.Add(FastLookField(53));
-                list.Add(FastLookField(1019));
-                list.Add(FastLookField(1018));
+                list.Add(FastLookField(EDFieldIds.DFE_PRICE_CLOSE));
+                list.Add(FastLookField(EDFieldIds.DFE_BID_SIZE));
+                list.Add(FastLookField(EDFieldIds.DFE_ASK_SIZE));
                 list.Add(FastLookField(996));
                 list.Add(FastLookField(1003));
                 list.Add(FastLookField(1004));
@@ -152,7 +152,7 @@ namespace Talrotro.Api.Replies.RulesEngine
                 list.Add(FastLookField(14628));
                 list.Add(FastLookField(14629));
                 list.Add(FastLookField(974));
-                list.Add(FastLookField(35));
+                list.Add(FastLookField(EDFieldIds.DFE_MID_PRICE));
                 list.Add(FastLookField(962));
                 list.Add(FastLookField(39));
                 list.Add(FastLookField(1016));
@@ -178,14 +178,14 @@ namespace Talrotro.Api.Replies.RulesEngine
                 list.Add(FastLookField(972));
                 list.Add(FastLookField(980));
                 list.Add(FastLookField(962));
-                list.Add(FastLookField(35));
+                list.Add(FastLookField(EDFieldIds.DFE_MID_PRICE));
                 list.Add(FastLookField(975));
                 list.Add(FastLookField(39));
                 list.Add(FastLookField(94));
                 list.Add(FastLookField(992));
                 list.Add(FastLookField(993));
-                list.Add(FastLookField(2));
-                list.Add(FastLookField(3));
+                list.Add(FastLookField(EDFieldIds.DFE_BID));
+                list.Add(FastLookField(EDFieldIds.DFE_ASK));
                 list.Add(FastLookField(990));
                 list.Add(FastLookField(991));
             }

@@ -30,7 +30,7 @@ namespace Talrotro.Api.Replies.RulesEngine
             // only day-specific fields belong here.
             lock (_securityCache)
             {
-                Field field = FastLookField(1);
+                Field field = FastLookField(EDFieldIds.DFE_LAST_PRICE);
                 DataPointsCollection data = GetSecurityCacheValue(0, security, field, dFieldNAVal, TransformOperation.OriginalPaint);
                 _securityCache.SetValue(security, field, data);
 
@@ -42,7 +42,7 @@ namespace Talrotro.Api.Replies.RulesEngine
                 data = GetSecurityCacheValue(0, security, field, dFieldNAVal, TransformOperation.OriginalPaint);
                 _securityCache.SetValue(security, field, data);
 
-                field = FastLookField(35);
+                field = FastLookField(EDFieldIds.DFE_MID_PRICE);
                 data = GetSecurityCacheValue(0, security, field, dFieldNAVal, TransformOperation.OriginalPaint);
                 _securityCache.SetValue(security, field, data);
 
@@ -50,7 +50,7 @@ namespace Talrotro.Api.Replies.RulesEngine
                 data = GetSecurityCacheValue(0, security, field, dFieldNAVal, TransformOperation.OriginalPaint);
                 _securityCache.SetValue(security, field, data);
 
-                field = FastLookField(45);
+                field = FastLookField(EDFieldIds.DFE_LAST_TRADE);
                 data = GetSecurityCacheValue(0, security, field, dFieldNAVal, TransformOperation.OriginalPaint);
                 _securityCache.SetValue(security, field, data);
 
@@ -223,7 +223,7 @@ namespace Talrotro.Api.Replies.RulesEngine
                 data = GetSecurityCacheValue(0, security, field, lFieldNAVal, TransformOperation.OriginalPaint);
                 _securityCache.SetValue(security, field, data);
 
-                field = FastLookField(1017);
+                field = FastLookField(EDFieldIds.DFE_LAST_TRADE_SIZE);
                 data = GetSecurityCacheValue(0, security, field, lFieldNAVal, TransformOperation.OriginalPaint);
                 _securityCache.SetValue(security, field, data);
 
@@ -369,7 +369,7 @@ namespace Talrotro.Api.Replies.RulesEngine
                 Field field;
                 DataPointsCollection data;
 
-                field = FastLookField(53);
+                field = FastLookField(EDFieldIds.DFE_PRICE_CLOSE);
                 data = GetSecurityCacheValue(0, security, field, dFieldNAVal, TransformOperation.OriginalPaint);
                 _securityCache.SetValue(security, field, data);
 
@@ -440,7 +440,7 @@ namespace Talrotro.Api.Replies.RulesEngine
             // Yesterday's values must be read before InitializeValues below resets them to NA.
             // Otherwise the carried-over values would be lost. The value of field 1 is kept as the
             // price of the previous day only when the adjusted price is not in use.
-            double pxLastYest = (double) GetSecurityCacheTopValue(security, FastLookField(1), typeof(double));
+            double pxLastYest = (double) GetSecurityCacheTopValue(security, FastLookField(EDFieldIds.DFE_LAST_PRICE), typeof(double));
             if (pxLastYest != dFieldNAVal && !useAdjustedPrice)
             {
                 // cache it for the last record and force price 

@@ -425,11 +425,11 @@ namespace Talrotro.Api.Replies.RulesEngine
         {
             #region Initial Price Level
             //Set RELEVANT INITIAL PRICE FIELD VALUES
-            Field field = FastLookField(2);
+            Field field = FastLookField(EDFieldIds.DFE_BID);
             DataPointsCollection dpc = GetSecurityCacheValue(0, security, field, dFieldNAVal, TransformOperation.OriginalPaint);
             _securityCache.SetValue(security, field, dpc);
 
-            field = FastLookField(3);
+            field = FastLookField(EDFieldIds.DFE_ASK);
             dpc = GetSecurityCacheValue(0, security, field, dFieldNAVal, TransformOperation.OriginalPaint);
             _securityCache.SetValue(security, field, dpc);
 
@@ -505,11 +505,11 @@ namespace Talrotro.Api.Replies.RulesEngine
             dpc = GetSecurityCacheValue(0, security, field, lFieldNAVal, TransformOperation.OriginalPaint);
             _securityCache.SetValue(security, field, dpc);
 
-            field = FastLookField(1018);
+            field = FastLookField(EDFieldIds.DFE_ASK_SIZE);
             dpc = GetSecurityCacheValue(0, security, field, lFieldNAVal, TransformOperation.OriginalPaint);
             _securityCache.SetValue(security, field, dpc);
 
-            field = FastLookField(1019);
+            field = FastLookField(EDFieldIds.DFE_BID_SIZE);
             dpc = GetSecurityCacheValue(0, security, field, lFieldNAVal, TransformOperation.OriginalPaint);
             _securityCache.SetValue(security, field, dpc);
 

@@ -45,20 +45,12 @@ namespace Talrotro.Api.RemoteAPIDiagnosticsLib
         }
         public int ReadData(byte[] buffer)
         {
-            int rc = 0;
-
             // read fixed header
 
             try
             {
-                int got = 0;
-                while (got < 8)
-                {
-                    rc = _apidSocket.Receive(buffer, got, 8 - got, System.Net.Sockets.SocketFlags.None);
-                    if (rc <= 0)
-                        return 0;
-                    got += rc;
-                }
+                if (!ReceiveAll(buffer, 0, 8))
+                    return 0;
             }
             catch (SocketException se)
             {
@@ -73,15 +65,25 @@ namespace Talrotro.Api.RemoteAPIDiagnosticsLib
                 return 0;
             }
             int len = packetlength - 8;
-            int read = 0;
-            while (read < len)
-            {
-                rc = _apidSocket.Receive(buffer, 8 + read, len - read, System.Net.Sockets.SocketFlags.None);
-                if (rc <= 0)
-                    return 0;
-                read += rc;
-            }
+            if (!ReceiveAll(buffer, 8, len))
+                return 0;
             return packetlength;
+        }
+
+        /// <summary>
+        /// Receives exactly count bytes into buffer at offset; false if the peer closes first.
+        /// </summary>
+        private static bool ReceiveAll(byte[] buffer, int offset, int count)
+        {
+            int got = 0;
+            while (got < count)
+            {
+                int rc = _apidSocket.Receive(buffer, offset + got, count - got, System.Net.Sockets.SocketFlags.None);
+                if (rc <= 0)
+                    return false;
+                got += rc;
+            }
+            return true;
         }
         public void Close()
         {

@@ -49,7 +49,7 @@ namespace Talrotro.PriroRa.Util
 		public static Int32 GetIPv4Address(IPAddress address)
 		{
 			IPAddress ip = address != null ? address : Array.Find(LocalIPAddresses, a => a.AddressFamily == AddressFamily.InterNetwork);
-			if (ip != null && ip.IsIPv4MappedToIPv6)
+			if (ip.IsIPv4MappedToIPv6)
 				ip = ip.MapToIPv4();
 			byte[] bytearraay_IP = ip.GetAddressBytes();
 			int IntegerValue32bit = BitConverter.ToInt32(bytearraay_IP, 0);

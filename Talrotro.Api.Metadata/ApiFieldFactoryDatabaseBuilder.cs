@@ -1637,7 +1637,7 @@ namespace Talrotro.Api.Metadata
             // Move the completed database into place, else a partially written file could cause a UI client to fail...
             File.Move(tempDatabaseFileName, metadataBinaryFileName);
 
-            // Exceptions are non-null if nonzero size
+            // The loader always hands in the exceptions list, empty when there were none.
             if (null != exList)
             {
                 // The file is written even when there were no exceptions, since the database checks expect it.

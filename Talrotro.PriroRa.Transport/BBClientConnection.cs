@@ -66,13 +66,8 @@ namespace Talrotro.PriroRa.Transport
                 _originalId = originalId;
                 // The counter is static and shared by every connection, so Ids stay unique across
                 // all connections in the process. Interlocked keeps concurrent callers from
-                // getting the same value.
-                _id = (uint)System.Threading.Interlocked.Increment(ref _synchRequestID);
-                // Once the counter passes 4294959999, this Id falls back to the start of the
-                // range. The counter itself is not reset, so every later request also gets
-                // 4294950000 until the constructor resets the counter.
-                if ((long)_id > _endIdRange)
-                    _id = 4294950000;   // set back to start of range
+                // getting the same value. Past 4294959999 the Ids wrap to the start of the range.
+                _id = (uint)(_startIdRange + (System.Threading.Interlocked.Increment(ref _synchRequestID) - _startIdRange) % (_endIdRange - _startIdRange + 1));
                 _reply = null;
                 _requestEvent = new ManualResetEvent(false);
             }
@@ -116,11 +111,11 @@ namespace Talrotro.PriroRa.Transport
 
         /// <summary>
         /// Each connection's waiting requests, keyed by the sync Id, so that a connection that closes
-        /// releases only its own. Hashtable allows one writer with many readers, and the receive
-        /// thread only reads it.
+        /// releases only its own. Callers on several threads add to it, so the table is
+        /// synchronized, and a close enumerates it under its lock.
         /// </summary>
-        private readonly Hashtable _syncRequestMap = new Hashtable();
-        private static long _synchRequestID;
+        private readonly Hashtable _syncRequestMap = Hashtable.Synchronized(new Hashtable());
+        private static long _synchRequestID = _startIdRange;
         // messageID range for synchronous request/replies
         private const long _startIdRange = 4294950000; // starting messageID
 
@@ -152,10 +147,6 @@ namespace Talrotro.PriroRa.Transport
             // heartbeat and accept. Without this handler the connection never becomes connected.
             _bbStateMachine.MessageReady = new BBStateMachine.MessageReadyHandler(this.BBComMessageReceived);
             _bbStateMachine.Error = new BBStateMachine.ErrorHandler(OnBBStateMachineError);
-            // This resets the shared counter for every connection in the process, not only this
-            // one. Building a new connection while another has requests in flight can hand out an
-            // Id that is already waiting.
-            _synchRequestID = _startIdRange;
 
         }
 
@@ -321,13 +312,16 @@ namespace Talrotro.PriroRa.Transport
             }
 			_eventConnected.Reset();
             // release all waiting for a reply
-            IDictionaryEnumerator e = _syncRequestMap.GetEnumerator ();
-            while (e.MoveNext ())
-            {                
-                SyncRequestObject req = (SyncRequestObject)e.Value;
-                req.RequestEvent.Set ();
+            lock (_syncRequestMap.SyncRoot)
+            {
+                IDictionaryEnumerator e = _syncRequestMap.GetEnumerator ();
+                while (e.MoveNext ())
+                {
+                    SyncRequestObject req = (SyncRequestObject)e.Value;
+                    req.RequestEvent.Set ();
+                }
+                _syncRequestMap.Clear ();
             }
-            _syncRequestMap.Clear ();
             base.ConnectionClosedNotify ();
         }
 
@@ -337,9 +331,8 @@ namespace Talrotro.PriroRa.Transport
         /// </summary>
         public override bool Connect ()
         {
-            // With a zero timeout the handshake wait does not block, so this overload usually
-            // returns false even when the TCP connect succeeded.
-            return this.Connect(0, true);
+            // As with the synchronous send, the overload without a timeout waits without limit.
+            return this.Connect(Timeout.Infinite, true);
         }
 
         public bool Connect(int handshakeTimeout)

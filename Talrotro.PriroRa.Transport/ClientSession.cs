@@ -118,9 +118,9 @@ namespace Talrotro.PriroRa.Transport {
 		/// </summary>
 		public void Close(ClientRequest msg) 
 		{
-			_open = false;
 			msg.CorrelationID = SessionID;
 			SendBBMessage(msg);
+			_open = false;
 			_sessionMgr.RemoveSession(this);
 		}
 	}

@@ -112,9 +112,9 @@ namespace Talrotro.PriroRa.Transport {
 		{
 			// _open is cleared only after the final message is sent, so that send is not rejected
 			// by the closed check.
-			_open = false;
 			msg.CorrelationID = SessionID;
 			SendBBMessage(msg);
+			_open = false;
 			_sessionMgr.RemoveSession(this);
 		}
 	}

@@ -113,6 +113,7 @@ namespace Talrotro.Tests
 			int port;
 			var acceptor = StartEchoServer(out port);
 			var client = new SlidingWindowConnection("127.0.0.1", port, true, null, 10);
+			SlidingWindowConnection second = null;
 			try
 			{
 				client.RegisterMessageType(typeof(EchoReply));
@@ -134,9 +135,18 @@ namespace Talrotro.Tests
 				Assert.NotNull(reply);
 				Assert.Equal(99u, reply.CorrelationID);
 				Assert.Equal("SYNC", reply.Text);
+
+				// Closing a session sends its last message and frees its id.
+				client.CreateSession(5).Close(new EchoRequest(0, "bye"));
+				client.CreateSession(5);
+
+				// The plain Connect waits for the handshake too.
+				second = new SlidingWindowConnection("127.0.0.1", port, true, null, 10);
+				Assert.True(second.Connect());
 			}
 			finally
 			{
+				if (second != null) second.Close();
 				client.Close();
 				acceptor.Stop();
 			}

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Collections;
+using System.Runtime.CompilerServices;
 using Talrotro.PriroRa.Util;
 using Talrotro.PriroRa.PriroRaProtocol;
 
@@ -92,6 +93,7 @@ namespace Talrotro.PriroRa.BBCommProtocol
 		
 		//Must fill in everything required for a valid message.  Should add tails.
 		//The message is restored after the write, so it can be written again (a resend).
+		[MethodImpl(MethodImplOptions.Synchronized)]
 		public void WriteMessage(MemoryStream stream, Message msg)
 		{
 			// The header length, tail offset, body length and the message's own tails are saved so
@@ -111,8 +113,8 @@ namespace Talrotro.PriroRa.BBCommProtocol
 					foreach(Tail tail in this._tails)
 					{
 						// Shared tail objects are stamped version 0 on every write; WriteV1Message
-						// stamps the same objects version 1, so both writers must run under the
-						// tail lock.
+						// stamps the same objects version 1, so the two writes are synchronized on
+						// the writer until the tails are written.
 						tail.MajorVersion = 0;
 						// The shared tails are added to the message's own collection, so writing
 						// the same message twice would add them twice.
@@ -165,6 +167,7 @@ namespace Talrotro.PriroRa.BBCommProtocol
 			msg.Tails.RemoveRange(ownTails, msg.Tails.Count - ownTails);
 		}
 
+		[MethodImpl(MethodImplOptions.Synchronized)]
 		public void WriteV1Message(MemoryStream stream, Message baseMsg)
 		{
             V1Message msg = (V1Message)baseMsg;

@@ -93,10 +93,7 @@ namespace Talrotro.PriroRa.BBCommProtocol
     #region Protected Methods
     protected override void InterpretRawData(HostOrderReader reader)
     {
-      // Two 16 bit values are skipped before the version, which Serialize does not write; the read
-      // order must stay as it is.
-      reader.ReadInt16();
-      reader.ReadInt16();
+      // The fields are read in the order Serialize writes them.
       _version = reader.ReadInt32();
       _uuid = reader.ReadInt32();
       _privSid = reader.ReadInt32();

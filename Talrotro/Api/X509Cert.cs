@@ -390,19 +390,47 @@ namespace Talrotro.Api
                 return false;
             }
 
-            // verify each cert on the chain
+            // every cert on the chain must be within its validity dates (UTC)
+            DateTime now = DateTime.UtcNow;
+            foreach (X509Cert cert in chain)
+            {
+                if (now < cert.GetValidFromDate() || now > cert.GetValidToDate())
+                {
+                    return false;
+                }
+            }
+
+            // verify each cert on the chain; each issuer must be a CA
             for (int i = 0; i < chain.Count - 1; i++)
             {
                 X509Cert upper = (X509Cert)chain[i];
                 X509Cert lower = (X509Cert)chain[i + 1];
 
-                if (!lower.IsSignedBy(upper))
+                if (!lower.IsSignedBy(upper) || !upper.IsCA())
                 {
                     return false;   // invalid link
                 }
             }
 
             return true;
+        }
+
+        /// <summary>
+        /// True when the basic constraints extension (2.5.29.19) has its cA flag set:
+        /// SEQUENCE { cA BOOLEAN DEFAULT FALSE, pathLenConstraint INTEGER OPTIONAL }.
+        /// </summary>
+        private bool IsCA()
+        {
+            try
+            {
+                Asn1 constraints = Asn1.Parse(((Asn1)GetExtensions()["2.5.29.19"]).Value);
+                Asn1 cA = constraints.Value.Length > 0 ? Asn1.Parse(constraints.Value) : null;
+                return cA != null && cA.Tag == 0x01 && cA.Value[0] != 0;
+            }
+            catch
+            {
+                return false;
+            }
         }
 
         #endregion

@@ -516,11 +516,17 @@ namespace Talrotro.Api
                 while (GetState() != ConnectionManagerState.Stopped)
                 {
                     // Blocks until a message arrives. A null comes from ShutdownQueues and only
-                    // triggers a connection check. Once Stop disposes the queue this call is
-                    // expected to throw, which leaves the loop through the outer catch. The Close
-                    // calls after the loop therefore run only when the loop ends on the state
-                    // check.
-                    Message msg = _HostboundQueue.Dequeue();
+                    // triggers a connection check. Once Stop disposes the queue this call throws,
+                    // which ends the loop, so the Close calls after it still run.
+                    Message msg;
+                    try
+                    {
+                        msg = _HostboundQueue.Dequeue();
+                    }
+                    catch (ObjectDisposedException)
+                    {
+                        break;
+                    }
                     
                     if (msg != null)
                     {
@@ -569,8 +575,8 @@ namespace Talrotro.Api
             catch (Exception e)
             {
                 try {
-                    // Any exception from the loop stops the manager, including the one thrown by a
-                    // disposed queue. The warning is logged even if Stop throws.
+                    // Any other exception from the loop stops the manager. The warning is logged
+                    // even if Stop throws.
                     Stop();
                 }
                 finally {

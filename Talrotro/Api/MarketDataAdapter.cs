@@ -239,13 +239,13 @@ namespace Talrotro.Api {
             bool didLock = Monitor.TryEnter(_adapterSingletonLock, millisecondsTimeout);
             try {
                 // Destroy receives this as its join timeout for the reply processor. If the lock
-                // was obtained, it becomes the Milliseconds component of the time spent waiting
-                // for it, which is 0 to 999.
+                // was obtained, it is what is left of millisecondsTimeout after waiting for the
+                // lock, and never less than 500.
                 int tmp_millisecondsTimeout = 500;      // minimal wait period (in case we got the lock real quick)
                 if (didLock) {
                     TimeSpan ts = DateTime.Now - monitorTimeIn;
                     // we need to give the workers ample time to get out
-                    tmp_millisecondsTimeout = ts.Milliseconds >= 0 ? ts.Milliseconds : 500;
+                    tmp_millisecondsTimeout = Math.Max(tmp_millisecondsTimeout, millisecondsTimeout - (int)ts.TotalMilliseconds);
                 }
                 // exchange operation is atomic
                 if (Interlocked.Exchange(ref _isAdapterActive, 0) == 1) {
@@ -283,12 +283,14 @@ namespace Talrotro.Api {
                 // cancelling against a destroyed adapter.
                 try {
                     // Releasing Synch Request Locks
-                    IDictionaryEnumerator requestMapIt = _syncRequestMap.GetEnumerator();
-                    while (requestMapIt.MoveNext()) {
-                        SyncRequestObject syncObject = (SyncRequestObject)requestMapIt.Value;
-                        syncObject.RequestEvent.Set();
+                    lock (_syncRequestMap.SyncRoot) {
+                        IDictionaryEnumerator requestMapIt = _syncRequestMap.GetEnumerator();
+                        while (requestMapIt.MoveNext()) {
+                            SyncRequestObject syncObject = (SyncRequestObject)requestMapIt.Value;
+                            syncObject.RequestEvent.Set();
+                        }
+                        _syncRequestMap.Clear();
                     }
-                    _syncRequestMap.Clear();
                 } catch (Exception) {
                 }
 
@@ -2348,7 +2350,13 @@ namespace Talrotro.Api {
                                 if (_fStop != 0) {
                                     break;
                                 }
-                                _outerAdapter.AddRequest(iterator);
+                                // As for a single request, a failure is reported as a status
+                                // event, and the rest of the batch still goes out.
+                                try {
+                                    _outerAdapter.AddRequest(iterator);
+                                } catch (Exception exception) {
+                                    _outerAdapter.EnqueueStatusEvent(StatusCode.UnableToSendRequest, "Reason:\n\t" + exception.ToString() + "\nRequest:\n\t" + iterator.ToString());
+                                }
 
                                 ++arrIndex;
                                 // Large batches are flushed every 5001 requests, which bounds how
@@ -2395,8 +2403,8 @@ namespace Talrotro.Api {
                             _outerAdapter.requestMapper_.CancelRequest((Guid)req._arrArgs[0]);
                             break;
                     }
-                } catch (Exception) {
-                    
+                } catch (Exception exception) {
+                    _outerAdapter.EnqueueStatusEvent(StatusCode.UnableToSendRequest, "Reason:\n\t" + exception.ToString());
                 }
             }
 
@@ -2573,9 +2581,10 @@ namespace Talrotro.Api {
         private static ManualResetEvent _pauseSendEvent = new ManualResetEvent(false);
         /// <summary>
         /// This is keyed by request id. Entries are added by SynchronousRequest and removed on
-        /// completion or cleared by Shutdown.
+        /// completion or cleared by Shutdown. Callers on several threads add to it, so the table
+        /// is synchronized.
         /// </summary>
-        private static Hashtable _syncRequestMap = new Hashtable();
+        private static Hashtable _syncRequestMap = Hashtable.Synchronized(new Hashtable());
         private static TraceLevel logTraceLevel_ = TraceLevel.Warning;
         private static bool hasSetupLogBeenCalled_ = false;
         private static StatusCode currentAdapterStatus = StatusCode.Uninitialized;

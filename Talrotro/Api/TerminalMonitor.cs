@@ -365,8 +365,7 @@ namespace Talrotro.Api
             // whether it came from the cache or from the server.
             LogonStatus[] logonStatus = new LogonStatus[serverAPILogonInfoList.Length];
 
-            // Sized for the worst case; slots past counter stay null, and
-            // sendRemoteLogonStatusRequest returns -1 for a null entry.
+            // Sized for the worst case, then cut to the counter users that were not cached.
             ServerAPILogonInfo[] nonCachedUsers = new ServerAPILogonInfo[serverAPILogonInfoList.Length];
             int counter = 0 ;
 
@@ -391,6 +390,7 @@ namespace Talrotro.Api
             }
 
             //fetch the non cached ServerAPILogonInfo Results
+            Array.Resize(ref nonCachedUsers, counter);
             RequestRemoteLogonStatus(nonCachedUsers,timeoutInMilliSecs);
 
             //Loop through ServerAPILogonInfo[] and load into return array 
@@ -443,8 +443,6 @@ namespace Talrotro.Api
                 // Preset so a user with no reply before the timeout reports
                 // UserSpecifiedTimeoutElapsed.
                 sapiUser.LogonStatus = TerminalMonitor.LogonStatus.UserSpecifiedTimeoutElapsed;
-                // Hashtable.Add throws on a duplicate key; two null entries both get id -1, so the
-                // second one throws here.
                 _SAPIUserRequestIds.Add(requestID,sapiUser);
             }
                      
@@ -463,9 +461,9 @@ namespace Talrotro.Api
                     // Elapsed time in milliseconds since the last reply; for example 500 ms used
                     // of a 2000 ms budget leaves 1500 ms for the next wait.
                     long interval = (tempTime - startTime)/TimeSpan.TicksPerMillisecond;
-                    // With Timeout.Infinite (-1) the subtraction goes negative and is clamped to 0
-                    // below, so an infinite wait becomes a zero wait after the first reply.
-                    timeoutInMilliSecs -= (int) interval; 
+                    // Timeout.Infinite (-1) stays infinite for the next wait.
+                    if (timeoutInMilliSecs != Timeout.Infinite)
+                        timeoutInMilliSecs -= (int) interval; 
                     
                     // we may have already timedout if we got a remote logon update response message
                     // continously, so let's make sure we don't give waitForRemoteLogonUpdateResponse

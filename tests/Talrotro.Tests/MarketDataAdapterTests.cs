@@ -83,6 +83,30 @@ namespace Talrotro.Tests
         }
     }
 
+    public class CertificateChainTests
+    {
+        // DER certificates, RSA and SHA-256: Root is a self-signed CA; Leaf, Old (valid only in
+        // 2020) and NotCA are issued by Root, and Under is issued by NotCA, which is no CA.
+        private const string Root = "MIIBqTCCARKgAwIBAgIBATANBgkqhkiG9w0BAQsFADAPMQ0wCwYDVQQDDARSb290MCAXDTI2MDEwMTAwMDAwMFoYDzIwOTkwMTAxMDAwMDAwWjAPMQ0wCwYDVQQDDARSb290MIGfMA0GCSqGSIb3DQEBAQUAA4GNADCBiQKBgQCvyjy8iAqc2PsPViVLa4YjPXPjVN3z71qKJAgPk3VdkI5DqBNq2MhKxSWduaaqoGtfqftUw+8tZ2ZDOxmHsn2L4BpDtoF3Zxg3xsFii4wr4m8pquAAbcTgX49ATYoKD84k4KhdYnO+u1gMxj3qT/ttayWfoqfKnLuHuZWLn0421QIDAQABoxMwETAPBgNVHRMBAf8EBTADAQH/MA0GCSqGSIb3DQEBCwUAA4GBAEsJEZ38SW3v9vuxuwbCj8dzF/S3oJdF7+lu4plOFioqJyNg+5kTH7/VbJrdt6JOE34zyrbehkEH+9OfINfW9fKBkcKH+mGlY3NXxMG2ChLbpjixdu3Q7t/W3rrJ1Y2rvhkVui8OIcqSLYYvv0ZvxK2cvKX49Q8wUkXb1f41K3uy";
+        private const string Leaf = "MIIBpjCCAQ+gAwIBAgIBAjANBgkqhkiG9w0BAQsFADAPMQ0wCwYDVQQDDARSb290MCAXDTI2MDEwMTAwMDAwMFoYDzIwOTkwMTAxMDAwMDAwWjAPMQ0wCwYDVQQDDARMZWFmMIGfMA0GCSqGSIb3DQEBAQUAA4GNADCBiQKBgQCmVNZi2KhhkeHTWDBjSILq2PlyYVpjknQHEEh0IWeRTzxnD/Dk7Va/ZPXSPBPT2WIHP3t6tUDfadfiykkJukb9LiZSZYwoaWlI6JhOoLG3zswEmxzO3Plr3haF5GHEgLRgCQHt52lAkv125oeYz431ukGcMnbaovJ1xGj8eSllZwIDAQABoxAwDjAMBgNVHRMBAf8EAjAAMA0GCSqGSIb3DQEBCwUAA4GBABG5QLa/tpA4mEmfwDHmWGmPH2HmMACdWCVWY55dQg7ckxX4ae/DUoKqJ74NrEqsZenOHuQFjTUeA73MZqwnDfemgBtKWHM6iqtaD1KTHLkDwfAhFOz8VBGSQMpvKn2LauGlkssXfObacE4dknNHkKwO8XWdZZxjPTNab08lfWQc";
+        private const string Old = "MIIBozCCAQygAwIBAgIBAzANBgkqhkiG9w0BAQsFADAPMQ0wCwYDVQQDDARSb290MB4XDTIwMDEwMTAwMDAwMFoXDTIxMDEwMTAwMDAwMFowDjEMMAoGA1UEAwwDT2xkMIGfMA0GCSqGSIb3DQEBAQUAA4GNADCBiQKBgQDdkjcPjTj1i+t33Rr0V+mzy3aLl1JvImko6knvbUs2PJ4R1hMpiNh+8HYrFN0LHU3Lo8bwTz3utbbyuOdm01YxphJ9E0FXhqcIOzrwLsg5Iugq+rKj6XW/z0Nxkb4qFOdI84EakcIG61vR1yAkut8LN3XjH81bW0r0y0xAl1v0QQIDAQABoxAwDjAMBgNVHRMBAf8EAjAAMA0GCSqGSIb3DQEBCwUAA4GBAI4e4QmRDx32UvgLuYexk5qO57o24tthYPXOKaF/c6Xqzb13OTnU3BP6bHmg+EUo/eFA0g3iTf98u7fnHi6FjMmMdKU3hOoqqewfqLGGCPsExk/EtwW1UvbKJ2V1gH2A5885dtHAqck3945pccM/aWOWUbmTF/WTvgCm3Tvv8ALm";
+        private const string NotCA = "MIIBpzCCARCgAwIBAgIBBDANBgkqhkiG9w0BAQsFADAPMQ0wCwYDVQQDDARSb290MCAXDTI2MDEwMTAwMDAwMFoYDzIwOTkwMTAxMDAwMDAwWjAQMQ4wDAYDVQQDDAVOb3RDQTCBnzANBgkqhkiG9w0BAQEFAAOBjQAwgYkCgYEAwIw6uVYIej8tyQVWYzSaPFYneetyZJZL46u3ItapNDJ2rZtKCiIOAIEkD6GEO6g2eG1/KJIIlXSUFawf5VgDClhVaLGP/MLcw9gZsqPzNA3bgbAYlXFHNPihqRMjGbqGSCKcwD8Sr5Aju9OiyNAtOgj9jXH9vl4/01wX2TEvwmUCAwEAAaMQMA4wDAYDVR0TAQH/BAIwADANBgkqhkiG9w0BAQsFAAOBgQBRuGfsy0+LPL5gIa+wEggqj84hlRYTqDWV4uex9OVihWWxN29JXIXBdUeXC9hZbqmlT+NuQ8md1otCFnH3Ur/eXbE6+YhcPZsgA2bHsnw3mBotHIXqQSST+n+x4AgkTYy08txC4vg5o7r3rXWrmkPX4rpHfCPwXoRcezi2CEO1+g==";
+        private const string Under = "MIIBqDCCARGgAwIBAgIBBTANBgkqhkiG9w0BAQsFADAQMQ4wDAYDVQQDDAVOb3RDQTAgFw0yNjAxMDEwMDAwMDBaGA8yMDk5MDEwMTAwMDAwMFowEDEOMAwGA1UEAwwFVW5kZXIwgZ8wDQYJKoZIhvcNAQEBBQADgY0AMIGJAoGBANaXbyJ8ReWrGFOOzk2h0YFMbggfiFivBSCDxLkvs/lQDWn0x9ZExp9LxYkuSt54A5A1iLdNU4TK4jaORNPfsyJ3T7c9/lkI1VS6XcRZOOgyg5MJ4OZbyAe+aC+Ozzn+FEmkBvnBd9sOW1eXa0dq4SmLtebRwa5ZULOsOpcvDadlAgMBAAGjEDAOMAwGA1UdEwEB/wQCMAAwDQYJKoZIhvcNAQELBQADgYEAhTnj1ftwbSNWeFpDqlxQkAhdR6X0gZIvXNd6j7RnMIfuisgYtixarnhqWwqlvyq7czjqqyKEhGCbzN/3IVFSiSc4WxWePKMsB7hdXw8uymYPhJh0pvagA9zsVqGQ3+jcpy5RsBIOIST9gQOOtCRTJFsM4YQ7g9iGQCIxTG1TWns=";
+
+        private static bool Valid(params string[] chain)
+        {
+            return Talrotro.Api.X509Cert.IsValidChain(chain.Select(c => new Talrotro.Api.X509Cert(Convert.FromBase64String(c))).ToArray());
+        }
+
+        [Fact]
+        public void ChainIsValidOnlyWithCurrentDatesAndCaIssuers()
+        {
+            Assert.True(Valid(Root, Leaf));
+            Assert.False(Valid(Root, Old));
+            Assert.False(Valid(Root, NotCA, Under));
+        }
+    }
+
     public class TerminalMonitorTests
     {
         [Fact]
@@ -290,6 +314,59 @@ namespace Talrotro.Tests
             {
                 MarketDataAdapter.Shutdown();
             }
+        }
+
+        [Fact]
+        public void RequestBatch_TellsOfARefusedRequestAndSendsTheRest()
+        {
+            string refused = null;
+            ManualResetEvent told = new ManualResetEvent(false);
+            StatusEventHandler onStatus = (status, description) =>
+            {
+                if (status == StatusCode.UnableToSendRequest)
+                {
+                    refused = description;
+                    told.Set();
+                }
+            };
+            MarketDataAdapter.StatusEvent += onStatus;
+            MarketDataAdapter.Startup();
+            try
+            {
+                RequestForStatic request = new RequestForStatic { Securities = { new Security("IBM US Equity") }, Fields = { MarketDataAdapter.FieldTable["NAME"] } };
+                ManualResetEvent replied = new ManualResetEvent(false);
+                request.ReplyEvent += reply => replied.Set();
+
+                // A tick stream can't join a realtime request, so the mapper refuses it.
+                MarketDataAdapter.SendRequest(new IRequestBase[]
+                {
+                    new RequestForRealtime { Securities = { new Security("IBM US Equity") }, Fields = { MarketDataAdapter.FieldTable["LAST_PRICE"] } },
+                    (Request)new RequestForTickStream { Securities = { new Security("IBM US Equity") } },
+                    request
+                });
+
+                Assert.True(told.WaitOne(10000));
+                Assert.Contains("TickStreamException", refused);
+                Assert.True(replied.WaitOne(10000));
+            }
+            finally
+            {
+                MarketDataAdapter.StatusEvent -= onStatus;
+                MarketDataAdapter.Shutdown();
+            }
+        }
+
+        [Fact]
+        public void Shutdown_ClosesTheConnectionsToTheAgent()
+        {
+            Func<int> open = () => System.Net.NetworkInformation.IPGlobalProperties.GetIPGlobalProperties().GetActiveTcpConnections()
+                .Count(c => c.RemoteEndPoint.Port == _agent.Port && c.State == System.Net.NetworkInformation.TcpState.Established);
+            int before = open();
+
+            Run(() => new RequestForStatic { Securities = { new Security("IBM US Equity") }, Fields = { MarketDataAdapter.FieldTable["NAME"] } });
+            Thread.Sleep(500);
+
+            Assert.Equal(before, open());
         }
 
         [Fact]

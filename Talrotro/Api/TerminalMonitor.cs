@@ -463,13 +463,15 @@ namespace Talrotro.Api
                     long interval = (tempTime - startTime)/TimeSpan.TicksPerMillisecond;
                     // Timeout.Infinite (-1) stays infinite for the next wait.
                     if (timeoutInMilliSecs != Timeout.Infinite)
+                    {
                         timeoutInMilliSecs -= (int) interval; 
                     
-                    // we may have already timedout if we got a remote logon update response message
-                    // continously, so let's make sure we don't give waitForRemoteLogonUpdateResponse
-                    // a negative timeout.
-                    if (timeoutInMilliSecs < 0)
-                        timeoutInMilliSecs = 0;
+                        // we may have already timedout if we got a remote logon update response message
+                        // continously, so let's make sure we don't give waitForRemoteLogonUpdateResponse
+                        // a negative timeout.
+                        if (timeoutInMilliSecs < 0)
+                            timeoutInMilliSecs = 0;
+                    }
  
                     startTime = tempTime;
                  }

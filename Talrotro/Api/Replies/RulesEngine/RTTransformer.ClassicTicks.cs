@@ -951,8 +951,7 @@ namespace Talrotro.Api.Replies.RulesEngine
                             }
 
                             // Make sure VOLUME, DAY_VOLUME and OS filter field for sums are initialized
-                            if ((long) GetSecurityCacheTopValue(security, FastLookField(EDFieldIds.DFE_VOLUME), typeof(long)) == lFieldNAVal ||
-                                (long) GetSecurityCacheTopValue(security, FastLookField(EDFieldIds.DFE_LAST_DAY_VOLUME), typeof(long)) == lFieldNAVal)
+                            if ((long) GetSecurityCacheTopValue(security, FastLookField(EDFieldIds.DFE_VOLUME), typeof(long)) == lFieldNAVal)
                             {
 
                                 field = FastLookField(EDFieldIds.DFE_VOLUME);

@@ -424,8 +424,9 @@ namespace Talrotro.Api
             try
             {
                 Asn1 constraints = Asn1.Parse(((Asn1)GetExtensions()["2.5.29.19"]).Value);
-                Asn1 cA = constraints.Value.Length > 0 ? Asn1.Parse(constraints.Value) : null;
-                return cA != null && cA.Tag == 0x01 && cA.Value[0] != 0;
+                // An empty sequence (cA left at its default) fails to parse and reads as false.
+                Asn1 cA = Asn1.Parse(constraints.Value);
+                return cA.Tag == 0x01 && cA.Value[0] != 0;
             }
             catch
             {
